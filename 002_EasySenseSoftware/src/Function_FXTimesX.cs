@@ -1,0 +1,83 @@
+using System;
+using System.Windows.Forms;
+using CalroVan;
+using JalreNex;
+
+namespace EasySense_Software
+{
+	public class Function_FXTimesX : FunctionBase
+	{
+		private static string[] m_astrDescription = new string[5] {
+			MT.LU( "FUNC_FXMULY_DESC1" ),
+			MT.LU( "FUNC_FXMULY_DESC2" ),
+			MT.LU( "FUNC_FXMULY_DESC3" ),
+			MT.LU( "FUNC_FXMULY_DESC4" ),
+			MT.LU( "FUNC_FXMULY_DESC5" )
+		};
+
+		private static FunctionBase.FunctionDetails m_fd = new FunctionBase.FunctionDetails(
+			false,
+			null,
+			MT.LU( "FUNC_FXMULY_TITLE" ),
+			true, true, false,
+			null,
+			FuncList.FXTimesX);
+
+		/// <summary>
+		/// The one shared details object gets the description array on every call, so all callers
+		/// see the same instance.
+		/// </summary>
+		public static FunctionDetails GetFunctionDetails()
+		{
+			m_fd.m_astrDescription = m_astrDescription;
+			return m_fd;
+		}
+
+		public override string[] GetChannelQuestions()
+		{
+			return new string[2]
+			{
+				MT.LU("FUNC_FXMULY_CHAN1"),
+				MT.LU("FUNC_FXMULY_CHAN2")
+			};
+		}
+
+		public override void GetNameAndUnitGuess(out string strName, out string strUnit,
+			out float fMin, out float fMax, out int nNdp, out bool bAuto)
+		{
+			// Name and unit come from the first channel, even though the product's unit differs.
+			strName = m_astrChannels[0];
+			strUnit = m_astrUnits[0];
+			fMin = m_afMins[0];
+			fMax = m_afMaxs[0];
+			nNdp = m_anDps[0];
+			bAuto = true;
+		}
+
+
+		public override void GetParameterGuess(out string[] astrParams, out float[] afParams)
+		{
+			astrParams = new string[1] { MT.LU( "FUNC_FXMULY_PARAM1" ) };
+			// This single factor scales the product. The default of 1 gives X*Y.
+			afParams = new float[1] { 1 };
+		}
+
+		protected override float DoCalculation(
+			int nReading, float[] afSourceData, TimeSpan ts)
+		{
+			float fNewParam = float.NaN;
+
+			const int ChanX = 0,
+				ChanY = 1;
+
+			// XtimesY is not a timehistory function, so the param ts is not used.
+			if (!float.IsNaN(afSourceData[ChanX])
+				&& !float.IsNaN(afSourceData[ChanY]))
+			{
+				// k*X*Y. With k = 2, X = 3 and Y = 4 the result is 24.
+				fNewParam = m_afParams[0] * afSourceData[ChanX] * afSourceData[ChanY];
+			}
+			return fNewParam;
+		}
+	}
+}

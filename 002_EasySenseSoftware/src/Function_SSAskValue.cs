@@ -1,0 +1,130 @@
+// Purpose:       Provide class for function SSAskValue
+
+using System;
+using System.Windows.Forms;
+using JalreNex;
+
+namespace EasySense_Software
+{
+    /// <summary>
+    /// Class for storing details of function SSAskValue
+    /// </summary>
+    public class Function_SSAskValue : FunctionBase
+    {
+        /// <summary>
+        /// Shared by every instance; filled once by the static constructor.
+        /// </summary>
+        private static String[] m_astrDescription;
+        private static FunctionDetails m_fd;
+
+        /// <summary>
+        /// Static constructor to initialise static class members
+        /// </summary>
+        static Function_SSAskValue()
+        {
+            // Registers the group, title and list identity under which the ask-for-value function
+            // is offered.
+            m_fd = new FunctionDetails(
+                true,
+                MT.LU("FUNC_SSASKVAL_GROUP"),
+                MT.LU("FUNC_SSASKVAL_TITLE"),
+                true,
+                false,
+                true,
+                null,
+                FunctionBase.FuncList.SSAskValue);
+
+            m_astrDescription = new String[5];
+            m_astrDescription[0] = MT.LU("FUNC_SSASKVAL_DESC1");
+            m_astrDescription[1] = MT.LU("FUNC_SSASKVAL_DESC2");
+            m_astrDescription[2] = MT.LU("FUNC_SSASKVAL_DESC3");
+            m_astrDescription[3] = MT.LU("FUNC_SSASKVAL_DESC4");
+            m_astrDescription[4] = MT.LU("FUNC_SSASKVAL_DESC5");
+            m_fd.m_astrDescription = m_astrDescription;
+        }
+
+        /// <summary>
+        /// Return the function details
+        /// </summary>
+        /// <returns>The function details</returns>
+        static public FunctionDetails GetFunctionDetails()
+        {
+            return m_fd;
+        }
+
+        /// <summary>
+        /// Get an array of strings (questions) that will prompt the user to enter the channels to use as sources for this function.
+        /// </summary>
+        /// <returns>Array of source channel questions</returns>
+        public override String[] GetChannelQuestions()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Get a guess for the default name, units, minimum value, maximum value, number of decimal places and whether to let ES continue to guess when the user is ready specify the resulting channel.
+        /// </summary>
+        /// <param name="strName">Suggested name of the resulting channel</param>
+        /// <param name="strUnit">Suggested units of the resulting channel</param>
+        /// <param name="fMin">Suggested minimum bar graph value of the resulting channel</param>
+        /// <param name="fMax">Suggested maximum bar graph value of the resulting channel</param>
+        /// <param name="nNdp">Suggested number of decimal places of the resulting channel</param>
+        /// <param name="bAuto">True if ES is to continue guessing these values when the user changes the source channel</param>
+        public override void GetNameAndUnitGuess(out String strName, out String strUnit, out float fMin, out float fMax, out int nNdp, out bool bAuto)
+        {
+            strName = MT.LU("FUNC_SSASKVAL_GNAME");
+            strUnit = MT.LU("FUNC_SSASKVAL_GUNIT");
+            fMin = 0;
+            fMax = 50;
+            nNdp = 1;
+            bAuto = true;
+        }
+
+        /// <summary>
+        /// Get a guess for the parameters for the calculation.
+        /// </summary>
+        /// <param name="astrParams">Array of parameter names</param>
+        /// <param name="afParams">Array of parameter values</param>
+        public override void GetParameterGuess(out String[] astrParams, out float[] afParams)
+        {
+            astrParams = null;
+            afParams = null;
+        }
+
+        /// <summary>
+        /// Perform the calculation on a reading
+        /// </summary>
+        /// <param name="nReading">Index of the reading to process</param>
+        /// <param name="afSourceData">Array containing the reading for each of the source channels</param>
+        /// <param name="ts">The timestamp for this reading</param>
+        /// <returns></returns>
+        protected override float DoCalculation(int nReading, float[] afSourceData, TimeSpan ts)
+        {
+            float fRes = (float)(float.NaN);
+            
+            DialogEditValue dev = new DialogEditValue(MT.LU("FUNC_SSASKVAL_S1"));
+            // Pre-fills the box with 0.0, so closing without editing yields 0.
+            dev.strText = "0.0";
+            dev.ShowDialog();
+
+            try
+            {
+                // float.Parse uses the current culture, so the decimal separator the user types
+                // must match the system settings.
+                fRes = float.Parse(dev.strText);
+            }
+            catch (FormatException)
+            {
+                // Text that is not a number gives 0, not NaN, so the point is still plotted.
+                fRes = 0;
+            }
+            catch (OverflowException)
+            {
+                // A number too large for a float also gives 0.
+                fRes = 0;
+            }
+
+            return fRes;
+        }
+    }
+}

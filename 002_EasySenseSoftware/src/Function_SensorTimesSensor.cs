@@ -1,0 +1,119 @@
+// Purpose:       Provide class for function SensorTimesSensor
+
+using System;
+using System.Windows.Forms;
+using JalreNex;
+
+namespace EasySense_Software
+{
+    /// <summary>
+    /// Class for storing details of function SensorTimesSensor
+    /// </summary>
+    public class Function_SensorTimesSensor : FunctionBase
+    {
+        /// <summary>
+        /// Shared by every instance; filled once by the static constructor.
+        /// </summary>
+        private static String[] m_astrDescription;
+        private static FunctionDetails m_fd;
+
+        /// <summary>
+        /// Static constructor to initialise static class members
+        /// </summary>
+        static Function_SensorTimesSensor()
+        {
+            // Registers the group, title and list identity under which the multiplication function
+            // is offered.
+            m_fd = new FunctionDetails(
+                true,
+                MT.LU("FUNC_SSMULS_GROUP"),
+                MT.LU("FUNC_SSMULS_TITLE"),
+                true,
+                true,
+                false,
+                null,
+                FunctionBase.FuncList.SensorTimesSensor);
+
+            m_astrDescription = new String[5];
+            m_astrDescription[0] = MT.LU("FUNC_SSMULS_DESC1");
+            m_astrDescription[1] = MT.LU("FUNC_SSMULS_DESC2");
+            m_astrDescription[2] = MT.LU("FUNC_SSMULS_DESC3");
+            m_astrDescription[3] = MT.LU("FUNC_SSMULS_DESC4");
+            m_astrDescription[4] = MT.LU("FUNC_SSMULS_DESC5");
+            // The details object keeps this same array rather than a copy.
+            m_fd.m_astrDescription = m_astrDescription;
+        }
+
+        /// <summary>
+        /// Return the function details
+        /// </summary>
+        /// <returns>The function details</returns>
+        static public FunctionDetails GetFunctionDetails()
+        {
+            return m_fd;
+        }
+
+        /// <summary>
+        /// Get an array of strings (questions) that will prompt the user to enter the channels to use as sources for this function.
+        /// </summary>
+        /// <returns>Array of source channel questions</returns>
+        public override String[] GetChannelQuestions()
+        {
+            String[] astr = { MT.LU("FUNC_SSMULS_CHAN1"),
+                              MT.LU("FUNC_SSMULS_CHAN2")};
+            return astr;
+        }
+
+        /// <summary>
+        /// Get a guess for the default name, units, minimum value, maximum value, number of decimal places and whether to let ES continue to guess when the user is ready specify the resulting channel.
+        /// </summary>
+        /// <param name="strName">Suggested name of the resulting channel</param>
+        /// <param name="strUnit">Suggested units of the resulting channel</param>
+        /// <param name="fMin">Suggested minimum bar graph value of the resulting channel</param>
+        /// <param name="fMax">Suggested maximum bar graph value of the resulting channel</param>
+        /// <param name="nNdp">Suggested number of decimal places of the resulting channel</param>
+        /// <param name="bAuto">True if ES is to continue guessing these values when the user changes the source channel</param>
+        public override void GetNameAndUnitGuess(out String strName, out String strUnit, out float fMin, out float fMax, out int nNdp, out bool bAuto)
+        {
+            strName = m_astrChannels[0];
+            strUnit = m_astrUnits[0];
+            fMin = m_afMins[0];
+            fMax = m_afMaxs[0];
+            nNdp = m_anDps[0];
+            bAuto = true;
+        }
+
+        /// <summary>
+        /// Get a guess for the parameters for the calculation.
+        /// </summary>
+        /// <param name="astrParams">Array of parameter names</param>
+        /// <param name="afParams">Array of parameter values</param>
+        public override void GetParameterGuess(out String[] astrParams, out float[] afParams)
+        {
+            // No user parameters for this function.
+            astrParams = null;
+            afParams = null;
+        }
+
+        /// <summary>
+        /// Perform the calculation on a reading
+        /// </summary>
+        /// <param name="nReading">Index of the reading to process</param>
+        /// <param name="afSourceData">Array containing the reading for each of the source channels</param>
+        /// <param name="ts">The timestamp for this reading</param>
+        /// <returns></returns>
+        protected override float DoCalculation(int nReading, float[] afSourceData, TimeSpan ts)
+        {
+            float fRes = (float)(float.NaN);
+
+            // Either source missing (NaN) gives NaN for this reading.
+            if ((!float.IsNaN(afSourceData[0])) && (!float.IsNaN(afSourceData[1])))
+            {
+                // Example: 2.0 and 3.5 give 7.0.
+                fRes = (float)(afSourceData[0] * afSourceData[1]);
+            }
+
+            return fRes;
+        }
+    }
+}

@@ -1,0 +1,119 @@
+// Purpose:       Provide class for function Subtract Const
+
+using System;
+using System.Windows.Forms;
+using JalreNex;
+
+namespace EasySense_Software
+{
+    /// <summary>
+    /// Class for storing details of function SubtractConst
+    /// </summary>
+    public class Function_SubtractConst : FunctionBase
+    {
+        /// <summary>
+        /// Shared by every instance; filled once by the static constructor.
+        /// </summary>
+        private static String[] m_astrDescription;
+        private static FunctionDetails m_fd;
+
+        /// <summary>
+        /// Static constructor to initialise static class members
+        /// </summary>
+        static Function_SubtractConst()
+        {
+            // Registers the group, title and list identity under which the subtract-constant
+            // function is offered.
+            m_fd = new FunctionDetails(
+                true,
+                MT.LU("FUNC_GNSUB_GROUP"),
+                MT.LU("FUNC_GNSUB_TITLE"),
+                true,
+                true,
+                false,
+                null,
+                FunctionBase.FuncList.SubtractConst);
+
+            m_astrDescription = new String[5];
+            m_astrDescription[0] = MT.LU("FUNC_GNSUB_DESC1");
+            m_astrDescription[1] = MT.LU("FUNC_GNSUB_DESC2");
+            m_astrDescription[2] = MT.LU("FUNC_GNSUB_DESC3");
+            m_astrDescription[3] = MT.LU("FUNC_GNSUB_DESC4");
+            m_astrDescription[4] = MT.LU("FUNC_GNSUB_DESC5");
+            m_fd.m_astrDescription = m_astrDescription;
+        }
+
+        /// <summary>
+        /// Return the function details
+        /// </summary>
+        /// <returns>The function details</returns>
+        static public FunctionDetails GetFunctionDetails()
+        {
+            return m_fd;
+        }
+
+        /// <summary>
+        /// Get an array of strings (questions) that will prompt the user to enter the channels to use as sources for this function.
+        /// </summary>
+        /// <returns>Array of source channel questions</returns>
+        public override String[] GetChannelQuestions()
+        {
+            String[] astr = { MT.LU("FUNC_GNSUB_CHAN1")};
+            return astr;
+        }
+
+        /// <summary>
+        /// Get a guess for the default name, units, minimum value, maximum value, number of decimal places and whether to let ES continue to guess when the user is ready specify the resulting channel.
+        /// </summary>
+        /// <param name="strName">Suggested name of the resulting channel</param>
+        /// <param name="strUnit">Suggested units of the resulting channel</param>
+        /// <param name="fMin">Suggested minimum bar graph value of the resulting channel</param>
+        /// <param name="fMax">Suggested maximum bar graph value of the resulting channel</param>
+        /// <param name="nNdp">Suggested number of decimal places of the resulting channel</param>
+        /// <param name="bAuto">True if ES is to continue guessing these values when the user changes the source channel</param>
+        public override void GetNameAndUnitGuess(out String strName, out String strUnit, out float fMin, out float fMax, out int nNdp, out bool bAuto)
+        {
+            strName = m_astrChannels[0];
+            strUnit = m_astrUnits[0];
+            fMin = m_afMins[0];
+            fMax = m_afMaxs[0];
+            nNdp = m_anDps[0];
+            bAuto = true;
+        }
+
+        /// <summary>
+        /// Get a guess for the parameters for the calculation.
+        /// </summary>
+        /// <param name="astrParams">Array of parameter names</param>
+        /// <param name="afParams">Array of parameter values</param>
+        public override void GetParameterGuess(out String[] astrParams, out float[] afParams)
+        {
+            astrParams = new String[1];
+            astrParams[0] = MT.LU("FUNC_GNSUB_PARAM1");
+
+            afParams = new float[1];
+            afParams[0] = 0.0f;
+        }
+
+        /// <summary>
+        /// Perform the calculation on a reading
+        /// </summary>
+        /// <param name="nReading">Index of the reading to process</param>
+        /// <param name="afSourceData">Array containing the reading for each of the source channels</param>
+        /// <param name="ts">The timestamp for this reading</param>
+        /// <returns></returns>
+        protected override float DoCalculation(int nReading, float[] afSourceData, TimeSpan ts)
+        {
+            float fRes = (float)(float.NaN);
+
+            // A NaN source gives NaN.
+            if (!float.IsNaN(afSourceData[0]))
+            {
+                // Example: a reading of 12.0 with a constant of 2.5 gives 9.5.
+                fRes = (float)(afSourceData[0] - m_afParams[0]);
+            }
+
+            return fRes;
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing.Drawing2D;
+
+using MIRORIA.Excel9;
+
+using JalreNex;
+using MIRORIA_ProxyServer;
+
+namespace EasySense_Software
+{
+	public class Function_XToPower : FunctionBase
+	{
+		#region Data
+		private static string[]				m_astrDescription;
+		private static FunctionBase.FunctionDetails m_fd;
+		#endregion
+
+		static Function_XToPower()
+		{
+			m_fd = new FunctionBase.FunctionDetails(false, null,	MT.LU("FUNC_FXTOPWR_TITLE"), true, true, false, null, FunctionBase.FuncList.XToPower);
+	
+			m_astrDescription = new String[5];
+			m_astrDescription[0] = MT.LU("FUNC_FXTOPWR_DESC1");
+			m_astrDescription[1] = MT.LU("FUNC_FXTOPWR_DESC2");
+			m_astrDescription[2] = MT.LU("FUNC_FXTOPWR_DESC3");
+			m_astrDescription[3] = MT.LU("FUNC_FXTOPWR_DESC4");
+			m_astrDescription[4] = MT.LU("FUNC_FXTOPWR_DESC5");
+			m_fd.m_astrDescription = m_astrDescription;
+		}
+
+		public static FunctionBase.FunctionDetails GetFunctionDetails()
+		{
+			return m_fd;
+		}
+
+		public override string[] GetChannelQuestions()
+		{
+			return new string[] {MT.LU("FUNC_FXTOPWR_CHAN1")};
+		}
+
+		public override void GetNameAndUnitGuess(out string strName, out string strUnit, out float fMin, out float fMax, out int nNdp, out bool bAuto)
+		{
+			strName = MT.LU("FUNC_FXTOPWR_GNAME");
+			strUnit = MT.LU("FUNC_FXTOPWR_GUNIT");
+			fMin = 0;
+			fMax = 100;
+			nNdp = 1;
+			bAuto = true;
+		}
+		
+		public override void GetParameterGuess(out string[] astrParams, out float[] afParams)
+		{
+			astrParams = new string[3];
+			astrParams[0] = MT.LU("FUNC_FXTOPWR_PARAM1");
+			astrParams[1] = MT.LU("FUNC_FXTOPWR_PARAM2");
+			astrParams[2] = MT.LU("FUNC_FXTOPWR_PARAM3");
+			afParams = new float[3];
+			afParams[0] = 1.0F;
+			afParams[1] = 1.0F;
+			afParams[2] = 1.0F;
+		}
+
+		protected override float DoCalculation(int nReading, float[] afSourceData, TimeSpan ts)
+		{
+			float fOut = float.NaN;
+			if (!float.IsNaN(afSourceData[0]))
+				fOut = (float)(m_afParams[0] * Math.Pow((double)afSourceData[0], (double)m_afParams[1]) + m_afParams[2]);
+
+			return fOut;
+		}
+	}	
+}
