@@ -1,0 +1,35 @@
+// Starts one device stand-in and keeps it running: VisionDevices.exe wifi N|B|none [port].
+// It prints the STUB_COMn value that reaches it.
+using System;
+using System.Threading;
+
+namespace Stubs.Devices
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length < 1)
+            {
+                Console.Error.WriteLine("usage: VisionDevices.exe wifi N|B|none [port]");
+                return 2;
+            }
+            SerialDevice device;
+            int port = 0;
+            switch (args[0])
+            {
+                case "wifi":
+                    device = new WifiModule(args.Length > 1 ? args[1] : "N");
+                    if (args.Length > 2) port = int.Parse(args[2]);
+                    break;
+                default:
+                    Console.Error.WriteLine("unknown device " + args[0]);
+                    return 2;
+            }
+            device.Start(port);
+            Console.WriteLine(device.Address);
+            Thread.Sleep(Timeout.Infinite);
+            return 0;
+        }
+    }
+}
