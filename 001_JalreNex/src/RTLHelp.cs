@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 #endregion
 
-namespace VisionLaunch
+namespace JalreNex
 {
   public class RTLHelp
   {
