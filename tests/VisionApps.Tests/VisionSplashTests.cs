@@ -1,5 +1,6 @@
 using System.IO;
 using Stubs.Devices;
+using TestSupport;
 using Xunit;
 
 namespace VisionApps.Tests

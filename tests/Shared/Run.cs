@@ -2,10 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
-namespace VisionApps.Tests
+namespace TestSupport
 {
     /// <summary>Runs a program of the build from the test's output folder under Mono, as its start command does.</summary>
-    static class Run
+    public static class Run
     {
         public static string Folder { get { return AppDomain.CurrentDomain.BaseDirectory; } }
 
