@@ -15,7 +15,18 @@ namespace JalreNex
     /// </summary>
     public class CommaFileReader : StreamReader
     {
-        public enum FileType { Equals, CommasOnly }
+        public enum FileType
+        {
+            Equals,
+            CommasOnly,
+            // The names the callers use, each read as the format its files have.
+            CommaFile = Equals,
+            LOGGERDAT = Equals,
+            VersionOld = Equals,
+            DataHarvest = Equals,
+            MissingFileThrowsException = Equals,
+            DataExport = CommasOnly
+        }
         FileType    m_nFt;
         string      [] m_strP;
 
@@ -85,7 +96,6 @@ namespace JalreNex
                 }
             }
         }
-
 
         /// <summary>
         /// Escapes newline, carriage return and comma so a value fits in one comma-separated field.

@@ -104,6 +104,17 @@ namespace JalreNex
     /// </summary>
     private const int size = 35;
 
+    /// <summary>
+    /// The channels of the scope read; channel 0 is the base of RecordBaseAndDif.
+    /// </summary>
+    public enum cnst
+    {
+      Query = 1,
+      Transact,
+      Processor,
+      Draw
+    }
+
     static PerformanceStats()
     //******************************
     {
@@ -485,7 +496,10 @@ namespace JalreNex
     public enum Show
     {
       Always,
-      ShowIfProblem
+      ShowIfProblem,
+      // The names the callers use.
+      Yes = Always,
+      BeforeLanguageLoad = ShowIfProblem
     }
     
     private static System.Collections.ArrayList m_alOptions;

@@ -85,7 +85,7 @@ namespace JalreNex
       base.OnClosing(e);
     }
     //*****************************************************
-    public void SetLanguageOverride(MessageSetting[] ams)
+    public void SetLanguageOverride(params MessageSetting[] ams)
       //*****************************************************
     {
       foreach (MessageSetting ms in ams)
