@@ -40,8 +40,9 @@ namespace Periodic_Table_CE
 			// No external resources are resolved while loading.
 			doc.XmlResolver = null;
 			string tot = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
-			string path = System.IO.Path.GetDirectoryName(tot);
-			doc.Load(path + "\\Settings.xml");
+			// CodeBase is a file: URI on the desktop framework; its local path is the program file.
+			string path = System.IO.Path.GetDirectoryName(new System.Uri(tot).LocalPath);
+			doc.Load(System.IO.Path.Combine(path, "Settings.xml"));
 			System.Xml.XmlNodeList labelnode = doc.SelectNodes("xml/Labels");
 			// Only the first matching node is read. If there is none, the collection stays empty.
 			if (labelnode.Count > 0)
@@ -118,7 +119,7 @@ namespace Periodic_Table_CE
 					this.elementPanel1.Elements.Add(ele);
 				}
 			}
-			this.elementPanel1.Update();
+			this.elementPanel1.DoUpdate();
 		}
 
 		/// <summary>
