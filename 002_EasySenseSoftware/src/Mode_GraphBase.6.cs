@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Text;
 using JalreNex;
-using Support = JalreNex.CS_DataValidation;
 using System.Globalization;
 using CalroVan;
 

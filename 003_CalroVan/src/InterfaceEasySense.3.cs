@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-using HR = JalreNex.HR;
 using MT = JalreNex.MT;
-using UD = JalreNex.UD;
 
 namespace CalroVan
 {
