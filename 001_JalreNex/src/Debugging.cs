@@ -405,7 +405,7 @@ namespace JalreNex
           m_bRememberNotSet = false;
         else
         {
-          m_bRememberNotSet = false;
+          m_bRememberNotSet = true;
         }
       }
     }
