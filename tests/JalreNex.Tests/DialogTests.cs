@@ -49,6 +49,35 @@ namespace JalreNex.Tests
             Assert.Equal(1, doc._dm.dmColor);
         }
 
+        // The calibration password dialog shows the soft keyboard while it is open and leaves it as
+        // it found it.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PasswordDialogLeavesTheKeyboardAsFound(bool shownBefore)
+        {
+            MT.InitialiseMessageStringsFromProgram(new[] {
+                "DLG_CALIBPASS_TITLE", "Calibration", "DLG_CALIBPASS_S1", "Password", "DLG_CALIBPASS_S2", "OK" });
+            InputPanel ip = new InputPanel();
+            ip.Enabled = shownBefore;
+            bool shownWhileOpen = false;
+            using (DialogPassword dlg = new DialogPassword())
+            {
+                Setup.WhenShown<DialogPassword>(d =>
+                {
+                    shownWhileOpen = ip.Enabled;
+                    Find<TextBox>(d, "PasswordTextbox").Text = "1234";
+                    Find<Button>(d, "OkButton").PerformClick();
+                });
+                Assert.Equal(DialogResult.OK, dlg.ShowDialog());
+                Assert.Equal("1234", dlg.EnteredPassword);
+                Assert.Equal("Calibration", dlg.Text);
+            }
+            Assert.True(shownWhileOpen);
+            Assert.Equal(shownBefore, ip.Enabled);
+            ip.Enabled = false;
+        }
+
         // Without a keyboard unit the dialog shows the soft keyboard and moves up above it; closing
         // puts the keyboard away. With a keyboard it stays centred and no panel shows.
         [Theory]
