@@ -26,7 +26,7 @@ namespace VisionLaunch
 		}
 		protected override void OnLoad(EventArgs e)
 		{
-			if (VisionLaunch.RTLHelp.RTL)
+			if (JalreNex.RTLHelp.RTL)
 				RTLS2(this, false);
 			// Centres on the full screen bounds, so a dialog larger than the screen gets a
 			// negative offset.

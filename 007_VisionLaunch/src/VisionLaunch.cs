@@ -1464,6 +1464,8 @@ namespace VisionLaunch
 			int i=0;
 			foreach(AppDetails App in _Applications)
 			{
+				if ((App.Executable == WIFI_APP_NAME) && (!_WifiEnabled))
+					continue;
 				ListViewItem item = new ListViewItem(App.Title);
 				this.AppListView.Items.Add(item);
 				this._AppIcons.Images.Add(App.Icon);
