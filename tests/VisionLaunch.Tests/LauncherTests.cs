@@ -31,10 +31,11 @@ namespace VisionLaunch.Tests
             Run.InstallDataFlash();
         }
 
+        // Only this class's folder of the USB disk goes; other tests may use the disk at the same time.
         public LauncherTests()
         {
-            if (Directory.Exists(Usb))
-                Directory.Delete(Usb, true);
+            if (Directory.Exists(Usb + "/Tools"))
+                Directory.Delete(Usb + "/Tools", true);
             SetWifi(0);
         }
 
@@ -48,10 +49,10 @@ namespace VisionLaunch.Tests
             return "Title=English," + title + ";\nPath=" + path + ";\nExec=" + exec + ";\n\n";
         }
 
-        // An app folder under /DataFlash holding its program (the launcher only needs the file there).
+        // An app folder of the run holding its program (the launcher only needs the file there).
         static string App(string name, string exe)
         {
-            string dir = "/DataFlash/" + name;
+            string dir = Path.Combine(Folder, name);
             if (Directory.Exists(dir))
                 Directory.Delete(dir, true);
             Directory.CreateDirectory(dir);
@@ -174,11 +175,14 @@ namespace VisionLaunch.Tests
             Assert.True(shown.IsDisposed);
         }
 
+        // Where the app of the USB disk installs to.
+        static string ToolsDir { get { return Path.Combine(Folder, "Tools"); } }
+
         // The USB disk of V4: an app folder with its install.txt, program and a sub folder.
         static void UsbApp()
         {
             Directory.CreateDirectory(Usb + "/Tools/data");
-            File.WriteAllText(Usb + "/Tools/install.txt", Block("Tools", "/DataFlash/Tools", "VisionSplash.exe"));
+            File.WriteAllText(Usb + "/Tools/install.txt", Block("Tools", ToolsDir, "VisionSplash.exe"));
             File.Copy(Path.Combine(Run.Folder, "VisionSplash.exe"), Usb + "/Tools/VisionSplash.exe");
             File.WriteAllText(Usb + "/Tools/data/values.txt", "1,2,3");
         }
@@ -190,41 +194,56 @@ namespace VisionLaunch.Tests
         {
             File.WriteAllText(AppsList, Block("Splash", App("VisionSplash", "VisionSplash.exe"), "VisionSplash.exe") +
                                         Block("Wifi Setup", App("VisionWifi", "VisionWifi.exe"), "VisionWifi.exe"));
-            if (Directory.Exists("/DataFlash/Tools"))
-                Directory.Delete("/DataFlash/Tools", true);
+            if (Directory.Exists(ToolsDir))
+                Directory.Delete(ToolsDir, true);
             UsbApp();
             string[] offered = null, titles = null;
             Assert.Equal(0, RunLauncher(form =>
             {
-                WhenShown<InstallApp>(dlg => { offered = dlg.AppsListBox.Items.Cast<string>().ToArray(); Click(dlg, "OK"); });
+                WhenShown<InstallApp>(dlg => { offered = dlg.AppsListBox.Items.Cast<string>().ToArray(); dlg.AppsListBox.SelectedItem = "Tools"; Click(dlg, "OK"); });
                 Menu(form, 1, 1).PerformClick();
                 titles = Titles(form);
                 Close(form);
             }));
-            Assert.Equal(new[] { "Tools" }, offered);
+            Assert.Contains("Tools", offered);
             Assert.Equal(new[] { "Splash", "Tools" }, titles);
-            Assert.Equal("1,2,3", File.ReadAllText("/DataFlash/Tools/data/values.txt"));
-            Assert.True(File.Exists("/DataFlash/Tools/VisionSplash.exe"));
-            Assert.EndsWith("\nTitle=English,Tools;\nPath=/DataFlash/Tools;\nExec=VisionSplash.exe;\n", File.ReadAllText(AppsList));
+            Assert.Equal("1,2,3", File.ReadAllText(Path.Combine(ToolsDir, "data/values.txt")));
+            Assert.True(File.Exists(Path.Combine(ToolsDir, "VisionSplash.exe")));
+            Assert.EndsWith("\nTitle=English,Tools;\nPath=" + ToolsDir + ";\nExec=VisionSplash.exe;\n", File.ReadAllText(AppsList));
         }
 
-        // V4 error paths: no USB disk, and a USB disk without any install.txt, each say so.
+        // V4 error paths: no USB disk, and a USB disk without any install.txt, each say so. The
+        // machine's disk is put aside meanwhile and back afterwards.
         [Fact]
         public void InstallWithoutUsbDiskOrAppTellsSo()
         {
             File.WriteAllText(AppsList, Block("Splash", App("VisionSplash", "VisionSplash.exe"), "VisionSplash.exe"));
             string noDisk = null, noApp = null;
-            Assert.Equal(0, RunLauncher(form =>
+            string aside = Usb + " (aside)";
+            bool present = Directory.Exists(Usb);
+            if (present)
+                Directory.Move(Usb, aside);
+            try
             {
-                Func<string> box = WhenMessageBox();
-                Menu(form, 1, 1).PerformClick();
-                noDisk = box();
-                Directory.CreateDirectory(Usb + "/Empty");
-                box = WhenMessageBox();
-                Menu(form, 1, 1).PerformClick();
-                noApp = box();
-                Close(form);
-            }));
+                Assert.Equal(0, RunLauncher(form =>
+                {
+                    Func<string> box = WhenMessageBox();
+                    Menu(form, 1, 1).PerformClick();
+                    noDisk = box();
+                    Directory.CreateDirectory(Usb + "/Empty");
+                    box = WhenMessageBox();
+                    Menu(form, 1, 1).PerformClick();
+                    noApp = box();
+                    Close(form);
+                }));
+            }
+            finally
+            {
+                if (Directory.Exists(Usb))
+                    Directory.Delete(Usb, true);
+                if (present)
+                    Directory.Move(aside, Usb);
+            }
             Assert.Equal("No USB disk found. Insert a USB disk and try again.", noDisk);
             Assert.Equal("No applications to install were found on the USB disk.", noApp);
         }
@@ -235,16 +254,16 @@ namespace VisionLaunch.Tests
         {
             UsbApp();
             File.WriteAllText(AppsList, Block("Tools", App("Tools", "VisionSplash.exe"), "VisionSplash.exe"));
-            File.WriteAllText("/DataFlash/Tools/old.txt", "old");
+            File.WriteAllText(Path.Combine(ToolsDir, "old.txt"), "old");
             string before = File.ReadAllText(AppsList);
             Assert.Equal(0, RunLauncher(form =>
             {
-                WhenShown<InstallApp>(dlg => Click(dlg, "OK"));
+                WhenShown<InstallApp>(dlg => { dlg.AppsListBox.SelectedItem = "Tools"; Click(dlg, "OK"); });
                 Menu(form, 1, 1).PerformClick();
                 Close(form);
             }));
-            Assert.False(File.Exists("/DataFlash/Tools/old.txt"));
-            Assert.Equal("1,2,3", File.ReadAllText("/DataFlash/Tools/data/values.txt"));
+            Assert.False(File.Exists(Path.Combine(ToolsDir, "old.txt")));
+            Assert.Equal("1,2,3", File.ReadAllText(Path.Combine(ToolsDir, "data/values.txt")));
             Assert.Equal(before, File.ReadAllText(AppsList));
         }
 
@@ -279,7 +298,7 @@ namespace VisionLaunch.Tests
             Assert.Equal("Incorrect password", refused);
             Assert.Contains("Title=English,Tools;", afterWrong);
             Assert.Equal(new[] { "Splash" }, titles);
-            Assert.False(Directory.Exists("/DataFlash/Tools"));
+            Assert.False(Directory.Exists(ToolsDir));
             Assert.Equal("Title=English,Splash;\nPath=" + splash + ";\nExec=VisionSplash.exe;\n", File.ReadAllText(AppsList));
         }
 
