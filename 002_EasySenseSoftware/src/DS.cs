@@ -20,7 +20,7 @@ namespace EasySense_Software
 		public enum GraphLineType			{Line, Bar};
 		public enum GraphGridType			{None, Coarse, Fine};
 		private enum TimeDisplayFormat		{Full, Secs, Ms, Us};
-		public enum TimeFormat				{Elapsed_Formatted, Absolute, Elapsed_InSeconds};
+		public enum TimeFormat				{Elapsed_Formatted, Absolute, Elapsed_InSeconds, NotSet};
 
         public static DataModeType			nDataMode;
 		public static ProgramModeType		nProgMode = ProgramModeType.Init;

@@ -1355,7 +1355,7 @@ namespace EasySense_Software
 
 			for (int i = 0; i < ChannelCount; i++)
 				{
-				if (!_Interface.GetAnalogueChannelInfo(i, ref _strName, ref _strUnits, ref _fMin, ref _fMax, ref _nDps, ref _nSensorClass, ref _nSensorID, ref _bIsNoSensor))
+				if (!_Interface.GetAnalogueChannelInfo(i, out _strName, out _strUnits, out _fMin, out _fMax, out _nDps, out _nSensorClass, out _nSensorID, out _bIsNoSensor))
 					{
 					_Interface.Close();
 					return false;

@@ -416,7 +416,7 @@ namespace EasySense_Software
 				
 			e.Graphics.ReleaseHdc( hdc ); 
 
-			e.Graphics.DrawRectangle( JalreNex.Pens.Black, 0, 0, this.ClientSize.Width-1, this.ClientSize.Height-1 ); 
+			e.Graphics.DrawRectangle( Pens.Black, 0, 0, this.ClientSize.Width-1, this.ClientSize.Height-1 ); 
 
 			base.OnPaint (e);
 

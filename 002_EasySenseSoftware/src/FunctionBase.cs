@@ -269,7 +269,7 @@ namespace EasySense_Software
             }
             else
             {
-                if (DS.nDataMode == DS.DataModeType.EventBased) ts = new TimeSpan(DS.atsTimeStamps[nReading].Ticks);
+                if (DS.nDataMode == DS.DataModeType.Timestamp) ts = new TimeSpan(DS.atsTimeStamps[nReading].Ticks);
                 else ts = TimeSpan.Zero;
             }
 
@@ -364,7 +364,7 @@ namespace EasySense_Software
                 }
                 else
                 {
-                    if (DS.nDataMode == DS.DataModeType.EventBased) ts = new TimeSpan(DS.atsTimeStamps[nLoop].Ticks);
+                    if (DS.nDataMode == DS.DataModeType.Timestamp) ts = new TimeSpan(DS.atsTimeStamps[nLoop].Ticks);
                     else ts = TimeSpan.Zero;
                 }
 

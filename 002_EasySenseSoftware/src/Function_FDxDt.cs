@@ -81,7 +81,7 @@ namespace EasySense_Software
 		{
 			float fRet = float.NaN;
 
-			if(DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode == DS.DataModeType.AbsoluteTimePlayback)
+			if(DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode == DS.DataModeType.Timestamp)
 			{
 				// Get our current time
 				double fTime;

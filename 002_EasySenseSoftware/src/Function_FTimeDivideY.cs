@@ -2,10 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 
-using MIRORIA.Excel9;
 
 using JalreNex;
-using MIRORIA_ProxyServer;
 
 namespace EasySense_Software
 {
@@ -64,7 +62,7 @@ namespace EasySense_Software
 			double fT;
 			float fOut = float.NaN;
 			
-			if (DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode == DS.DataModeType.Snapshot)
+			if (DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode == DS.DataModeType.Timestamp)
 			{
 				if (DS.nDataMode == DS.DataModeType.Continuous)
 				{

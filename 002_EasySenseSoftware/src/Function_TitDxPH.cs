@@ -130,7 +130,7 @@ namespace EasySense_Software
             
             // In any other data mode no time is known, so the result stays NaN and the history is
             // not updated.
-            if (DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode == DS.DataModeType.Snapshot)
+            if (DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode == DS.DataModeType.Timestamp)
             {
                 double fTime;
 

@@ -95,7 +95,7 @@ namespace EasySense_Software
 		protected override float DoCalculation(int nReading, float[] afSourceData, TimeSpan ts)
 		{
 			float fResult = float.NaN;
-			if (DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode == DS.DataModeType.CountDown)
+			if (DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode == DS.DataModeType.Timestamp)
 			{
 				double fTimeNow;
 				if (DS.nDataMode == DS.DataModeType.Continuous)

@@ -2,10 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 
-using MIRORIA.Excel9;
 
 using JalreNex;
-using MIRORIA_ProxyServer;
 
 namespace EasySense_Software
 {

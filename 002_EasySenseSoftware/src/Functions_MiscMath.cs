@@ -112,7 +112,7 @@ namespace EasySense_Software
 			// Time is known only in Continuous and Triggered modes. In any other mode every
 			// reading stays NaN.
 			if ((DS.nDataMode == DS.DataModeType.Continuous) ||
-				(DS.nDataMode == DS.DataModeType.Triggered))
+				(DS.nDataMode == DS.DataModeType.Timestamp))
 			{
 				double dSeconds;
 				// In Continuous mode, time is the interval multiplied by the reading index. For
@@ -243,7 +243,7 @@ namespace EasySense_Software
 		{
 			float f = float.NaN;
 			if ((DS.nDataMode == DS.DataModeType.Continuous) ||
-				(DS.nDataMode == DS.DataModeType.Triggered))
+				(DS.nDataMode == DS.DataModeType.Timestamp))
 			{
 				double dSeconds;
 				if (DS.nDataMode == DS.DataModeType.Continuous)
@@ -371,7 +371,7 @@ namespace EasySense_Software
 		{
 			float f = float.NaN;
 			if ((DS.nDataMode == DS.DataModeType.Continuous) ||
-				(DS.nDataMode == DS.DataModeType.Triggered))
+				(DS.nDataMode == DS.DataModeType.Timestamp))
 			{
 				double dSeconds;
 				if (DS.nDataMode == DS.DataModeType.Continuous)
@@ -496,7 +496,7 @@ namespace EasySense_Software
 		{
 			float f = float.NaN;
 			if ((DS.nDataMode == DS.DataModeType.Continuous) ||
-				(DS.nDataMode == DS.DataModeType.Triggered))
+				(DS.nDataMode == DS.DataModeType.Timestamp))
 			{
 				double dSeconds;
 				if (DS.nDataMode == DS.DataModeType.Continuous)
@@ -623,7 +623,7 @@ namespace EasySense_Software
 		{
 			float f = float.NaN;
 			if ((DS.nDataMode == DS.DataModeType.Continuous) ||
-				(DS.nDataMode == DS.DataModeType.Triggered))
+				(DS.nDataMode == DS.DataModeType.Timestamp))
 			{
 				double dSeconds;
 				if (DS.nDataMode == DS.DataModeType.Continuous)
@@ -749,7 +749,7 @@ namespace EasySense_Software
 		{
 			float f = float.NaN;
 			if ((DS.nDataMode == DS.DataModeType.Continuous) ||
-				(DS.nDataMode == DS.DataModeType.Triggered))
+				(DS.nDataMode == DS.DataModeType.Timestamp))
 			{
 				double dSeconds;
 				if (DS.nDataMode == DS.DataModeType.Continuous)
@@ -878,7 +878,7 @@ namespace EasySense_Software
 		{
 			float f = float.NaN;
 			if ((DS.nDataMode == DS.DataModeType.Continuous) ||
-				(DS.nDataMode == DS.DataModeType.Triggered))
+				(DS.nDataMode == DS.DataModeType.Timestamp))
 			{
 				double dSeconds;
 				if (DS.nDataMode == DS.DataModeType.Continuous)

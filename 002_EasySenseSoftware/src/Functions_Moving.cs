@@ -77,7 +77,7 @@ namespace EasySense_Software
         {
             float fValue = Single.NaN;
 
-            if (DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode== DS.DataModeType.EventBased)
+            if (DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode== DS.DataModeType.Timestamp)
             {
                 double fTime;
                 if (DS.nDataMode == DS.DataModeType.Continuous)
@@ -245,7 +245,7 @@ namespace EasySense_Software
 
             double fTime;
             double fVelocity=0;
-            if (DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode == DS.DataModeType.EventBased)
+            if (DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode == DS.DataModeType.Timestamp)
             {
 
                 if (DS.nDataMode == DS.DataModeType.Continuous)

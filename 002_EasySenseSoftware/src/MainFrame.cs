@@ -483,7 +483,7 @@ namespace EasySense_Software
             while (true)
             {
                 m_if = m_ih.NewInterface();
-                m_if.GetLocalConnectState(ref bIsLocal, ref bIsEmpty, ref strLocalPort);
+                m_if.GetLocalConnectState(out bIsLocal, out bIsEmpty, out strLocalPort);
                 if (bIsLocal == true)
                 {
                     // get the proxy server running
@@ -1487,7 +1487,7 @@ namespace EasySense_Software
                 return;
             }
             // ask user for a file
-            OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog();
+            System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog();
             string strFilter = MT.LU("OPEN_S2");
             strFilter += "|*.ssl;*.sid";
             dlg.Filter = strFilter;
@@ -1615,7 +1615,7 @@ namespace EasySense_Software
             {
                 while (cr.Peek() >= 0)
                 {
-                    cr.ReadStringParameters(ref strIdentifier, ref astrParameters, ref strTitle);
+                    cr.ReadStringParameters(out strIdentifier, out astrParameters, out strTitle);
                     if (strIdentifier != null)
                     {
                         if (String.Compare(strIdentifier, "ProgMode", true) == 0)
@@ -2141,7 +2141,7 @@ namespace EasySense_Software
             {
                 // Channel data is filled with the no-sensor details for all eight entries.
                 DS.nNumberInterfaceSensorsPossible = 8;   // must merely be 8 or greater, just do this for all interfaces even if less
-                m_if.GetNoSensorChannelInfo(ref strName, ref strUnits, ref fRangeMin, ref fRangeMax, ref nDps, ref nClass);
+                m_if.GetNoSensorChannelInfo(out strName, out strUnits, out fRangeMin, out fRangeMax, out nDps, out nClass);
                 for (int i = 0; i < DS.nNumberInterfaceSensorsPossible; i++)
                 {
                     m_wd[i].strName = strName;
@@ -2170,7 +2170,7 @@ namespace EasySense_Software
                     DS.nNumberInterfaceSensorsPossible = m_if.GetCapabilities().nNumChannels;
                     for (int i = 0; i < DS.nNumberInterfaceSensorsPossible; i++)
                     {
-                        if (m_if.GetAnalogueChannelInfo(i, ref strName, ref strUnits, ref fRangeMin, ref fRangeMax, ref nDps, ref nClass, ref nUnitPower, ref bNoSensor) == false)
+                        if (m_if.GetAnalogueChannelInfo(i, out strName, out strUnits, out fRangeMin, out fRangeMax, out nDps, out nClass, out nUnitPower, out bNoSensor) == false)
                         {
                             RTLHelp.RTLMessageBoxShow(MT.LU("SETREM_S4"));
                             bRet = false;
@@ -2315,7 +2315,7 @@ namespace EasySense_Software
 
             // see what type of data is stored in logger
             InterfaceBase.RetrieveDataType nDataType = default(InterfaceBase.RetrieveDataType);
-            if (m_if.RetrieveDataSet_Open(ref nDataType) == false)
+            if (m_if.RetrieveDataSet_Open(out nDataType) == false)
             {
                 // retrieval data type code in serial/USB client will write the error to the screen
                 m_if.IndicateProgramMode(InterfaceBase.ProgramMode.NotInUse);
@@ -2665,7 +2665,7 @@ namespace EasySense_Software
             {
                 while (cr.Peek() >= 0)
                 {
-                    cr.ReadStringParameters(ref strIdentifier, ref astrParameters, ref strTitle);
+                    cr.ReadStringParameters(out strIdentifier, out astrParameters, out strTitle);
                     // Lines with an empty first field are skipped, which covers blank lines.
                     if ((astrParameters[0] == null) || (astrParameters[0] == "")) continue;
                     if (String.Compare(astrParameters[0], "%%datasize", true) == 0)
@@ -2982,7 +2982,7 @@ namespace EasySense_Software
                 }
                 Application.DoEvents();
                 m_if = m_ih.NewInterface();
-                m_if.GetLocalConnectState(ref bIsLocal, ref bIsEmpty, ref strLocalPort);
+                m_if.GetLocalConnectState(out bIsLocal, out bIsEmpty, out strLocalPort);
                 // A local connection is served through the proxy, which is created or restarted as
                 // needed. A direct connection stops the proxy and must pass an initial open before
                 // it is accepted.

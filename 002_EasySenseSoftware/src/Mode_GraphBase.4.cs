@@ -21,7 +21,7 @@ namespace EasySense_Software
             if (m_StreamRealTime.nTriggerState == TriggerState.Triggered)
                 return true;
 
-            if (m_StreamRealTime.nTriggerState == TriggerState.NotTriggered)
+            if (m_StreamRealTime.nTriggerState == TriggerState.Stage1)
             {
                 // An out-of-range or unmapped trigger channel never fires, so streaming stays
                 // untriggered.
@@ -211,7 +211,7 @@ namespace EasySense_Software
             m_dlgLogStatus.StatusText = MT.LU("LOGGING_S4");
 
             CalroVan.InterfaceBase.RetrieveDataType nRetrieveData = default(CalroVan.InterfaceBase.RetrieveDataType);
-            if (m_Parent.m_if.RetrieveLastDataSetWithDelete_Open(ref nRetrieveData) == true)
+            if (m_Parent.m_if.RetrieveLastDataSetWithDelete_Open(out nRetrieveData) == true)
             {
                 bool bDataMergedWithExisting = false;
                 // In overlay mode with existing data, the new channels are appended after the old
@@ -483,7 +483,7 @@ namespace EasySense_Software
             //get overall channel counts
             CalroVan.InterfaceBase.SensorClass nClass = default(CalroVan.InterfaceBase.SensorClass);
 
-            if (m_Parent.m_if.RetrieveDataSet_GetAnalogueInfo(ref nNumSensors, ref nNumSamples, ref bPreTriggerExists, ref nPreTriggerSample, ref tsInterval, ref dtStartTime, ref strComment) == false)
+            if (m_Parent.m_if.RetrieveDataSet_GetAnalogueInfo(out nNumSensors, out nNumSamples, out bPreTriggerExists, out nPreTriggerSample, out tsInterval, out dtStartTime, out strComment) == false)
                 return RetrieveDataFailed();
 
             if (nRetrieveData == CalroVan.InterfaceBase.RetrieveDataType.RealTimeOrScopeMode)
@@ -519,8 +519,8 @@ namespace EasySense_Software
 
             for (int k = 0; k < nNumSensors; k++)
             {
-                if (m_Parent.m_if.RetrieveDataSet_GetAnalogueChannelInfo(k, ref strName, ref strUnit,
-                    ref fBottomOfScale, ref fTopOfScale, ref nDecimals, ref nClass, ref nScopeChannel) == false)
+                if (m_Parent.m_if.RetrieveDataSet_GetAnalogueChannelInfo(k, out strName, out strUnit,
+                    out fBottomOfScale, out fTopOfScale, out nDecimals, out nClass, out nScopeChannel) == false)
                     return RetrieveDataFailed();
 
                 try
@@ -544,7 +544,7 @@ namespace EasySense_Software
                 // step with each sample.
                 if (nRetrieveData == CalroVan.InterfaceBase.RetrieveDataType.ScopeMode)
                 {
-                    if (m_Parent.m_if.RetrieveDataSet_GetSnapshotComment(ref DS.astrComments[k]) == false)
+                    if (m_Parent.m_if.RetrieveDataSet_GetSnapshotComment(out DS.astrComments[k]) == false)
                         return RetrieveDataFailed();
                     if (m_Parent.m_if.RetrieveDataSet_GetSnapshotTime(ref DS.atsTimeStamps[k]) == false)
                         return RetrieveDataFailed();
@@ -606,7 +606,7 @@ namespace EasySense_Software
             }
 
             CalroVan.InterfaceBase.RetrieveDataType nRetrieveData = default(CalroVan.InterfaceBase.RetrieveDataType);
-            if (m_Parent.m_if.RetrieveDataSet_Open(ref nRetrieveData) == true)
+            if (m_Parent.m_if.RetrieveDataSet_Open(out nRetrieveData) == true)
             {
                 // Only continuous data can be merged into continuous data. Every other combination
                 // is refused, with a message chosen by the kind of data involved.
@@ -654,7 +654,7 @@ namespace EasySense_Software
             //get overall channel counts
             CalroVan.InterfaceBase.SensorClass nClass = default(CalroVan.InterfaceBase.SensorClass);
 
-            if (m_Parent.m_if.RetrieveDataSet_GetAnalogueInfo(ref nNumSensors, ref nNumSamples, ref bPreTriggerExists, ref nPreTriggerSample, ref tsInterval, ref dtStartTime, ref strComment) == false)
+            if (m_Parent.m_if.RetrieveDataSet_GetAnalogueInfo(out nNumSensors, out nNumSamples, out bPreTriggerExists, out nPreTriggerSample, out tsInterval, out dtStartTime, out strComment) == false)
                 return false;
 
             // Intervals that differ are refused before anything is changed, so the existing data
@@ -688,8 +688,8 @@ namespace EasySense_Software
 
             for (int k = 0; k < nNumSensors; k++)
             {
-                if (m_Parent.m_if.RetrieveDataSet_GetAnalogueChannelInfo(k, ref strName, ref strUnit,
-                    ref fBottomOfScale, ref fTopOfScale, ref nDecimals, ref nClass, ref nScopeChannel) == false)
+                if (m_Parent.m_if.RetrieveDataSet_GetAnalogueChannelInfo(k, out strName, out strUnit,
+                    out fBottomOfScale, out fTopOfScale, out nDecimals, out nClass, out nScopeChannel) == false)
                     return false;
 
                 try

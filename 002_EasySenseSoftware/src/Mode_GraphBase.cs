@@ -245,7 +245,7 @@ namespace EasySense_Software
 			int nSamplesPerPacket = (10 * 1024);
 			nSamplesPerPacket /= 4;
 			nSamplesPerPacket /= DS.alChannelInfo.Count;
-			if (DS.nDataMode == DS.DataModeType.Snapshot)
+			if (DS.nDataMode == DS.DataModeType.Timestamp)
 				nSamplesPerPacket /= 2;
 			if (nSamplesPerPacket > nMaxChannelSize)
 				nSamplesPerPacket = nMaxChannelSize;
@@ -263,12 +263,12 @@ namespace EasySense_Software
 
 				float[,] ad = new float[nThisSize, DS.alChannelInfo.Count];
 				TimeSpan[] atsd = null;
-				if (DS.nDataMode == DS.DataModeType.Snapshot)
+				if (DS.nDataMode == DS.DataModeType.Timestamp)
 					atsd = new TimeSpan[nThisSize];
 
 				for (int n = 0; n < nThisSize; n++)
 				{
-					if (DS.nDataMode == DS.DataModeType.Snapshot)
+					if (DS.nDataMode == DS.DataModeType.Timestamp)
 						atsd[n] = DS.atsTimeStamps[nStart + n];
 
 					int ch = 0;
@@ -283,7 +283,7 @@ namespace EasySense_Software
 					}
 				}
 
-				if (DS.nDataMode != DS.DataModeType.Snapshot)
+				if (DS.nDataMode != DS.DataModeType.Timestamp)
 				{
 					SSSerialise.NewGraphData NGD = new SSSerialise.NewGraphData(nStart, ad);
 					if (nToClients == SSServer.ToClients.All)

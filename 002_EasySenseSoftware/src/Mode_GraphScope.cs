@@ -76,7 +76,7 @@ namespace EasySense_Software
             m_scope.IntervalPlus += new EventHandler(m_scope_IntervalPlus);
             m_scope.IntervalMinus += new EventHandler(m_scope_IntervalMinus);
 			
-            m_Parent.m_if.GetScopeIntersamples(ref m_aSi);
+            m_Parent.m_if.GetScopeIntersamples(out m_aSi);
             m_nIntervalIndex = 0;
 
             // Server clients are limited to intervals of 20 ms or more. If the interface offers
@@ -120,15 +120,15 @@ namespace EasySense_Software
 		{
 			base.MakeThisMenu();
 			//remove undesirable menu items
-			if (m_amenuItems[(int)FormMenuItems.mfViewTableOnly] != null)
+			if (m_amenuItems[(int)Menu.DShowTable] != null)
 			{
-				((ToolStripMenuItem)m_amenuItems[(int)FormMenuItems.mfView]).DropDownItems.Remove(m_amenuItems[(int)FormMenuItems.mfViewTableOnly]);
-				m_amenuItems[(int)FormMenuItems.mfViewTableOnly] = null;
+				((ToolStripMenuItem)m_amenuItems[(int)Menu.TDisplay]).DropDownItems.Remove(m_amenuItems[(int)Menu.DShowTable]);
+				m_amenuItems[(int)Menu.DShowTable] = null;
 			}
-			if (m_amenuItems[(int)FormMenuItems.mfMaths] != null)
+			if (m_amenuItems[(int)Menu.AStatistics] != null)
 			{
-				((ToolStripMenuItem)m_amenuItems[(int)FormMenuItems.mfAnalyse]).DropDownItems.Remove(m_amenuItems[(int)FormMenuItems.mfMaths]);
-				m_amenuItems[(int)FormMenuItems.mfMaths] = null;
+				((ToolStripMenuItem)m_amenuItems[(int)Menu.TAnalysis]).DropDownItems.Remove(m_amenuItems[(int)Menu.AStatistics]);
+				m_amenuItems[(int)Menu.AStatistics] = null;
 			}
 		}
 
@@ -227,7 +227,7 @@ namespace EasySense_Software
 			}
             // The list of intervals is rebuilt here because the server state may have changed
             // since construction.
-            m_Parent.m_if.GetScopeIntersamples(ref m_aSi);
+            m_Parent.m_if.GetScopeIntersamples(out m_aSi);
             if (SSServer.ServerStarted)
             {//with server, only allow rates >= 20ms - because not all server clients will support faster rates
                 System.Collections.ArrayList al = new System.Collections.ArrayList();
@@ -726,7 +726,7 @@ namespace EasySense_Software
                 nCopySamples = m_nNumScopeSamples;
             for (int n = 0; n < nCopySamples; n++)
             {
-                if (!m_Parent.m_if.RetrieveDataSet_GetAnalogueSamples(out afData))
+                if (!m_Parent.m_if.RetrieveDataSet_GetAnalogueSamples(ref afData))
                     return false;
                 //set data into ChannelInfo
                 for (int c = 0; c < DS.alChannelInfo.Count; c++)

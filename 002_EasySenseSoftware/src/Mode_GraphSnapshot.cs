@@ -417,7 +417,7 @@ namespace EasySense_Software
                     float fValue = 0.0f;
                     // One failed channel stops the run. Channels already written during this click
                     // keep their reading and their increased size.
-                    if (m_Parent.m_if.GetAnalogueCalibratedValue(nChannel, ref fValue) == false)
+                    if (m_Parent.m_if.GetAnalogueCalibratedValue(nChannel, out fValue) == false)
                     {
                         Stop();
                         return;
@@ -867,7 +867,7 @@ namespace EasySense_Software
                     float fValue = 0.0f;
                     // A failed read mid-tick stops logging, and this tick sends nothing to
                     // viewers.
-                    if (m_Parent.m_if.GetAnalogueCalibratedValue(nChannel, ref fValue) == false)
+                    if (m_Parent.m_if.GetAnalogueCalibratedValue(nChannel, out fValue) == false)
                     {
                         Stop();
                         return;

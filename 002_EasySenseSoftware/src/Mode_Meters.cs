@@ -96,8 +96,8 @@ namespace EasySense_Software
 			int nNoDps = 0;
 			InterfaceBase.SensorClass nNoSensorClass = default(InterfaceBase.SensorClass);
 
-			m_Parent.m_if.GetNoSensorChannelInfo(ref strNoName, ref strNoUnits, ref fNoMin, ref fNoMax, ref nNoDps,
-					ref nNoSensorClass);
+			m_Parent.m_if.GetNoSensorChannelInfo(out strNoName, out strNoUnits, out fNoMin, out fNoMax, out nNoDps,
+					out nNoSensorClass);
 
 			for ( int i = 0 ; i < m_mcr.Length ; i++ )
 			{
@@ -567,7 +567,7 @@ namespace EasySense_Software
 
 					SSSerialise.NewMeterSection NMS = new SSSerialise.NewMeterSection(i, nType, m_Sections[i].FullScreen, m_Sections[i].nChannel);
 
-					if (nToClients == SSServer.ToClients.tcAll)
+					if (nToClients == SSServer.ToClients.All)
 					{
 						byte [] aData = SSSerialise.SeMetersNewSection(NMS);
 						SSServer.NotifyClients(aData);
@@ -592,7 +592,7 @@ namespace EasySense_Software
 
 			byte [] aData1 = SSSerialise.SeMetersChannelData(aMCD);
 
-			if (nToClients == SSServer.ToClients.tcAll)
+			if (nToClients == SSServer.ToClients.All)
 			{
 				SSServer.NotifyClients(aData1);
 			}
@@ -1222,15 +1222,15 @@ namespace EasySense_Software
 					// strName, fMin and the other fields here are shared between calls. On ticks
 					// where calibration is not re-read, they still hold the last channel read, so
 					// the comparison below is made only when _ReadCalTable is set.
-					if (!m_Parent.m_if.GetAnalogueChannelInfo(i, ref strName, ref strUnits,
-							ref fMin, ref fMax, ref nDps, ref nSensorClass, ref nSensorID,
-							ref bIsNoSensor))
+					if (!m_Parent.m_if.GetAnalogueChannelInfo(i, out strName, out strUnits,
+							out fMin, out fMax, out nDps, out nSensorClass, out nSensorID,
+							out bIsNoSensor))
 					{
 						return false;
 					}
 				}
 
-				if (!m_Parent.m_if.GetAnalogueCalibratedValue(i, ref fData))
+				if (!m_Parent.m_if.GetAnalogueCalibratedValue(i, out fData))
 				{
 					return false;
 				}
@@ -1812,7 +1812,7 @@ namespace EasySense_Software
 					string strKey = null;
 					string[] astrParas = null;
 					string strComment = null;
-					cfr.ReadStringParameters(ref strKey, ref astrParas, ref strComment);
+					cfr.ReadStringParameters(out strKey, out astrParas, out strComment);
 
 					if (strKey != null)
 					{

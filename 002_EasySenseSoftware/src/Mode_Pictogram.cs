@@ -490,7 +490,7 @@ namespace EasySense_Software
             int DPs = default(int);
             InterfaceBase.SensorClass SensorClass = default(InterfaceBase.SensorClass);
 
-            m_Parent.m_if.GetNoSensorChannelInfo(ref Name, ref Units, ref RangeXMin, ref RangeXMax, ref DPs, ref SensorClass);
+            m_Parent.m_if.GetNoSensorChannelInfo(out Name, out Units, out RangeXMin, out RangeXMax, out DPs, out SensorClass);
 
             for (int i = 0; i < _SensorDetails.Length; i++)
             {
@@ -1073,7 +1073,7 @@ namespace EasySense_Software
             int nDPs = 0;
             int nSensorID = 0;
             InterfaceBase.SensorClass nSensorClass = CalroVan.InterfaceBase.SensorClass.Undefined;
-            if (m_Parent.m_if.RetrieveDataSet_GetAnalogueInfo(ref nNumSensors, ref nNumSamples, ref bCalValsSaved, ref nMemoryLocation, ref sampleInterval, ref dtStartTime, ref strUnits))
+            if (m_Parent.m_if.RetrieveDataSet_GetAnalogueInfo(out nNumSensors, out nNumSamples, out bCalValsSaved, out nMemoryLocation, out sampleInterval, out dtStartTime, out strUnits))
             {
                 DS.NewData(DS.DataModeType.Timestamp, nNumSamples);
                 _RetrievedSensorId = new int[nNumSensors];
@@ -1086,7 +1086,7 @@ namespace EasySense_Software
                 bool bRetrieved = true;
                 for (int i = 0; i < nNumSensors; i++)
                 {
-                    if (!m_Parent.m_if.RetrieveDataSet_GetAnalogueChannelInfo(i, ref strName, ref strUnits, ref fDataLower, ref fDataUpper, ref nDPs, ref nSensorClass, ref nSensorID))
+                    if (!m_Parent.m_if.RetrieveDataSet_GetAnalogueChannelInfo(i, out strName, out strUnits, out fDataLower, out fDataUpper, out nDPs, out nSensorClass, out nSensorID))
                     {
                         bRetrieved = false;
                         break;
@@ -1119,7 +1119,7 @@ namespace EasySense_Software
 
                         if (nRetrieveData == InterfaceBase.RetrieveDataType.Snapshot)
                         {
-                            if (!m_Parent.m_if.RetrieveDataSet_GetSnapshotComment(ref DS.astrComments[i]) || !m_Parent.m_if.RetrieveDataSet_GetSnapshotTime(ref DS.atsTimeStamps[i]))
+                            if (!m_Parent.m_if.RetrieveDataSet_GetSnapshotComment(out DS.astrComments[i]) || !m_Parent.m_if.RetrieveDataSet_GetSnapshotTime(ref DS.atsTimeStamps[i]))
                             {
                                 bRetrieved = false;
                                 break;
@@ -2951,9 +2951,9 @@ namespace EasySense_Software
 
             if (m_Parent.m_if.Open() == true)
             {
-                if (m_Parent.m_if.GetAnalogueChannelInfo(Channel, ref Name, ref Units,
-                                                         ref RangeXMin, ref RangeXMax, ref DPs, ref Class,
-                                                         ref sd.nSensorID, ref NoSensor) == true)
+                if (m_Parent.m_if.GetAnalogueChannelInfo(Channel, out Name, out Units,
+                                                         out RangeXMin, out RangeXMax, out DPs, out Class,
+                                                         out sd.nSensorID, out NoSensor) == true)
                 {
                     ImageToUse = PictogramObjects.GetSensorImage(sd.nSensorID);
                     m_Parent.m_if.Close();
@@ -3303,9 +3303,9 @@ namespace EasySense_Software
                     // Read the values in the channels in the interface and retrieve its values
                     for (int Channel = 0; Channel < NoOfChannels; Channel++)
                     {
-                        if (m_Parent.m_if.GetAnalogueChannelInfo(Channel, ref _strName, ref _strUnits,
-                                                                  ref _fMin, ref _fMax, ref _nDps,
-                                                                  ref _nSensorClass, ref _nSensorID, ref _bIsNoSensor) == false)
+                        if (m_Parent.m_if.GetAnalogueChannelInfo(Channel, out _strName, out _strUnits,
+                                                                  out _fMin, out _fMax, out _nDps,
+                                                                  out _nSensorClass, out _nSensorID, out _bIsNoSensor) == false)
                         {
                             bReadOk = false;
                             break;
@@ -3358,14 +3358,14 @@ namespace EasySense_Software
 
             for (int Channel = 0; Channel < NoOfChannels; Channel++)
             {
-                if (m_Parent.m_if.GetAnalogueChannelInfo(Channel, ref _strName, ref _strUnits,
-                                                          ref _fMin, ref _fMax, ref _nDps,
-                                                          ref _nSensorClass, ref _nSensorID, ref _bIsNoSensor) == false)
+                if (m_Parent.m_if.GetAnalogueChannelInfo(Channel, out _strName, out _strUnits,
+                                                          out _fMin, out _fMax, out _nDps,
+                                                          out _nSensorClass, out _nSensorID, out _bIsNoSensor) == false)
                 {
                     return false;
                 }
 
-                if (m_Parent.m_if.GetAnalogueCalibratedValue(Channel, ref fData) == false)
+                if (m_Parent.m_if.GetAnalogueCalibratedValue(Channel, out fData) == false)
                 {
                     return false;
                 }
@@ -4340,7 +4340,7 @@ namespace EasySense_Software
                 nChannel = DS.anChannelMap[i];
                 if (nChannel >= 0)
                 {
-                    if (m_Parent.m_if.GetAnalogueCalibratedValue(i, ref fData) == false)
+                    if (m_Parent.m_if.GetAnalogueCalibratedValue(i, out fData) == false)
                     {
                         Stop();
                         return;
@@ -4511,9 +4511,9 @@ namespace EasySense_Software
                     return false;
                 }
 
-                if (this.m_Parent.m_if.GetAnalogueChannelInfo(i, ref Name, ref Units,
-                                                          ref RangeXMin, ref RangeXMax, ref DPs,
-                                                          ref Class, ref SensorID, ref NoSensor) == false)
+                if (this.m_Parent.m_if.GetAnalogueChannelInfo(i, out Name, out Units,
+                                                          out RangeXMin, out RangeXMax, out DPs,
+                                                          out Class, out SensorID, out NoSensor) == false)
                 {
                     return false;
                 }
@@ -4700,7 +4700,7 @@ namespace EasySense_Software
 
             while (true)
             {
-                if (m_Parent.m_if.Timing_ReadEdge(ref dataFound, ref newdata, ref newtime) == false)
+                if (m_Parent.m_if.Timing_ReadEdge(out dataFound, out newdata, out newtime) == false)
                 {
                     Stop();
                     RTLHelp.RTLMessageBoxShow(MT.LU("LOGGING_S1"));
@@ -5051,7 +5051,7 @@ namespace EasySense_Software
                 {
                     // Correct startup time
                     DS.dtStartTime = StartTime;
-                    if (m_Parent.m_if.RetrieveDataSet_GetTimingHeader(ref Action, ref Mode, ref fParam1, ref fParam2, ref fParam3, ref nParam1, ref nParam2, ref nParam3))
+                    if (m_Parent.m_if.RetrieveDataSet_GetTimingHeader(out Action, out Mode, out fParam1, out fParam2, out fParam3, out nParam1, out nParam2, out nParam3))
                     {
                         // Setup binary constants to seperate channels
                         byte btTInputAChannel = (byte)(1 << this.m_Parent.m_if.GetChannelANo());
@@ -5182,7 +5182,7 @@ namespace EasySense_Software
             int nDps = 0;
             InterfaceBase.SensorClass sc = default(InterfaceBase.SensorClass);
 
-            m_Parent.m_if.RetrieveDataSet_GetAnalogueChannelInfo(Channel, ref strName, ref strUnits, ref fRangeMin, ref fRangeMax, ref nDps, ref sc, ref this._RetrievedSensorId[_SelectedChannels]);
+            m_Parent.m_if.RetrieveDataSet_GetAnalogueChannelInfo(Channel, out strName, out strUnits, out fRangeMin, out fRangeMax, out nDps, out sc, out this._RetrievedSensorId[_SelectedChannels]);
 
             string Title = "";
             string Postfix = "";

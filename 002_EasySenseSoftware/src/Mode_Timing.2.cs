@@ -340,7 +340,7 @@ namespace EasySense_Software
 				byte cData = 0;
 
 				// Read the next square wave edge
-				if(!m_Parent.m_if.Timing_ReadEdge(ref bIsData, ref cData, ref fTime))
+				if(!m_Parent.m_if.Timing_ReadEdge(out bIsData, out cData, out fTime))
 				{
 					Stop();
 					RTLHelp.RTLMessageBoxShow(MT.LU("LOGGING_S1"));
@@ -426,7 +426,7 @@ namespace EasySense_Software
 			bool bViewTransition = false;
 
 			// Populate array of size SM
-			if(DS.nDataMode == TimeRepresentation.FromStart)
+			if(DS.nDataMode == DS.DataModeType.Timestamp)
 			{
 				// Time stamps are only written here in FromStart mode; the max-display-time check
 				// further down reads this slot whatever the mode, so in other modes it sees

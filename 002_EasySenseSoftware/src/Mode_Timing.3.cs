@@ -18,7 +18,7 @@ namespace EasySense_Software
         /// Timing calculation modes. SaveData writes each member's name as text in the file, so
         /// renaming a member changes what gets saved.
         /// </summary>
-        enum TMType
+        public enum TMType
         {
             Time_atA,
             Time_atAorB,
@@ -122,8 +122,8 @@ namespace EasySense_Software
                     m_nNumRawEdges = nRawSize;
 
 
-                    if (m_Parent.m_if.RetrieveDataSet_GetTimingHeader(ref nAction,
-                        ref nTimingMode, ref fParam1, ref fParam2, ref fParam3, ref nParam1, ref nParam2, ref nParam3))
+                    if (m_Parent.m_if.RetrieveDataSet_GetTimingHeader(out nAction,
+                        out nTimingMode, out fParam1, out fParam2, out fParam3, out nParam1, out nParam2, out nParam3))
                     {
 
                         // Only the FAST and SLOW actions map the logger's mode onto TMType. Any

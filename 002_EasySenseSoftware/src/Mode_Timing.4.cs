@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Globalization;
 using CalroVan;
-using MIRORIA_TopDisplay;
-using MIRORIA_ModeGraph;
 using JalreNex;
 
 namespace EasySense_Software
@@ -352,7 +350,7 @@ namespace EasySense_Software
 
                 while (cfr.Peek() >= 0)
                 {
-                    cfr.ReadStringParameters(ref strID, ref strP, ref strTitle);
+                    cfr.ReadStringParameters(out strID, out strP, out strTitle);
                     if (strID != null)
                     {
                         if (String.Compare(strID, "ActualTimeIndex", true) == 0)

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Diagnostics;	// Trace
 using System.Windows.Forms;	// Timer class
 using JalreNex;	// misc support
-using Excel = MIRORIA.Excel9.Interop;
 #endregion
 
 

@@ -668,7 +668,7 @@ namespace EasySense_Software
             }
             
             // tell our own clients that there is a new setup
-            if (nToClients == SSServer.ToClients.ExistingClients)
+            if (nToClients == SSServer.ToClients.All)
             {
                 SSServer.NotifyClients(SSSerialise.SeTimingNewSetup(
                     m_nTimingMode, m_fSICLength, m_fSegLength, m_fDistanceAtoB,
@@ -722,7 +722,7 @@ namespace EasySense_Software
 
             SSSerialise.NewTimingData NTD = new SSSerialise.NewTimingData(0, abEdgeData, afEdgeTimes);
 
-            if (nToClients == SSServer.ToClients.ExistingClients)
+            if (nToClients == SSServer.ToClients.All)
             {
                 SSServer.NotifyClients(SSSerialise.SeTimingNewData(NTD));
             }
@@ -733,7 +733,7 @@ namespace EasySense_Software
 
             // The end marker must follow the data. The viewer accumulates edges until this arrives
             // and only then rebuilds its columns.
-            if (nToClients == SSServer.ToClients.ExistingClients)
+            if (nToClients == SSServer.ToClients.All)
             {
                 SSServer.NotifyClients(SSSerialise.SeTimingSendDataEnd());
             }

@@ -128,7 +128,7 @@ namespace EasySense_Software
             daDevices.GetDialogResults(out ct, out dtt, out tcpLogger, out strShareName);
             m_strShareName = strShareName;
             
-            if (ct == DialogAvailableDevices.ConnectionType.NONE)
+            if (ct == DialogAvailableDevices.ConnectionType.Failed)
                 return DialogResult.Cancel;
 
             if (ct == DialogAvailableDevices.ConnectionType.ToLogger)

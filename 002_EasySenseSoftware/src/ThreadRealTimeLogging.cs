@@ -351,7 +351,7 @@ namespace EasySense_Software
                     continue;
                 }
 
-                if (!m_Parent.m_if.GetAnalogueCalibratedValue(_ChannelNo, ref _CalVal))
+                if (!m_Parent.m_if.GetAnalogueCalibratedValue(_ChannelNo, out _CalVal))
                 {
                     DS.bCommsErrorInLogThread = true;
                     

@@ -810,7 +810,7 @@ namespace EasySense_Software
 			}
 
 			bool bDrawSlope = true;
-			if (draw == DrawType.DrawAndCalculate)
+			if (draw == DrawType.Draw)
 			{
 				long lTotalDiscard;
 				if (DS.nDataMode == DS.DataModeType.Continuous)

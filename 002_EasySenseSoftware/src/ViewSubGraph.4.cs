@@ -550,9 +550,9 @@ namespace EasySense_Software
                                     if (DS.nProgMode == DS.ProgramModeType.Graph_Snapshot && DS.bRunning == true)
                                     {
                                         System.EventArgs eae = new System.EventArgs();
-                                        if (be != null)
+                                        if (ClickOnGraphArea != null)
                                         {
-                                            be(this, eae);
+                                            ClickOnGraphArea(this, eae);
                                         }
                                     }
                                     else
@@ -616,12 +616,12 @@ namespace EasySense_Software
                                     if (TestSelection(new Point(e.X, e.Y)))
                                     {
                                         EventArgsGeneralUse eaZX = new EventArgsGeneralUse();
-                                        // This value is passed as the event parameter to bd
+                                        // This value is passed as the event parameter to SomethingHappening
                                         // handlers.
                                         eaZX.nP0 = 13;
-                                        if (bd != null)
+                                        if (SomethingHappening != null)
                                         {
-                                            bd(this, eaZX);
+                                            SomethingHappening(this, eaZX);
                                         }                                        
                                     }
                                 }
@@ -684,16 +684,16 @@ namespace EasySense_Software
                 {
                     if (nX < m_rectGraphArea.X && nY >= m_rectGraphArea.Y && nY <= m_rectGraphArea.Bottom)
                     {
-                        if (bh != null)
+                        if (ShowSensorAxisLimit != null)
                         {
-                            bh(this, new System.EventArgs());
+                            ShowSensorAxisLimit(this, new System.EventArgs());
                         }
                     }
                     else if (nY > m_rectGraphArea.Bottom && nX >= m_rectGraphArea.X && nX <= m_rectGraphArea.Right)
                     {
-                        if (bi != null)
+                        if (ShowXAxisDialogue != null)
                         {
-                            bi(this, new System.EventArgs());
+                            ShowXAxisDialogue(this, new System.EventArgs());
                         }
                     }
                     else
@@ -816,9 +816,9 @@ namespace EasySense_Software
 
         private void TimeFormatChange()
         {
-            if (bg != null)
+            if (ChangeTimeFormatEvent != null)
             {
-                bg(this, new System.EventArgs());
+                ChangeTimeFormatEvent(this, new System.EventArgs());
             }
         }
 
@@ -906,7 +906,7 @@ namespace EasySense_Software
 
             int i;
             // The modifier keys must match exactly, so combinations such as Ctrl+Shift change no
-            // selection. The bc event still fires.
+            // selection. The SelectionHasChanged event still fires.
             if (System.Windows.Forms.Control.ModifierKeys == System.Windows.Forms.Keys.None)
             {
                 for (i = 0; i < nMax; i++)
@@ -971,14 +971,14 @@ namespace EasySense_Software
             }
             EventArgsGeneralUse ea0 = new EventArgsGeneralUse();
             ea0.nP0 = nIndex;
-            if (bc != null)
+            if (SelectionHasChanged != null)
             {
-                bc(this, ea0);
+                SelectionHasChanged(this, ea0);
             }            
             return bPreviousSelectionChanged;
         }
         /// <summary>
-        /// Passes -1 to bc handlers to mean nothing is selected.
+        /// Passes -1 to SelectionHasChanged handlers to mean nothing is selected.
         /// </summary>
         private void UnSelectAll()
         {
@@ -990,9 +990,9 @@ namespace EasySense_Software
             EventArgsGeneralUse ea0 = new EventArgsGeneralUse();
             ea0.nP0 = -1;
 
-            if (bc != null)
+            if (SelectionHasChanged != null)
             {
-                bc(this, ea0);
+                SelectionHasChanged(this, ea0);
             }            
         }
 
@@ -1054,9 +1054,9 @@ namespace EasySense_Software
             EventArgsGeneralUse ea0 = new EventArgsGeneralUse();
             ea0.nP0 = nIndex;
 
-            if (bc != null)
+            if (SelectionHasChanged != null)
             {
-                bc(this, ea0);
+                SelectionHasChanged(this, ea0);
             }            
         }
        

@@ -61,15 +61,15 @@ namespace EasySense_Software
             gfx.Dispose();
 
             EventArgsGeneralUse ed = new EventArgsGeneralUse();
-            ed.nP0 = (int)ViewGraphical.SomethingHappeningEventType.MouseAtSensorCoords;
+            ed.nP0 = (int)ViewGraphical.SomethingHappeningEventType.SensorVSensorPleaseDisplay;
             ed.nP1 = m_nCurrentXChannel;
             ed.nP2 = m_nCurrentYChannel;
             ed.fP6 = m_fSensorVSensorX;
             ed.fP7 = m_fSensorVSensorY;
 
-            if(bd != null)
+            if(SomethingHappening != null)
             {
-               bd(this, ed);
+               SomethingHappening(this, ed);
             }
 
             return;
@@ -110,9 +110,9 @@ namespace EasySense_Software
                {
                   EventArgsGeneralUse e = new EventArgsGeneralUse();
                   e.nP0 = nPtIndex;
-                  if(bc != null)
+                  if(SelectionHasChanged != null)
                   {
-                     bc(this, e);
+                     SelectionHasChanged(this, e);
                   }
                }
                break;
@@ -149,9 +149,9 @@ namespace EasySense_Software
 			EventArgsGeneralUse ed = new EventArgsGeneralUse();
 			ed.nP0 = (int)nEvent;
 
-			if(bd != null)
+			if(SomethingHappening != null)
 			{
-				bd(this, ed);
+				SomethingHappening(this, ed);
 			}
 		}
 
@@ -253,7 +253,7 @@ namespace EasySense_Software
          m_nBFPt2Y = e.Y;
 
          EventArgsGeneralUse ed = new EventArgsGeneralUse();
-         ed.nP0 = (int)ViewGraphical.SomethingHappeningEventType.AddBestFit;
+         ed.nP0 = (int)ViewGraphical.SomethingHappeningEventType.ToBestFitDone;
          ed.nP1 = m_nBFYAxisChannel;
          ed.nP2 = (int)m_nBFGraphAxis;
          ed.nP3 = m_nBFXAxisChannel;
@@ -342,9 +342,9 @@ namespace EasySense_Software
             }
          }
 
-         if(bd != null)
+         if(SomethingHappening != null)
          {
-            bd(this, ed);
+            SomethingHappening(this, ed);
          }
       }
 
@@ -568,7 +568,7 @@ namespace EasySense_Software
          m_nSelectionMode = SelectionModeType.Selection;
 
          EventArgsGeneralUse ed = new EventArgsGeneralUse();
-         ed.nP0 = (int)ViewGraphical.SomethingHappeningEventType.MoveBestFit;
+         ed.nP0 = (int)ViewGraphical.SomethingHappeningEventType.ToBestFitMoveDone;
          ed.nP1 = m_nBFYAxisChannel;
          ed.nP2 = (int)m_nBFGraphAxis;
          ed.nP3 = m_nBFXAxisChannel;
@@ -650,9 +650,9 @@ namespace EasySense_Software
             }
          }
 
-         if(bd != null)
+         if(SomethingHappening != null)
          {
-            bd(this, ed);
+            SomethingHappening(this, ed);
          }
       }
 
@@ -688,11 +688,11 @@ namespace EasySense_Software
       private void m_smBestFitDelete_Click(object sender, EventArgs e)
       {
          EventArgsGeneralUse ed = new EventArgsGeneralUse();
-         ed.nP0 = (int)ViewGraphical.SomethingHappeningEventType.DeleteBestFit;
+         ed.nP0 = (int)ViewGraphical.SomethingHappeningEventType.BestFitDeleted;
          ed.nP1 = m_nBFMoveIndex;
-         if(bd != null)
+         if(SomethingHappening != null)
          {
-            bd(this, ed);
+            SomethingHappening(this, ed);
          }
       }
    }

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using System.Drawing.Imaging;
 using CalroVan;
-using MIRORIA_ProxyServer;
 
 using JalreNex;
 

@@ -22,8 +22,6 @@ namespace EasySense_Software
         private int m_nLoadCurrentYChannel;  //when loading
         private int m_nLoadCurrentXChannel;
 
-        private enum SelectionModeType { Selection, ZoomX, ZoomXY, Prediction, ChangeSensor, 
-                SensorVsSensor,  BestFit, SelectPreTrigger};
         private SelectionModeType m_nSelectionMode;   //X zoom,XY zoom or rubber band selection
 
         private int m_nZoomXLeft, m_nZoomXRight;   //x coordinate for x zoom (also x coord for fast selection dragging)
@@ -42,7 +40,6 @@ namespace EasySense_Software
         private Stack m_stackZoom;                   //stack for zooming history
         private Point m_pointZoom1, m_pointZoom2;           //for mouse drag xy zooming
 
-        private enum AutoScaleType { Non=0, MM, M0, CMM, C0 };                        //different autoscale types
         private AutoScaleType m_nAutoScaleMode;       //what kind of autoscale is on:
                                        //non, m-m, 0-m, custom m-m, custom 0-M
 
@@ -140,7 +137,6 @@ namespace EasySense_Software
         private ToolStripMenuItem m_smBestFitDelete;
         private Font m_Font;
 
-        private enum AxisDraw { Full, Empty };
         private string m_strTitle;
         private bool m_bIntialised;
 
