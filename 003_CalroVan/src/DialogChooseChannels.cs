@@ -24,6 +24,8 @@ namespace CalroVan
 		private System.Windows.Forms.CheckBox checkBox6;
 		private System.Windows.Forms.CheckBox checkBox7;
 		private System.Windows.Forms.CheckBox checkBox8;
+		// On Windows CE the title bar's OK confirmed the choice; the desktop needs a button.
+		private System.Windows.Forms.Button buttonOK;
 		
 		/// <summary>
 		/// Expects abRetrieve to have at least as many entries as the channels shown, which is the
@@ -38,7 +40,8 @@ namespace CalroVan
 			//
 			InitializeComponent();
 			SetLanguageOverride(new MessageSetting(this, "DLG_I_CC_TITLE"),
-				new MessageSetting(this.label1, "DLG_I_CC_S2"));
+				new MessageSetting(this.label1, "DLG_I_CC_S2"),
+				new MessageSetting(this.buttonOK, "DLG_I_RET_S1"));
 			int i;
 
 			m_checkBoxes = new CheckBox[8];
@@ -104,6 +107,7 @@ namespace CalroVan
 			this.checkBox6 = new System.Windows.Forms.CheckBox();
 			this.checkBox7 = new System.Windows.Forms.CheckBox();
 			this.checkBox8 = new System.Windows.Forms.CheckBox();
+			this.buttonOK = new System.Windows.Forms.Button();
 			this.SuspendLayout();
 			// 
 			// label1
@@ -177,11 +181,20 @@ namespace CalroVan
 			this.checkBox8.TabIndex = 8;
 			this.checkBox8.Text = "checkBox8";
 			// 
+			// buttonOK
+			// 
+			this.buttonOK.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.buttonOK.Location = new System.Drawing.Point(84, 210);
+			this.buttonOK.Name = "buttonOK";
+			this.buttonOK.Size = new System.Drawing.Size(72, 20);
+			this.buttonOK.TabIndex = 9;
+			this.buttonOK.Text = "OK";
+			// 
 			// DialogChooseChannels
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
-            this.ClientSize = new System.Drawing.Size(240, 214);
+            this.ClientSize = new System.Drawing.Size(240, 236);
 			this.AutoScroll = true;
 			this.Controls.Add(this.label1);
 			this.Controls.Add(this.checkBox1);
@@ -192,6 +205,8 @@ namespace CalroVan
 			this.Controls.Add(this.checkBox6);
 			this.Controls.Add(this.checkBox7);
 			this.Controls.Add(this.checkBox8);
+			this.Controls.Add(this.buttonOK);
+			this.AcceptButton = this.buttonOK;
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;
 			this.MinimizeBox = false;

@@ -41,6 +41,11 @@ namespace CalroVan
 			public int nMaxNumSamples;
 			public int nNumTimingChannels;
 			/// <summary>
+			/// True for a logger whose real-time readings come only as a stream (RealTimeStream*).
+			/// The serial loggers answer each AS request, so the constructor sets it false.
+			/// </summary>
+			public bool bNeedsStreamingForRealTime;
+			/// <summary>
 			/// Arguments map to the fields in declaration order. bP4a is trigger-on-time and bP4b
 			/// is trigger-on-digital.
 			/// </summary>
@@ -60,6 +65,7 @@ namespace CalroVan
 				nMinIntersampleTimeForRealTimeInMs = nP10;
 				nMaxNumSamples = nP11;
 				nNumTimingChannels = nP12;
+				bNeedsStreamingForRealTime = false;
 			}
 		}
 
@@ -104,10 +110,19 @@ namespace CalroVan
 		}
 
 		// Program Mode = Used to tell the interface what this program is doing - motion processors may need to know, for example
-		public enum ProgramMode {NoControl, RealTime, Meters, Scope, Timing, EasyLog, SnapShot, RealTimeRemote, Busy, Pictogram};
+		public enum ProgramMode {NoControl, RealTime, Meters, Scope, Timing, EasyLog, SnapShot, RealTimeRemote, Busy, Pictogram,
+			// The names the program's modes use for the same modes.
+			Idle = NoControl, ProgramIdle = NoControl, IPM_OFF = NoControl, NotInUse = NoControl, ProgramModeNormal = NoControl,
+			EasySenseViewing = NoControl, Pause = NoControl, Logging = RealTime, ProgramModeLogging = RealTime, IPM_METER = Meters,
+			GraphicalRecording = Scope, ProgramModeEasyLog = EasyLog, SensorEasyLog = SnapShot, RemoteOperations = RealTimeRemote,
+			ProgramPictogram = Pictogram};
 
 		// RetrieveDataType = the type of data that is loaded in memory - its used to setup the correct screen layout when data is returned to the UI
-		public enum RetrieveDataType {Continuous=0, Snapshot, Timing, Vision, Pictogram, Counting};
+		public enum RetrieveDataType {Continuous=0, Snapshot, Timing, Vision, Pictogram, Counting,
+			// NoData: the interface holds the data in a file (GetTempFile) instead.
+			NoData,
+			RealTimeOrScopeMode = Continuous, Real_Time_Timebase = Continuous, Trigger_Timebase = Continuous,
+			ScopeMode = Snapshot, FastMode = Snapshot, Pictograph = Pictogram};
 
 		// RetrieveTimingMode = the mode for timing - allows radius or diameter etc.
 		public enum RetrieveTimingMode
@@ -134,9 +149,21 @@ namespace CalroVan
 			Accel_fromAtoB_SIC,
 			CountAtA,
 			CountAtB,
-			CountAandB
+			CountAandB,
+			// The names the timing and pictogram modes use.
+			TIMING_MODE_RAW_A = Raw_atA, TIMING_MODE_RAW_A_OR_B = Raw_atAorB, TIMING_MODE_TIME_A = Time_atA,
+			TIMING_MODE_TIME_A_OR_B = Time_atAorB, TIMING_MODE_TIME_A_TO_B = Time_fromAtoB,
+			TIMING_MODE_TIME_EDGE_A_TO_A = Time_fromAtoA, TIMING_MODE_TIME_EDGE_A_TO_A_DIV2 = Time_fromAtoEveryOtherA,
+			TIMING_MODE_DISTANCE_A_PICKET_FENCE = Distance_PF, TIMING_MODE_DISTANCE_A_PULLY = Distance_Pulley,
+			TIMING_MODE_SPEED_A_SINGLE_INTERVAL = Speed_AtA_SIC, TIMING_MODE_SPEED_A_DUAL_INTERVAL = Speed_atA_DIC,
+			TIMING_MODE_SPEED_A_PICKET_FENCE = Speed_atA_PF, TIMING_MODE_SPEED_A_PULLY = Speed_atA_Pulley,
+			TIMING_MODE_SPEED_A_OR_B_SINGLE_INTERVAL = Speed_atAorB_SIC,
+			TIMING_MODE_SPEED_A_OR_B_AUTO_SINGLE_INTERVAL = Speed_atAorB_SIC_Three, TIMING_MODE_SPEED_A_TO_B_GAP = Speed_fromAtoB,
+			TIMING_MODE_ACCEL_A_DUAL_INTERVAL = Accel_atA_DIC, TIMING_MODE_ACCEL_A_PICKET_FENCE = Accel_atA_PF,
+			TIMING_MODE_ACCEL_A_PULLY = Accel_atA_Pulley, TIMING_MODE_ACCEL_A_TO_B_SINGLE_INTERVAL = Accel_fromAtoB_SIC,
+			A = CountAtA, B = CountAtB, AB = CountAandB
 		};
-		public enum ScanCommsAction {None, Abort, Scan};
+		public enum ScanCommsAction {None, Abort, Scan, AttemptCommsClose = Abort, BreakAllPatterns = Scan, OnlyBreakTheFirst = Scan};
 		/// <summary>
 		/// Calibration points are evenly spaced in calibrated units from fFirst to fLast. nCalData
 		/// holds the ADC width of each step between consecutive points, so it needs at least
@@ -164,14 +191,38 @@ namespace CalroVan
 			public int nSettleTime;
 		}
 		// Sensor Class
-		public enum SensorClass { NotSet=-1, SC00_NoSensor, SC01_Temperature, SC02_Light, SC03_pH, SC04_Position_Displacement, SC05_Angle, SC06_Sound, SC07_Force, SC08_Rotation_Spin, SC09_Thermaflow, SC10_Heatloss, SC11_Conductivity, SC12_Humidity, SC13_Oxygen, SC14_Pressure, SC15_InfraRed, SC16_UltraViolet, SC17_Pendulum, SC18_Voltage, SC19_Current, SC20_Magnetism, SC21_Digital, SC22_Pulse, SC23_Count, SC24_Manual, SC25_Speed, SC26_UnusedA, SC27_Acceleration, SC28_UnusedB, SC29_Output, SC30_Time, SC31_Mass, SC32_Geiger, SC33_Sonic, SC34_Resistance, SC35_Heart };
+		public enum SensorClass { NotSet=-1, SC00_NoSensor, SC01_Temperature, SC02_Light, SC03_pH, SC04_Position_Displacement, SC05_Angle, SC06_Sound, SC07_Force, SC08_Rotation_Spin, SC09_Thermaflow, SC10_Heatloss, SC11_Conductivity, SC12_Humidity, SC13_Oxygen, SC14_Pressure, SC15_InfraRed, SC16_UltraViolet, SC17_Pendulum, SC18_Voltage, SC19_Current, SC20_Magnetism, SC21_Digital, SC22_Pulse, SC23_Count, SC24_Manual, SC25_Speed, SC26_UnusedA, SC27_Acceleration, SC28_UnusedB, SC29_Output, SC30_Time, SC31_Mass, SC32_Geiger, SC33_Sonic, SC34_Resistance, SC35_Heart,
+			// Virtual: a calculated channel, not a sensor.
+			Virtual,
+			NULL = NotSet, Undefined = NotSet, Unknown = NotSet, InternalMath = Virtual, InterfaceBase_SensorClass_TempC = SC01_Temperature,
+			ClassPushSwitch = SC21_Digital, ClassCounter = SC23_Count };
 		public enum SensorType {None, Analogue, Digital, Serial };
-		public enum SpecialCaseTests {Multiple1LinkAtLastOpen};
-		public enum TimingRetrieveAction {NoDataAndWizard, DataAndWizard, DataNoWizard};
-		public enum TriggerComparisonType {Higher, Lower, RisingEdge, FallingEdge};
-		public enum TriggerDigitalChannelType {A, B};
-		public enum TriggerOnType {None, EnterPressed, Time, Analogue, Digital};
-		public enum TriggerPrePositionType {N_0PC, N_25PC, N_50PC, N_75PC, N_100PC};
+		public enum SpecialCaseTests {Multiple1LinkAtLastOpen, TimingAttached, Dummy};
+		public enum TimingRetrieveAction {NoDataAndWizard, DataAndWizard, DataNoWizard,
+			// FAST takes the data without the wizard, SLOW shows the wizard with it.
+			RETRIEVE_TIMING_ACTION_FAST = DataNoWizard, RETRIEVE_TIMING_ACTION_SLOW = DataAndWizard};
+		public enum TriggerComparisonType {Higher, Lower, RisingEdge, FallingEdge,
+			// Any_value is the comparison before a choice is made. The "After" and Max/Min names
+			// first wait for the other side of the level, so they are the edges.
+			Any_value = Higher, Above = Higher, GreaterOrEquals = Higher, HigherThanConstant = Higher, TriggerHigherThanValue = Higher,
+			Below = Lower, LessOrEquals = Lower, LowerThanConstant = Lower, TriggerLowerThanValue = Lower,
+			Through_Up = RisingEdge, TriggerAfterHigherThanValue = RisingEdge, HigherThanMax = RisingEdge,
+			Through_Down = FallingEdge, TriggerAfterLowerThanValue = FallingEdge, LowerThanMin = FallingEdge};
+		public enum TriggerDigitalChannelType {A, B, StateLow = A, DigitalAPressedOnly = A};
+		public enum TriggerOnType {None, EnterPressed, Time, Analogue, Digital, Enter = EnterPressed,
+			AnalogueAbove = Analogue, AnalogueChange = Analogue, OnAnalogueChannelValue = Analogue, TriggerOnAnalogue = Analogue,
+			TriggerOnChannel = Analogue};
+		public enum TriggerPrePositionType {N_0PC, N_25PC, N_50PC, N_75PC, N_100PC,
+			N_0_Pc = N_0PC, N_25_Pc = N_25PC, N_50_Pc = N_50PC, N_75_Pc = N_75PC, N_100_Pc = N_100PC};
+		/// <summary>
+		/// Unit types of the USB loggers, compared with GetUnitType. Their codes lie in the gap
+		/// of the Model numbering (15 to 18) that no serial logger answers with.
+		/// </summary>
+		public static class UnitSerialType
+		{
+			public const int Moster_2 = 15;
+			public const int EasyLog_USB = 16;
+		}
         //-------------------------------------------------------------------------------
 		public InterfaceBase()
 		{
@@ -451,6 +502,30 @@ namespace CalroVan
 
 		//------------------------
 		public abstract bool RAW_Serial(byte[] buf, int nWriteLen, int nReadLen);
+
+		//------------------------
+		// Network sharing: whether the logger is this interface's own (local) one, whether this
+		// program controls it, and the port or share it is reached by.
+		public abstract void GetLocalConnectState(out bool bIsLocal, out bool bControlling, out string strPort);
+
+		//------------------------
+		// The connection to a shared logger chosen on the network, or null for none.
+		public abstract void GiveValidIp(System.Net.Sockets.TcpClient tcpLogger);
+
+		//------------------------
+		public abstract bool DisableWiFiDiscovery(bool bDisable);
+
+		//------------------------
+		// Streamed real-time readings: the latest sample of the stream into the raw readings that
+		// GetAnalogueCalibratedValue calibrates.
+		public abstract bool HidReadAllChannels(InterfaceEasySenseHidStream hidStream);
+
+		//------------------------
+		public abstract void RealTimeStreamStart(TimeSpan tsInterval);
+		public abstract void RealTimeStreamStop();
+		// afValues gets one calibrated value per channel of the next streamed sample; bNewData is
+		// false when no sample has come since the last call.
+		public abstract bool RealTimeStreamGetData(ref float[] afValues, ref bool bNewData);
 
 		//------------------------
 		public int ReverseCalibValue(float fCal, ref SensorCalInfo sci)

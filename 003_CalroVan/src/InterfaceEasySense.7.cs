@@ -200,7 +200,7 @@ namespace CalroVan
                 m_buf[4] = 0;
                 m_buf[5] = 0;									// those spare characters were defined as 'reserved'' and cleared to 0 intentionally
                 m_buf[6] = 0;
-                m_buf[7] = 0x82;                                    // Checksum
+                m_buf[7] = 0x92;                                    // Checksum: 'A' + 'Q'
 
                 if (!Serial(m_ahSerial[0], m_buf, 8, 0))
                     return false;

@@ -106,7 +106,14 @@ namespace CalroVan
             /// <summary>
             /// The model of the logger
             /// </summary>
-   PrimaryLogger = 25
+   PrimaryLogger = 25,
+            /// <summary>
+            /// Loggers that this serial layer never meets (no handshake byte can name them); the
+            /// program offers them no remote setup. The Vision viewer is the VisionCE.
+            /// </summary>
+            DL_Pro_6 = 0x100,
+            DL_Pro_6_IP = 0x101,
+            VisionView = VisionCE
         };
 
 
@@ -842,7 +849,7 @@ namespace CalroVan
         }
         private enum FastMode
         {
-            Standard, Streaming
+            Standard, Streaming, undefined
         };
 
         /// <summary>

@@ -5,9 +5,9 @@ namespace CalroVan
 {
 	public class InterfaceHandler
 	{
-		public enum ShowDialogue{ShowAlways, ShowIfProblem}
-		public enum InterfaceTypes{EasySense, FlashLogger, SenseAndControl, ExampleData};
-		public enum PortType{ComPort, USBPort, Flash};
+		public enum ShowDialogue{ShowAlways, ShowIfProblem, No_DontShow, Yes_ForceShow = ShowAlways, FALSE = No_DontShow}
+		public enum InterfaceTypes{EasySense, FlashLogger, SenseAndControl, ExampleData, TerminalViewer};
+		public enum PortType{ComPort, USBPort, Flash, undefined};
 		
 		/// <summary>
 		/// All arguments are ignored.

@@ -22,6 +22,11 @@ namespace Stubs.Devices
                     device = new WifiModule(args.Length > 1 ? args[1] : "N");
                     if (args.Length > 2) port = int.Parse(args[2]);
                     break;
+                case "logger":
+                    // logger <model> [firmware, hex] [port]: the data logger (LoggerDevice.Models)
+                    device = new LoggerDevice(args.Length > 1 ? args[1] : "Q5p", args.Length > 2 ? Convert.ToByte(args[2], 16) : (byte)0x21);
+                    if (args.Length > 3) port = int.Parse(args[3]);
+                    break;
                 default:
                     Console.Error.WriteLine("unknown device " + args[0]);
                     return 2;
