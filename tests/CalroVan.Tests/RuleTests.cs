@@ -81,6 +81,24 @@ namespace CalroVan.Tests
             ies.Close();
         }
 
+        // A table with fewer than two calibration points cannot calibrate: it is refused, and the
+        // channel gets the placeholder description.
+        [Fact]
+        public void RefusesATableWithoutSteps()
+        {
+            InterfaceEasySense ies = Open("Q5p");
+            m_Device.Sensors[1].Steps = new int[0];
+            string name, units;
+            float min, max;
+            int dps, id;
+            bool noSensor;
+            InterfaceBase.SensorClass sc;
+            Assert.False(ies.GetAnalogueChannelInfo(1, out name, out units, out min, out max, out dps, out sc, out id, out noSensor));
+            Assert.Equal(new object[] { "", 0f, 100f }, new object[] { name, min, max });
+            Assert.True(ies.GetAnalogueChannelInfo(0, out name, out units, out min, out max, out dps, out sc, out id, out noSensor));
+            ies.Close();
+        }
+
         // Only the models with the extended table learn a sensor's settle time.
         [Theory]
         [InlineData("VisionCE", 20)]
