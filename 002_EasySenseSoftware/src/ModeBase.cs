@@ -287,12 +287,9 @@ namespace EasySense_Software
 		{
 			m_bDisplayed = false;
 			m_Parent.SuspendLayout();
+			// MainMenuStrip stays until the next mode's menu takes its place.
 			if (m_msMain != null)
-			{
 				m_Parent.Controls.Remove(m_msMain);
-				if (m_Parent.MainMenuStrip == m_msMain)
-					m_Parent.MainMenuStrip = null;
-			}
 			m_Parent.CentrePanel.Controls.Clear();
 			m_Parent.ResumeLayout(true);
 		}
