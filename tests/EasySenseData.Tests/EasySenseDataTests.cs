@@ -16,6 +16,8 @@ namespace EasySenseData.Tests
     /// <summary>The files 002_EasySenseSoftware reads at start and while it runs, as they ship.</summary>
     public class EasySenseDataTests
     {
+        static readonly Assembly EasySense = Assembly.Load("EasySense");
+
         static string Source(string file)
         {
             string dir = Run.Folder;
@@ -34,7 +36,8 @@ namespace EasySenseData.Tests
             string file = LanguageObjects.GetObjectLocation("message.txt");
             Assert.Equal(Path.Combine(Run.Folder, "objects", "message.txt"), file);
 
-            string[] ids = EasySense_Software.MessageIDs.m_IDs;
+            // The table Program.Main hands to MT.InitialiseMessageStrings.
+            string[] ids = (string[])EasySense.GetType("EasySense_Software.MessageIDs").GetField("m_IDs").GetValue(null);
             List<string> inFile = File.ReadAllLines(file).Select(l => l.Trim())
                 .Where(l => l.Length > 0 && !l.StartsWith(";"))
                 .Select(l => l.Split(new[] { '\t', ' ' }, 2)[0]).ToList();
@@ -64,7 +67,7 @@ namespace EasySenseData.Tests
         [Fact]
         public void EveryEmbeddedPictureTheCodeAsksForIsThere()
         {
-            Assembly assembly = typeof(EasySenseDataTests).Assembly;
+            Assembly assembly = EasySense;
             string[] embedded = assembly.GetManifestResourceNames();
 
             string list = Regex.Match(Source("MainFrame.cs"), @"m_astrIconNames\s*=\s*new String\[\]\s*\{(.*?)\};", RegexOptions.Singleline).Groups[1].Value;
