@@ -174,28 +174,45 @@ namespace EasySense_Software
 				parent.DropDownItems.Add(tsmi);
 		}
 
-		/// <summary>Adds the Help menu (help file and About) in slot THelp.</summary>
+		/// <summary>
+		/// Adds the Help menu (help file and About) in slot THelp, and the items at the far end
+		/// of the menu bar: the language (TLang, while the language may be changed), the
+		/// connection to a shared logger (TEasySMP; while the menu is shown it is
+		/// MainFrame.m_tsmiConnection, which SSButton labels) and the user level (TLevel, its
+		/// icon; a click moves to the next level).
+		/// </summary>
 		protected void BaseMakeHelpMenu()
 		{
 			AddMenuItem(Menu.THelp, MT.LU("MNU_H_POP"), null, Menu.NullItem, LevelOptions.Index.Always);
 			AddMenuItem(Menu.HelpShow, MT.LU("MNU_H_H"), new EventHandler(m_Parent.menuShowHelp_Click), Menu.THelp, LevelOptions.Index.Help);
 			AddMenuItem(Menu.HelpAbout, MT.LU("MNU_H_A"), new EventHandler(m_Parent.menuAbout_Click), Menu.THelp, LevelOptions.Index.Always);
+
+			ToolStripMenuItem tsmiLang = new ToolStripMenuItem(MT.LU("MNU_S_SETLAN"));
+			tsmiLang.Alignment = ToolStripItemAlignment.Right;
+			tsmiLang.Available = LanguageObjects.ShowLanguageMenu;
+			tsmiLang.Click += new EventHandler(m_Parent.menuSetLanguage_Click);
+			m_amenuItems[(int)Menu.TLang] = tsmiLang;
+
+			ToolStripMenuItem tsmiConnection = new ToolStripMenuItem();
+			tsmiConnection.Alignment = ToolStripItemAlignment.Right;
+			tsmiConnection.Click += new EventHandler(m_Parent.menuConnect_Click);
+			m_amenuItems[(int)Menu.TEasySMP] = tsmiConnection;
+
+			ToolStripMenuItem tsmiLevel = new ToolStripMenuItem();
+			tsmiLevel.Image = m_Parent.m_ilToolBarLevel.Images[LevelOptions.Level];
+			tsmiLevel.ToolTipText = MT.LU("MES_TB_TT_LEVL");
+			tsmiLevel.Alignment = ToolStripItemAlignment.Right;
+			tsmiLevel.Click += new EventHandler(m_Parent.menuLevel_Click);
+			m_amenuItems[(int)Menu.TLevel] = tsmiLevel;
 		}
 
 		/// <summary>
-		/// Adds the level button and the connection button at the far end of the menu strip, and
-		/// removes the separators that level filtering left at the start or end of a menu or
-		/// next to another separator.
+		/// Puts the level, connection and language items at the far end of the menu strip (where
+		/// the mode has not placed them itself), and removes the separators that level filtering
+		/// left at the start or end of a menu or next to another separator.
 		/// </summary>
 		protected void BaseAddLevelMenuItemAndRemovedDuplicateSeparators()
 		{
-			// Items of hidden slots are null; the strip cannot hold them.
-			for (int i = m_msMain.Items.Count - 1; i >= 0; i--)
-			{
-				if (m_msMain.Items[i] == null)
-					m_msMain.Items.RemoveAt(i);
-			}
-
 			foreach (ToolStripItem tsi in m_msMain.Items)
 			{
 				ToolStripMenuItem tsmi = tsi as ToolStripMenuItem;
@@ -203,19 +220,12 @@ namespace EasySense_Software
 					RemoveDuplicateSeparators(tsmi);
 			}
 
-			ToolStripMenuItem tsmiLevel = new ToolStripMenuItem();
-			tsmiLevel.Image = m_Parent.m_ilToolBarLevel.Images[LevelOptions.Level];
-			tsmiLevel.ToolTipText = MT.LU("MES_TB_TT_LEVEL");
-			tsmiLevel.Alignment = ToolStripItemAlignment.Right;
-			tsmiLevel.Click += new EventHandler(m_Parent.menuLevel_Click);
-			m_amenuItems[(int)Menu.TLevel] = tsmiLevel;
-			m_msMain.Items.Add(tsmiLevel);
-
-			m_Parent.m_tsmiConnection = new ToolStripMenuItem();
-			m_Parent.m_tsmiConnection.Alignment = ToolStripItemAlignment.Right;
-			m_Parent.m_tsmiConnection.Click += new EventHandler(m_Parent.menuConnect_Click);
-			m_msMain.Items.Add(m_Parent.m_tsmiConnection);
-			SSButton.RefreshState();
+			foreach (Menu n in new Menu[] { Menu.TLevel, Menu.TEasySMP, Menu.TLang })
+			{
+				ToolStripMenuItem tsmi = m_amenuItems[(int)n];
+				if (tsmi != null && !m_msMain.Items.Contains(tsmi))
+					m_msMain.Items.Add(tsmi);
+			}
 		}
 
 		private static void RemoveDuplicateSeparators(ToolStripMenuItem tsmi)
@@ -276,6 +286,13 @@ namespace EasySense_Software
 			if (!m_Parent.Controls.Contains(m_msMain))
 				m_Parent.Controls.Add(m_msMain);
 			m_Parent.MainMenuStrip = m_msMain;
+
+			// The connection item of the menu on show is the one SSButton labels.
+			if (m_amenuItems[(int)Menu.TEasySMP] != null)
+			{
+				m_Parent.m_tsmiConnection = m_amenuItems[(int)Menu.TEasySMP];
+				SSButton.RefreshState();
+			}
 		}
 
 		#endregion
@@ -308,10 +325,16 @@ namespace EasySense_Software
 			m_Parent.ResumeLayout(true);
 		}
 
-		/// <summary>The level decides which menu items exist, so the menu is built again.</summary>
+		/// <summary>
+		/// The level decides which menu items exist, so the menu is built again: now when the
+		/// mode is on show, else when it is shown next.
+		/// </summary>
 		public virtual void LevelChanged()
 		{
-			RebuildMenu();
+			if (m_bDisplayed)
+				RebuildMenu();
+			else
+				m_msMain = null;
 		}
 
 		#endregion
