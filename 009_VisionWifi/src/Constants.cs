@@ -73,8 +73,9 @@ namespace VisionWifi
         public const char COMMA = ',';
         public static string GetCertsDirectory()
         {
-            // CodeBase is the assembly's own path, so the folder sits beside the executable.
-            string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            // CodeBase is the assembly's own location as a file: URI, so the folder sits beside the
+            // executable.
+            string assemblyPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             return Path.Combine(assemblyPath, "Certificates");
 
         }

@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using MIRORIA_SC;
-using MIRORIA_CTL;
 
 namespace VisionWifi
 {

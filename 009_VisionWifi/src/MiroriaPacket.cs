@@ -128,16 +128,13 @@ namespace VisionWifi
                         return AL;
                     }
 
-                    // Frame extends past the received data, so the remainder is kept for the
-                    // caller.
+                    // Frame extends past the received data, so the remainder, from its header on,
+                    // is kept for the caller to put before the next bytes received.
                     if ((UInt32)(Location + 8 + (Int64)Size) > RxData.Length)
                     {
-                        // Length stays 0 here, so this subtraction is negative whenever the frame
-                        // starts past offset 0; the surrounding catch then returns the frames
-                        // already collected.
-                        Size = (UInt64)(Length - ValueEnd);
+                        Size = (UInt64)(RxData.Length - ValueStart);
                         LeftOver = new Byte[Size];
-                        Array.Copy(RxData, ValueEnd, LeftOver, 0, (Int32)Size);
+                        Array.Copy(RxData, ValueStart, LeftOver, 0, (Int32)Size);
                         return AL;
                     }
 

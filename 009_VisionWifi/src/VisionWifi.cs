@@ -27,15 +27,15 @@ namespace VisionWifi
         private Thread _FastLogThread;
         private ArrayList _BufferedData;
 
-        private TriggerSource _TriggerSource; // either auto, digital or analogue
-        private DigitalTriggerSource _DigitalTriggerSource; //trigger source (digital only)
-        private PreTrigger _PreTrigger; //amount of data to be included from before
+        private CalroVan.InterfaceBase.TriggerOnType _TriggerSource; // either auto, digital or analogue
+        private CalroVan.InterfaceBase.TriggerDigitalChannelType _DigitalTriggerSource; //trigger source (digital only)
+        private CalroVan.InterfaceBase.TriggerPrePositionType _PreTrigger; //amount of data to be included from before
 
         private DateTime _StartTime;
         private int _SamplesHoldIndex;
         private int _PreTriggerIndex;
 
-        private TriggerCompare _Comparison; //rising or falling for analogue trigger
+        private CalroVan.InterfaceBase.TriggerComparisonType _Comparison; //rising or falling for analogue trigger
         private int _AnalogTriggerChannel; //channel to use for analogue trigger
         private int _LogsToTake;	//number to log (including the trigger)
 
