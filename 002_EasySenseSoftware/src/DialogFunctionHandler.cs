@@ -9,7 +9,8 @@ using JalreNex;
 namespace EasySense_Software
 {
 	/// <summary>
-	/// Makes a calculated channel. Page 1 chooses the function (by group, with its description),
+	/// Makes a calculated channel. Page 1 chooses the function (by group, or among the general
+	/// formulae, with its description),
 	/// page 2 the channels it works on (its channel questions), page 3 its parameters and the
 	/// name, units, range and decimal places of the new channel. It is also the factory that
 	/// turns the type name saved with a function (FunctionBase.FuncList) back into its class.
@@ -83,7 +84,6 @@ namespace EasySense_Software
 			m_cbGroup.DropDownStyle = ComboBoxStyle.DropDownList;
 			m_cbGroup.SetBounds(140, 10, 310, 22);
 			m_cbGroup.SelectedIndexChanged += new EventHandler(delegate (object s, EventArgs e) { FillFunctionList(); });
-			AddLabel(m_apnl[0], MT.LU("DLG_FH_G1_S2"), 10, 42, 120);
 			m_lbFunctions = new ListBox();
 			m_lbFunctions.SetBounds(140, 40, 310, 130);
 			m_lbFunctions.SelectedIndexChanged += new EventHandler(m_lbFunctions_SelectedIndexChanged);
@@ -245,8 +245,8 @@ namespace EasySense_Software
 				if (!bTime || (fd.m_bSnapshotOnly && DS.nProgMode != DS.ProgramModeType.Graph_Snapshot))
 					continue;
 				m_alDetails.Add(fd);
-				if (!alGroups.Contains(fd.m_strGroupName))
-					alGroups.Add(fd.m_strGroupName);
+				if (!alGroups.Contains(GroupName(fd)))
+					alGroups.Add(GroupName(fd));
 			}
 			m_cbGroup.Items.Clear();
 			foreach (string str in alGroups)
@@ -259,6 +259,15 @@ namespace EasySense_Software
 
 		private ArrayList m_alShown = new ArrayList();
 
+		/// <summary>The preset functions come in their groups; the general formulae have none
+		/// and are listed together.</summary>
+		private static string GroupName(FunctionBase.FunctionDetails fd)
+		{
+			if (fd.m_bPresetGroup && fd.m_strGroupName != null)
+				return fd.m_strGroupName;
+			return MT.LU("DLG_FH_G1_S2");
+		}
+
 		private void FillFunctionList()
 		{
 			m_lbFunctions.Items.Clear();
@@ -266,7 +275,7 @@ namespace EasySense_Software
 			string strGroup = (string)m_cbGroup.SelectedItem;
 			foreach (FunctionBase.FunctionDetails fd in m_alDetails)
 			{
-				if (fd.m_strGroupName != strGroup)
+				if (GroupName(fd) != strGroup)
 					continue;
 				m_alShown.Add(fd);
 				m_lbFunctions.Items.Add(fd.m_strName);

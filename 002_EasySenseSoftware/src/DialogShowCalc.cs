@@ -22,8 +22,10 @@ namespace EasySense_Software
 		private const int COLUMNS = 4;
 		private const int CELL_WIDTH = 150;
 		private const int CELL_HEIGHT = 24;
+		private const int TEXT_HEIGHT = 16;		// the rest of a row is the gap a fraction bar sits in
 
 		private Label[] m_albl;
+		private bool[] m_abShown;		// what the timing mode asked for; Visible reads false until the dialog shows
 		private Button m_btnNext;
 		private int m_nCurrent;
 		private int m_nNumRows;
@@ -45,12 +47,13 @@ namespace EasySense_Software
 			ClientSize = new Size(COLUMNS * CELL_WIDTH + 20, nRows * CELL_HEIGHT + 60);
 
 			m_albl = new Label[NUM_LABELS];
+			m_abShown = new bool[NUM_LABELS];
 			for (int i = 0; i < NUM_LABELS; i++)
 			{
 				Label lbl = new Label();
-				lbl.AutoSize = true;
-				lbl.Location = new Point(10 + (i % COLUMNS) * CELL_WIDTH, 10 + (i / COLUMNS) * CELL_HEIGHT);
-				lbl.Visible = i < 12;
+				lbl.SetBounds(10 + (i % COLUMNS) * CELL_WIDTH, 10 + (i / COLUMNS) * CELL_HEIGHT, CELL_WIDTH - 5, TEXT_HEIGHT);
+				m_abShown[i] = i < 12;
+				lbl.Visible = m_abShown[i];
 				m_albl[i] = lbl;
 				Controls.Add(lbl);
 			}
@@ -79,18 +82,18 @@ namespace EasySense_Software
 		public void SetLabelsVisible(int[] anIndex)
 		{
 			foreach (int n in anIndex)
-				m_albl[n].Visible = true;
+				m_albl[n].Visible = m_abShown[n] = true;
 		}
 
 		public void SetLabelsInvisible(int[] anIndex)
 		{
 			foreach (int n in anIndex)
-				m_albl[n].Visible = false;
+				m_albl[n].Visible = m_abShown[n] = false;
 		}
 
 		private bool IsFilled(int n)
 		{
-			return n < NUM_LABELS && m_albl[n].Visible && !string.IsNullOrEmpty(m_albl[n].Text);
+			return n < NUM_LABELS && m_abShown[n] && !string.IsNullOrEmpty(m_albl[n].Text);
 		}
 
 		/// <summary>Finds the fractions (a filled cell over a filled cell) and sizes their bars.</summary>
@@ -106,8 +109,10 @@ namespace EasySense_Software
 				int nWidth = Math.Max(lblTop.PreferredWidth, lblBottom.PreferredWidth);
 				// Both parts are centred over the bar.
 				lblTop.Left = 10 + (i % COLUMNS) * CELL_WIDTH + (nWidth - lblTop.PreferredWidth) / 2;
+				lblTop.Width = lblTop.PreferredWidth;
 				lblBottom.Left = 10 + (i % COLUMNS) * CELL_WIDTH + (nWidth - lblBottom.PreferredWidth) / 2;
-				int y = (lblTop.Top + lblTop.PreferredHeight + lblBottom.Top) / 2;
+				lblBottom.Width = lblBottom.PreferredWidth;
+				int y = (lblTop.Bottom + lblBottom.Top) / 2;
 				int x = 10 + (i % COLUMNS) * CELL_WIDTH;
 				m_alBars.Add(new Rectangle(x, y, nWidth, 0));
 			}

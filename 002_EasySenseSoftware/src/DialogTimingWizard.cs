@@ -370,7 +370,7 @@ namespace EasySense_Software
 		{
 			for (int i = 0; i < 3; i++)
 			{
-				if (m_anParam[i] == Param.None || !m_atbParam[i].Visible)
+				if (m_anParam[i] == Param.None)
 					continue;
 				float f;
 				if (!float.TryParse(m_atbParam[i].Text, NumberStyles.Float, CultureInfo.CurrentCulture, out f) || f <= 0)
