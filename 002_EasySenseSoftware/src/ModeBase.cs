@@ -311,18 +311,24 @@ namespace EasySense_Software
 			m_Parent.ResumeLayout(true);
 		}
 
-		/// <summary>Shows the mode's menu; the modes add their views before calling this.</summary>
+		/// <summary>
+		/// Shows the mode's menu and sets the toolbar for the mode; the modes add their views
+		/// before calling this.
+		/// </summary>
 		public virtual void Redisplay()
 		{
 			m_bDisplayed = true;
 			if (m_msMain == null)
 			{
 				RebuildMenu();
-				return;
 			}
-			m_Parent.SuspendLayout();
-			ShowMenu();
-			m_Parent.ResumeLayout(true);
+			else
+			{
+				m_Parent.SuspendLayout();
+				ShowMenu();
+				m_Parent.ResumeLayout(true);
+			}
+			m_Parent.SetToolbarAndMenuState();
 		}
 
 		/// <summary>

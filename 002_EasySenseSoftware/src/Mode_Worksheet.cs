@@ -96,7 +96,6 @@ namespace EasySense_Software
 			m_Parent.CentrePanel.Controls.Add(View);
 			m_Parent.CentrePanel.ResumeLayout(true);
 			base.Redisplay();
-			m_Parent.SetToolbarAndMenuState();
 		}
 
 		public override void MakeThisMenu()

@@ -48,7 +48,9 @@ namespace EasySense_Software
 			while (m_alSections.Count < nChannels)
 			{
 				ViewSectionNumeric vs = new ViewSectionNumeric();
-				vs.FormBorderStyle = FormBorderStyle.None;
+				// The title bar names the channel and its units; the strip places the readouts.
+				vs.FormBorderStyle = FormBorderStyle.FixedToolWindow;
+				vs.ControlBox = false;
 				m_alSections.Add(vs);
 				Controls.Add(vs);
 				vs.Show();
