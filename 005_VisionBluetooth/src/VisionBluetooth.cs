@@ -95,7 +95,7 @@ namespace VisionBluetooth
 			_NameLabel.Visible = true;
 
 			_BtPort = new BlueToothPort();
-			_PicPort = new CalroVan.PIC(this);
+			_PicPort = new PIC(this);
 
 			_MIRORIAPacketStack = new MIRORIAPacket[PACKET_STACK_SIZE];
 
@@ -367,7 +367,7 @@ namespace VisionBluetooth
 		private string GetDefaultLoggerName()
 		{
 			// Get the directory in which the running application is located.
-			string SaveDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);  
+			string SaveDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);  
 			
 			// Construct the filename of the list of names.
 			string FileName = System.IO.Path.Combine(SaveDirectory, "LoggerNames.txt");
@@ -2126,7 +2126,10 @@ namespace VisionBluetooth
 			if (!_PicPort.Interface.Timing_Start())
 				return false;
 
-			// Start threads to manage the timing data.
+			// Start threads to manage the timing data.  Both use the flag and the store, so set them up first.
+			_IsLogging = true;
+			_SampledData = new SampleManager();
+
 			_OperationThread1 = new Thread(new ThreadStart(RxEdgeThreadProc));
 			_OperationThread1.Start();
 			
@@ -2151,9 +2154,6 @@ namespace VisionBluetooth
 		
 		private void RxEdgeThreadProc()
 		{
-			_IsLogging = true;
-			
-			_SampledData = new SampleManager();
 			while (_IsLogging)
 			{
 				// Get a timing edge, with timestamp.

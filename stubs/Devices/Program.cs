@@ -1,4 +1,5 @@
-// Starts one device stand-in and keeps it running: VisionDevices.exe wifi N|B|none [port].
+// Starts one device stand-in and keeps it running: VisionDevices.exe wifi N|B|none [port],
+// VisionDevices.exe bluetooth [port] (a central on standard input, see BluetoothModule.WithConsole).
 // It prints the STUB_COMn value that reaches it.
 using System;
 using System.Threading;
@@ -21,6 +22,10 @@ namespace Stubs.Devices
                 case "wifi":
                     device = new WifiModule(args.Length > 1 ? args[1] : "N");
                     if (args.Length > 2) port = int.Parse(args[2]);
+                    break;
+                case "bluetooth":
+                    device = new BluetoothModule().WithConsole();
+                    if (args.Length > 1) port = int.Parse(args[1]);
                     break;
                 case "logger":
                     // logger <model> [firmware, hex] [port]: the data logger (LoggerDevice.Models)
