@@ -47,17 +47,16 @@ namespace EasySense_Software
 			BackColor = SystemColors.Control;
 			int y = 8;
 
-			Label lbl = NewLabel(MT.LU("SCOPEC_S8"), ref y);
+			// The interval, duration and level strings come from the scope mode with their names.
 			m_lblInterval = NewLabel("", ref y);
 			m_btnIntervalMinus = NewButton("-", 10, y, new EventHandler(delegate (object s, EventArgs e) { Raise(IntervalMinus); }));
 			m_btnIntervalPlus = NewButton("+", 85, y, new EventHandler(delegate (object s, EventArgs e) { Raise(IntervalPlus); }));
 			y += 32;
-			NewLabel(MT.LU("SCOPEC_S9"), ref y);
 			m_lblDuration = NewLabel("", ref y);
 
 			m_gbTrigger = new GroupBox();
 			m_gbTrigger.Text = MT.LU("SCOPEC_S10");
-			m_gbTrigger.SetBounds(5, y, 160, 250);
+			m_gbTrigger.SetBounds(5, y, 160, 230);
 			Controls.Add(m_gbTrigger);
 
 			int gy = 18;
@@ -68,11 +67,6 @@ namespace EasySense_Software
 			m_cbChannel = NewCombo(m_gbTrigger, MT.LU("SCOPEC_S18"), ref gy, new string[0]);
 			m_cbChannel.SelectedIndexChanged += new EventHandler(delegate (object s, EventArgs e) { Raise(TriggerChannelChanged); });
 
-			Label lblLevel = new Label();
-			lblLevel.Text = MT.LU("SCOPEC_S19");
-			lblLevel.SetBounds(5, gy, 150, 18);
-			m_gbTrigger.Controls.Add(lblLevel);
-			gy += 20;
 			m_lblLevel = new Label();
 			m_lblLevel.SetBounds(5, gy, 150, 18);
 			m_gbTrigger.Controls.Add(m_lblLevel);
