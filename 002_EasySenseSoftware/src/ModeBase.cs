@@ -299,6 +299,12 @@ namespace EasySense_Software
 
 		#region Display
 
+		/// <summary>Whether the mode's menu and views are on the main form.</summary>
+		protected bool IsDisplayed
+		{
+			get { return m_bDisplayed; }
+		}
+
 		/// <summary>Takes the mode's menu and views off the main form.</summary>
 		public void StopDisplay()
 		{

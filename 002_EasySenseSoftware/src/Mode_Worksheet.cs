@@ -17,7 +17,8 @@ namespace EasySense_Software
 	public class Mode_Worksheet : ModeBase
 	{
 		private WebBrowser m_wb;
-		private TextBox m_tbText;		// the page as text where no browser engine is installed
+		private TextBox m_tbText;		// the page as text until the browser has shown a page
+		private bool m_bBrowserShows;	// the browser engine has completed a page (none may be installed)
 		private string m_strUrl;
 
 		public Mode_Worksheet(MainFrame parent)
@@ -28,6 +29,7 @@ namespace EasySense_Software
 			{
 				m_wb = new WebBrowser();
 				m_wb.Dock = DockStyle.Fill;
+				m_wb.DocumentCompleted += new WebBrowserDocumentCompletedEventHandler(m_wb_DocumentCompleted);
 			}
 			catch (Exception)
 			{
@@ -86,7 +88,19 @@ namespace EasySense_Software
 
 		private Control View
 		{
-			get { return m_wb != null ? (Control)m_wb : m_tbText; }
+			get { return (m_wb != null && m_bBrowserShows) ? (Control)m_wb : m_tbText; }
+		}
+
+		private void m_wb_DocumentCompleted(object sender, WebBrowserDocumentCompletedEventArgs e)
+		{
+			if (m_bBrowserShows)
+				return;
+			m_bBrowserShows = true;
+			if (IsDisplayed)
+			{
+				m_Parent.CentrePanel.Controls.Clear();
+				m_Parent.CentrePanel.Controls.Add(View);
+			}
 		}
 
 		public override void Redisplay()
