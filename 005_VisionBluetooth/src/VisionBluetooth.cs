@@ -1001,8 +1001,8 @@ namespace VisionBluetooth
 			byte[] TempBytes = new byte[5];
 			Array.Copy(TxBytes, TempBytes, 5);
 			TempBytes[4] = 0;
-			for (ctr = 0; ctr < 5; ctr++)		// process byte actually written
-				TxBytes[4] += TxBytes[ctr];
+			for (ctr = 0; ctr < 4; ctr++)		// process byte actually written
+				TempBytes[4] += TempBytes[ctr];
 			
 			MIRORIAPacket TxPacket = new MIRORIAPacket();
 			TxPacket.FormatForTransfer(TempBytes, RxPacket.PacketID);
@@ -1265,10 +1265,10 @@ namespace VisionBluetooth
 				// Setup the fastlog instance.
 				if (!_FastLog.ParseHeader(RxPacket.Payload))
 					ReturnData = MakeSNAK();
+				else
+					ReturnData = MakeSACK();
 
 				_FastLog.FastLogFinished += new FastLog.FastLogFinishedHandler(this.FastLogFinished);
-				
-				ReturnData = MakeSACK();
 				
 				MIRORIAPacket TxPacket = new MIRORIAPacket();
 				TxPacket.FormatForTransfer(ReturnData, RxPacket.PacketID);
@@ -1503,12 +1503,12 @@ namespace VisionBluetooth
 			if (!_PicPort.Interface.RAW_Serial(TxBytes, 0, ReplyLength - 3))
 				return;
 
-			byte[] ResponseBytes = new byte[ReplyLength];
+			byte[] ResponseBytes = new byte[ReplyLength + 1];
 			ResponseBytes[0] = Reserved;
 			ResponseBytes[1] = FirstByte;
 			ResponseBytes[2] = Dataarray;
 			ResponseBytes[3] = Reserved2;
-			Array.Copy(TxBytes, 0, ResponseBytes, 4, ReplyLength - 4);
+			Array.Copy(TxBytes, 0, ResponseBytes, 4, ReplyLength - 3);
 
 			MIRORIAPacket TxPacket = new MIRORIAPacket();
 			TxPacket.FormatForTransfer(ResponseBytes, RxPacket.PacketID);

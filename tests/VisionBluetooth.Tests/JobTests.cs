@@ -124,7 +124,7 @@ namespace VisionBluetooth.Tests
                 Assert.True(session.Module.Connect());
 
                 byte[] aa = session.Command(200, "AA");
-                Assert.Equal(new byte[] { 0x53, 0x56, 0x20, 0x0A, 0x00 }, aa);
+                Assert.Equal(new byte[] { 0x53, 0x56, 0x20, 0x0A, 0xD3 }, aa);
 
                 byte[] asReply = session.Command(201, "AS");
                 Assert.Equal(19, asReply.Length);
@@ -161,10 +161,11 @@ namespace VisionBluetooth.Tests
                 Assert.Equal(aj[2] + 1, aj.Length);
                 Assert.Equal((byte)aj.Take(aj.Length - 1).Sum(b => b), aj[aj.Length - 1]);
                 Assert.Equal(5, session.Command(201, "DA", 2, 1).Length);
-                byte[] dc = session.Command(202, "DC", 2);
-                Assert.Equal(dc[2], dc.Length);
-                byte[] dd = session.Command(203, "DD", 2, 0);
-                Assert.Equal(dd[2] + 1, dd.Length);
+                foreach (byte[] reply in new[] { session.Command(202, "DC", 2), session.Command(203, "DD", 2, 0) })
+                {
+                    Assert.Equal(reply[2] + 1, reply.Length);
+                    Assert.Equal((byte)reply.Take(reply.Length - 1).Sum(b => b), reply[reply.Length - 1]);
+                }
 
                 // The first edges may come before the SACK.
                 session.Module.SendPacket(204, Session.Payload("AG"));
@@ -186,6 +187,22 @@ namespace VisionBluetooth.Tests
                 Assert.EndsWith("13:45:30", File.ReadAllLines(session.StubLog).Last(l => l.StartsWith("SetSystemTime")));
                 Assert.Equal(SACK, session.Command(207, "BJ"));
                 Assert.Equal(SACK, session.Command(208, "EA"));
+            }
+        }
+
+        // A setup block with a wrong checksum is refused.
+        [Fact]
+        public void FastLogRefusesABadSetupBlock()
+        {
+            using (Session session = new Session())
+            {
+                Assert.True(session.Module.Connect());
+                session.Command(100, "BD");
+                byte[] setup = new byte[23];
+                setup[15] = 0x10; setup[16] = 0x01; setup[19] = 0x01; setup[21] = 10;
+                setup[22] = 0x21;
+                session.Module.SendPacket(101, setup);
+                Assert.Equal(new byte[] { 0x53, 0x4E, 0x41, 0x4B, 0x2D }, session.Reply(101));
             }
         }
 
