@@ -1,8 +1,8 @@
+using System.Windows.Forms;
+
 namespace EasySense_Software
 {
     /// <summary>
-    /// The message-ID table of this program, copied from 009_VisionWifi/src/MessageIDs.cs with
-    /// DLG_I_RET_TYP10 (used by CalroVan's retrieve dialog) added.
     /// Static holder for the table of text lookup keys. Nothing here creates, changes or looks up
     /// entries; it only exposes the array. The translated wording lives elsewhere and is fetched by
     /// key for the current language, so a key added here still needs matching text for every
