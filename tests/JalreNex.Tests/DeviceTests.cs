@@ -91,7 +91,8 @@ namespace JalreNex.Tests
         {
             int before = Setup.LogLines().Count(l => l == "lpSystemActivity");
             KeepAwake.Start();
-            Thread.Sleep(300);
+            for (int waited = 0; waited < 3000 && Setup.LogLines().Count(l => l == "lpSystemActivity") == before; waited += 50)
+                Thread.Sleep(50);
             KeepAwake.Stop();
             Assert.Equal(before + 1, Setup.LogLines().Count(l => l == "lpSystemActivity"));
         }
