@@ -18,6 +18,7 @@ namespace VisionUpdate
     {
 
         //....................................
+        [StructLayout(LayoutKind.Sequential)]
         private class SYSTEM_POWER_STATUS_EX2
         {
             public byte ACLineStatus;
@@ -597,14 +598,22 @@ namespace VisionUpdate
         {
             lblStatus.Text = "Software Update....Step 1 of 3";
             lblStatus.Refresh();
-            m_threadPIC = new Thread(new ThreadStart(PIC_ThreadProc));
+            m_threadPIC = new Thread(new ThreadStart(PIC_Thread));
             m_threadPIC.Start();
+        }
+
+        private void PIC_Thread()
+        {
+            m_bFail = true;     // cleared by PIC_ThreadProc once the PIC has taken the new code
+            PIC_ThreadProc();
+            if (m_bFail)
+                this.BeginInvoke(m_DoNextAction);
         }
 
         private void GetUpdateInfo()
         {
             string strExeDir = System.IO.Path.GetDirectoryName(
-                 System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+                 System.Reflection.Assembly.GetExecutingAssembly().Location);
 
 
             strExeDir += @"\title.txt";
@@ -1028,6 +1037,7 @@ namespace VisionUpdate
             this.Invoke(m_picUpdateProgress, 0);
             m_if.Close();
             Vision.visionPicReset();
+            m_bFail = false;
             this.BeginInvoke(m_DoNextAction);
 
         }
