@@ -130,6 +130,11 @@ namespace VisionBluetooth.Tests
                 Assert.Equal(19, asReply.Length);
                 Assert.Equal((byte)asReply.Take(18).Sum(b => b), asReply[18]);
 
+                byte[] bc = session.Command(202, "BC");
+                Assert.Equal(3, bc.Length);
+                Assert.Equal((byte)'S', bc[0]);
+                Assert.Equal(0x80, bc[1] & 0x80);       // on DC power (STUB_AC_LINE default)
+
                 Assert.Equal(new byte[] { 0x53, 0x56, (byte)files.Length, 0x00, (byte)(0xA9 + files.Length) }, session.Command(203, "VH"));
                 Assert.Equal("bluetooth-test.ssl", Encoding.UTF8.GetString(session.Command(204, "VA", index)));
                 Assert.Equal(new byte[] { 0x53, 0x56, 0, 16, 0xB9 }, session.Command(205, "VL", index));
