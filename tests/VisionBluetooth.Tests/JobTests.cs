@@ -47,12 +47,11 @@ namespace VisionBluetooth.Tests
                 silent.Start(0);
                 using (Session session = new Session(silent))
                 {
-                    string dialog = Session.XDoTool("search --sync --onlyvisible --name \"^Bluetooth$\"");
-                    Session.XDoTool("key --window " + dialog + " Return");
+                    Session.XDoTool("key --window " + Session.Window("Bluetooth", 300, 113) + " Return");
                     Assert.True(Session.WaitFor(() => File.ReadAllLines(session.StubLog).Count(l => l == "CreateFile COM6:") == 2, 10000));
-                    Session.XDoTool("search --sync --onlyvisible --name \"^Bluetooth$\"");
+                    string dialog = Session.Window("Bluetooth", 300, 113);
                     Assert.False(session.Exited(0));
-                    Session.XDoTool("key Escape");
+                    Session.XDoTool("key --window " + dialog + " Escape");
                     Assert.True(session.Exited(10000));
                     Assert.Equal(0, session.Module.Resets);
                 }
@@ -65,14 +64,14 @@ namespace VisionBluetooth.Tests
         {
             using (Session session = new Session())
             {
-                session.Click("Form1", 178, 249);
-                Session.XDoTool("search --sync --onlyvisible --name \"^Settings$\"");
-                Session.XDoTool("key --delay 20 End " + string.Join(" ", Enumerable.Repeat("BackSpace", 30)));
-                Session.XDoTool("type --delay 20 \"Lab 7\"");
-                Session.XDoTool("key Return");
-                Assert.True(Session.WaitFor(() => session.Module.Name == "Lab 7" && session.Module.Advertising, 10000));
-                Assert.True(Contains(session.Module.ScanResponse, Encoding.ASCII.GetBytes("Lab 7")));
-                Assert.True(Session.WaitFor(() => session.Registry.Contains(">Lab 7<"), 5000));
+                session.Click(178, 249);
+                string dialog = Session.Window("Settings", 300, 81);
+                Session.XDoTool("key --window " + dialog + " --delay 20 End " + string.Join(" ", Enumerable.Repeat("BackSpace", 30)));
+                Session.XDoTool("type --window " + dialog + " --delay 20 \"lab 7\"");     // keys sent to the window carry no shift
+                Session.XDoTool("key --window " + dialog + " Return");
+                Assert.True(Session.WaitFor(() => session.Module.Name == "lab 7" && session.Module.Advertising, 10000));
+                Assert.True(Contains(session.Module.ScanResponse, Encoding.ASCII.GetBytes("lab 7")));
+                Assert.True(Session.WaitFor(() => session.Registry.Contains(">lab 7<"), 5000));
             }
         }
 
@@ -83,7 +82,7 @@ namespace VisionBluetooth.Tests
             using (Session session = new Session())
             {
                 int resets = session.Module.Resets;
-                session.Click("Form1", 72, 249);
+                session.Click(72, 249);
                 Assert.True(session.Exited(10000));
                 Assert.Equal(resets + 1, session.Module.Resets);
             }

@@ -83,10 +83,29 @@ namespace VisionBluetooth.Tests
             }
         }
 
-        /// <summary>Clicks at x, y in the window of that title (waiting for it to appear).</summary>
-        public void Click(string title, int x, int y)
+        /// <summary>
+        /// The visible window of that title and size (other programs under test may show windows of the
+        /// same title), waiting up to 10 s for it.
+        /// </summary>
+        public static string Window(string title, int width, int height)
         {
-            string window = XDoTool("search --sync --onlyvisible --name \"^" + title + "$\"").Split('\n')[0];
+            string found = null;
+            WaitFor(() =>
+            {
+                foreach (string window in XDoTool("search --onlyvisible --name \"^" + title + "$\"").Split('\n'))
+                    if (window != "" && XDoTool("getwindowgeometry " + window).Contains("Geometry: " + width + "x" + height))
+                        found = window;
+                return found != null;
+            }, 10000);
+            Assert.NotNull(found);
+            return found;
+        }
+
+        /// <summary>Raises the main window (480x272) above any other and clicks at x, y in it.</summary>
+        public void Click(int x, int y)
+        {
+            string window = Window("Form1", 480, 272);
+            XDoTool("windowraise " + window);
             XDoTool("mousemove --window " + window + " " + x + " " + y + " click 1");
         }
 
