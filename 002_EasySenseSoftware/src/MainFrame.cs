@@ -571,10 +571,9 @@ namespace EasySense_Software
             {
                 Stream myStream = myAssembly.GetManifestResourceStream(strIconName);
 
-                // Each icon is read twice from the same stream, so the position is rewound in
-                // between.
+                // Each icon is read twice; Mono closes the stream after the first, so it is opened again.
                 Icon imageIcon = new Icon(myStream, 32, 32);
-                myStream.Position = 0;
+                myStream = myAssembly.GetManifestResourceStream(strIconName);
                 Icon imageIcon2 = new Icon(myStream, 16, 16);
 
                 m_ilToolBar32.Images.Add(imageIcon);
@@ -1890,10 +1889,10 @@ namespace EasySense_Software
                 sw.WriteLine("ProgMode=" + strLine);
                 if (DS.strComment != null)
                 {
-                    // Splitting on '\n' leaves the '\r' on each piece. Text ending in "\r\n", as
-                    // SSLOpen builds it, also gives a final empty Comment entry.
-                    char[] ac = { '\n' };
-                    String[] aStr = DS.strComment.Split(ac);
+                    // One Comment entry per line; SSLOpen ends each line it reads with "\r\n", so
+                    // the line ends are split off whole and the last one dropped, or every save
+                    // and open would add a '\r' and an empty line to the notes.
+                    String[] aStr = DS.strComment.TrimEnd('\r', '\n').Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                     foreach (string strItem in aStr)
                     {
                         sw.WriteLine("Comment=" + CommaFileReader.StringConvertToEscape(strItem));

@@ -278,12 +278,12 @@ namespace EasySense_Software
             if (String.Compare(strID, "AD", true) == 0)
             {
                 int nOffset;
-                // Discrete rows carry a timestamp in column 0, so the readings start at column 1.
-                // Other modes start the readings at column 0.
-                if (DS.nDataMode == DS.DataModeType.Discrete) nOffset = 1;
+                // Timestamp rows carry a timestamp in column 0 (as SaveData writes them), so the
+                // readings start at column 1. Other modes start the readings at column 0.
+                if (DS.nDataMode == DS.DataModeType.Timestamp) nOffset = 1;
                 else nOffset = 0;
                 // Timestamps go into the same row index as the readings.
-                if (DS.nDataMode == DS.DataModeType.Discrete) DS.atsTimeStamps[m_nDataLoadIndex] = new TimeSpan(long.Parse(strP[0], NumberStyles.Number, CultureInfo.InvariantCulture));
+                if (DS.nDataMode == DS.DataModeType.Timestamp) DS.atsTimeStamps[m_nDataLoadIndex] = new TimeSpan(long.Parse(strP[0], NumberStyles.Number, CultureInfo.InvariantCulture));
                 for (int i = 0; i < DS.NumChannels; i++)
                 {
                     ChannelInfo ci = (ChannelInfo)DS.alChannelInfo[i];

@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using EasySense_Software;
+using JalreNex;
+using TestSupport;
+using Xunit;
+
+namespace EasySenseStart.Tests
+{
+    /// <summary>E1, E10-E12, E19 and E22 of EasySense (002) through its main window.</summary>
+    public class EasySenseStartTests
+    {
+        static IEnumerable<Control> Descendants(Control c)
+        {
+            foreach (Control child in c.Controls)
+            {
+                yield return child;
+                foreach (Control grandchild in Descendants(child))
+                    yield return grandchild;
+            }
+        }
+
+        static Button HomeButton(MainFrame mf, ViewNoData.ResultType rt)
+        {
+            return Descendants(mf.CentrePanel).OfType<Button>().Single(b => b.Tag is ViewNoData.ResultType && (ViewNoData.ResultType)b.Tag == rt);
+        }
+
+        static void Open(MainFrame mf, string strFile)
+        {
+            Assert.True((bool)EasySense.Call(mf, "GeneralOpen", strFile));
+        }
+
+        // E1: the home screen holds a button per mode the level allows; Settings > Level moves on
+        // to level 1, where the scope is one of the features switched off in AppConfig.txt.
+        [Fact]
+        public void StartShowsTheHomeScreenAndTheLevelChangesItsButtons()
+        {
+            MainFrame mf = EasySense.Home();
+            Assert.Equal(MT.LU("APP_TITLE"), mf.Text);
+            Assert.True(HomeButton(mf, ViewNoData.ResultType.EasyLog).Visible);
+            Assert.True(HomeButton(mf, ViewNoData.ResultType.Scope).Visible);
+            mf.menuLevel_Click(null, EventArgs.Empty);          // level 3 -> 1
+            try
+            {
+                Assert.Equal("0", AppDataStore.Get("Level"));
+                Assert.False(HomeButton(mf, ViewNoData.ResultType.Scope).Visible);
+                Assert.True(HomeButton(mf, ViewNoData.ResultType.EasyLog).Visible);
+            }
+            finally
+            {
+                mf.menuLevel_Click(null, EventArgs.Empty);
+                mf.menuLevel_Click(null, EventArgs.Empty);      // back to 3
+            }
+            Assert.Equal("2", AppDataStore.Get("Level"));
+        }
+
+        // E10: a .sid file opens as a graph of its channel and points.
+        [Fact]
+        public void SidFileOpensAsAGraph()
+        {
+            MainFrame mf = EasySense.Home();
+            Open(mf, EasySense.Write("t.sid", EasySense.Sid));
+            Assert.Equal(DS.ProgramModeType.Graph_DisplayOnly, DS.nProgMode);
+            Assert.Equal(new[] { "Temp C: 20.5 21 21.5" }, EasySense.Channels());
+        }
+
+        // E10: the old formats open in their modes: a graph setup (.ssg, line 2: timebase, 0.1 s
+        // for 1001 samples), meters (.ssi) and timing (.sst).
+        [Fact]
+        public void OldFormatsOpenInTheirModes()
+        {
+            MainFrame mf = EasySense.Home();
+            Open(mf, EasySense.Write("old.ssg", "EasySense graph", "TTAAxxDAAAABU"));
+            Assert.Equal(DS.ProgramModeType.Graph_Timebase, DS.nProgMode);
+            Assert.Equal(TimeSpan.FromSeconds(0.1), DS.tsInterval);
+            Assert.Equal(1000, DS.nMaxDisplayReading);
+
+            EasySense.Home();
+            Open(mf, EasySense.Write("old.ssi", "Decimals=1", "ShowMinMax=1", "Pos0Section=Dial"));
+            Assert.Equal(DS.ProgramModeType.Meters, DS.nProgMode);
+            Assert.True(DS.bShowDecimals);
+
+            EasySense.Home();
+            Open(mf, EasySense.Write("old.sst", "Wizard_Measure=V_atA", "Wizard_Vel_CardLength=0.25"));
+            Assert.Equal(DS.ProgramModeType.Timing, DS.nProgMode);
+        }
+
+        // E11, E19: the opened data with a note saves as .ssl and opens again with the same
+        // channel, values and note; a setup (.sss) keeps the header and no readings.
+        [Fact]
+        public void SavedDataAndNoteOpenAgain()
+        {
+            MainFrame mf = EasySense.Home();
+            Open(mf, EasySense.Write("t.sid", EasySense.Sid));
+            List<string> seen = EasySense.Answer(DialogResult.OK, f => ((DialogComment)f).Comment = "Heated from 20 C\r\nby hand");
+            mf.menuComment_Click(null, EventArgs.Empty);
+            Assert.Equal(new[] { "DialogComment:" + MT.LU("NOTES_S1") }, seen);
+
+            string strSsl = Path.Combine(Run.NewFolder(), "t.ssl");
+            DS.strOpenFilename = strSsl;                      // as Save As sets it from the dialog
+            DS.bDirty = true;
+            Mode_GraphBase graph = (Mode_GraphBase)EasySense.Mode(mf);
+            graph.menuLocalSave_Click(null, EventArgs.Empty);   // File > Save of the graph
+            Assert.False(DS.bDirty);
+            string strSss = Path.Combine(Path.GetDirectoryName(strSsl), "t.sss");
+            graph.m_bSaveSetupData = false;                     // "include data?" No
+            EasySense.Call(mf, "SaveCommon", "Heating", strSss, Enum.Parse(typeof(MainFrame).GetNestedType("SaveFileType", System.Reflection.BindingFlags.NonPublic), "SetupFile"));
+
+            EasySense.Home();
+            Open(mf, strSsl);
+            Assert.Equal(DS.ProgramModeType.Graph_DisplayOnly, DS.nProgMode);
+            Assert.Equal(new[] { "Temp C: 20.5 21 21.5" }, EasySense.Channels());
+            Assert.Equal("Heated from 20 C\r\nby hand\r\n", DS.strComment);
+            Assert.Equal("t.ssl - " + MT.LU("APP_TITLE"), mf.Text);
+
+            string[] astrSetup = File.ReadAllLines(strSss);
+            Assert.Equal(new[] { "Heating", "[Common]", "SetupFile=1", "ProgMode=Graph_DisplayOnly" }, astrSetup.Take(4));
+            Assert.DoesNotContain(astrSetup, s => s.StartsWith("AD="));
+        }
+
+        // E11: Home with unsaved data asks to save first; Cancel stays with the data.
+        [Fact]
+        public void UnsavedDataIsAskedForBeforeGoingHome()
+        {
+            MainFrame mf = EasySense.Home();
+            Open(mf, EasySense.Write("t.sid", EasySense.Sid));
+            DS.bDirty = true;
+            List<string> seen = EasySense.Answer(DialogResult.Cancel);
+            mf.menuHome_Click(null, EventArgs.Empty);
+            Assert.Single(seen);
+            Assert.EndsWith(MT.LU("DIRTY_E1H"), seen[0]);
+            Assert.Equal(DS.ProgramModeType.Graph_DisplayOnly, DS.nProgMode);
+            Assert.True(DS.bDirty);
+        }
+
+        // E12: the workroom lists the setups of the setup folders; one with a worksheet
+        // (index.html in the folder named after it) shows the worksheet first, Launch opens it.
+        [Fact]
+        public void WorkroomLaunchesASetupWithItsWorksheet()
+        {
+            string strDir = Path.Combine(Run.Folder, "Setups", "EasySense Setups", "Heat");   // MIRORIASetupDirectory
+            Directory.CreateDirectory(Path.Combine(strDir, "Cooling"));
+            File.WriteAllLines(Path.Combine(strDir, "Cooling.sss"), new[] { "Cooling", "[Common]", "SetupFile=1", "ProgMode=Meters" });
+            File.WriteAllText(Path.Combine(strDir, "Cooling", "index.html"), "<html><body><h1>Cooling</h1><p>Watch the meter.</p></body></html>");
+
+            MainFrame mf = EasySense.Home();
+            EasySense.Call(mf, "WorkroomOpen", true);
+            Assert.Equal(DS.ProgramModeType.Workroom, DS.nProgMode);
+            TreeView tree = Descendants(mf.CentrePanel).OfType<TreeView>().Single();
+            TreeNode node = Flatten(tree.Nodes).Single(n => n.Text == "Heat");
+            tree.SelectedNode = node;
+            ListView list = Descendants(mf.CentrePanel).OfType<ListView>().Single();
+            ListViewItem item = list.Items.Cast<ListViewItem>().Single();
+            Assert.Equal("Cooling", item.Text);
+            item.Selected = true;
+            typeof(Mode_Workroom).GetMethod("m_vsl_DoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(EasySense.Mode(mf), new object[] { list, EventArgs.Empty });
+
+            Assert.Contains(Descendants(mf.CentrePanel), c => c.Text.Contains("Watch the meter."));
+            mf.m_tsbLaunch.PerformClick();
+            Assert.Equal(DS.ProgramModeType.Meters, DS.nProgMode);
+        }
+
+        static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode n in nodes)
+            {
+                yield return n;
+                foreach (TreeNode c in Flatten(n.Nodes))
+                    yield return c;
+            }
+        }
+
+        // E22: Help hands the help page named in AppConfig.txt to the help viewer (the viewer
+        // stand-in notes it); About shows DialogAbout; Exit while logging runs asks first, and No
+        // keeps the program open.
+        [Fact]
+        public void HelpAboutAndExit()
+        {
+            MainFrame mf = EasySense.Home();
+            string strLog = Path.Combine(Run.NewFolder(), "help.log");
+            Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", Path.Combine(Run.Folder, "help-viewer"));
+            Environment.SetEnvironmentVariable("HELP_VIEWER_LOG", strLog);
+            mf.menuShowHelp_Click(null, EventArgs.Empty);
+            EasySense.Pump(() => File.Exists(strLog), 5000);
+            Assert.Equal(Path.Combine(Run.Folder, "EasySenseHelp.html"), File.ReadAllText(strLog).Trim());
+
+            List<string> seen = EasySense.Answer(DialogResult.OK);
+            mf.menuAbout_Click(null, EventArgs.Empty);
+            Assert.Equal(new[] { "DialogAbout:" + MT.LU("DLG_ABT_TITLE") }, seen);
+
+            DS.bRunning = true;
+            seen = EasySense.Answer(DialogResult.No);
+            mf.menuExit_Click(null, EventArgs.Empty);
+            DS.bRunning = false;
+            Assert.Single(seen);
+            Assert.EndsWith(MT.LU("APP_E2H"), seen[0]);
+            Assert.False(mf.IsDisposed);
+        }
+
+        // E1, E10: the start command (Mono under the program's name, as Windows names its process)
+        // with a .sid file shows it as a graph (its channel's readout window); a second start
+        // finds the first by that name, asks the system to bring its window forward and ends.
+        [Fact]
+        public void SecondStartBringsTheFirstForward()
+        {
+            string strDir = Run.NewFolder();
+            // the registry of the run (Mono's files) with the level already chosen
+            string strKey = Path.Combine(strDir, "registry", "LocalMachine", "software", "miroria", "easysense software", "current version");
+            Directory.CreateDirectory(strKey);
+            File.WriteAllText(Path.Combine(strKey, "values.xml"), "<values><value name=\"Level\" type=\"string\">2</value></values>");
+            string strMono = Path.Combine(strDir, "EasySense");
+            Process.Start("sh", "-c \"ln /usr/bin/mono-sgen '" + strMono + "' || cp /usr/bin/mono-sgen '" + strMono + "'\"").WaitForExit();
+            string strLog = Path.Combine(strDir, "stub.log");
+            Func<string, Process> start = strArgs =>
+            {
+                ProcessStartInfo info = new ProcessStartInfo(strMono, "\"" + Path.Combine(Run.Folder, "EasySense.exe") + "\" " + strArgs);
+                info.UseShellExecute = false;
+                info.EnvironmentVariables["MONO_IOMAP"] = "all";
+                info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(strDir, "registry");
+                info.EnvironmentVariables["STUB_LOG"] = strLog;
+                return Process.Start(info);
+            };
+            using (Process first = start("\"" + EasySense.Write("t.sid", EasySense.Sid) + "\""))
+            {
+                try
+                {
+                    Func<string, bool> shown = strName =>
+                    {
+                        Process p = Process.Start(new ProcessStartInfo("xdotool", "search --name \"" + strName + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+                        string strOut = p.StandardOutput.ReadToEnd();
+                        p.WaitForExit();
+                        return strOut.Trim() != "";
+                    };
+                    DateTime end = DateTime.Now.AddSeconds(40);
+                    while (!shown("Temp \\(C\\)") && DateTime.Now < end)
+                        System.Threading.Thread.Sleep(500);
+                    Assert.True(shown("Temp \\(C\\)"));
+
+                    using (Process second = start(""))
+                    {
+                        Assert.True(second.WaitForExit(30000));
+                        Assert.Equal(0, second.ExitCode);
+                    }
+                    Assert.False(first.HasExited);
+                    Assert.Contains(File.ReadAllLines(strLog), l => l.StartsWith("ShowWindowAsync") && l.EndsWith(" 9"));
+                }
+                finally
+                {
+                    first.Kill();
+                }
+            }
+        }
+    }
+}
