@@ -959,7 +959,8 @@ namespace EasySense_Software
             else if (sender == (object)m_tsbLaunch)
             {
                 // Setting Launched_Invisible before the open keeps the worksheet in the background
-                // while the launched file takes over.
+                // while the launched file takes over; its menu goes, as the Worksheet button does it.
+                m_Worksheet.StopDisplay();
                 m_WorksheetState = WorksheetState.Launched_Invisible;
                 GeneralOpen(m_strSSLFileToLaunch);
             }
@@ -2886,6 +2887,7 @@ namespace EasySense_Software
             // area is captured from the screen.
             Thread.Sleep(300);
             Refresh();
+            Application.DoEvents();     // the repaints the closed dialog left (queued on Mono)
             Rectangle go = m_CurrentMode.GetGraphArea();
             Win32.SaveGraphArea(dlg.FileName, go);
             m_strSaveDataLocation = Path.GetDirectoryName(dlg.FileName);
@@ -3227,6 +3229,9 @@ namespace EasySense_Software
             }
             m_tsMain.ResumeLayout();
             m_tsStatus.ResumeLayout();
+            // Mono does not size a strip in the panel again when its buttons come and go, so
+            // without this all of them would stay in the overflow of a strip of no width.
+            m_tsMain.Size = m_tsMain.GetPreferredSize(Size.Empty);
             m_tsContainer.TopToolStripPanel.ResumeLayout();
         }
 

@@ -161,8 +161,10 @@ namespace EasySenseStart.Tests
                 .Invoke(EasySense.Mode(mf), new object[] { list, EventArgs.Empty });
 
             Assert.Contains(Descendants(mf.CentrePanel), c => c.Text.Contains("Watch the meter."));
+            Assert.Equal(ToolStripItemPlacement.Main, mf.m_tsbLaunch.Placement);   // on the toolbar, not in its overflow
             mf.m_tsbLaunch.PerformClick();
             Assert.Equal(DS.ProgramModeType.Meters, DS.nProgMode);
+            Assert.Single(mf.Controls.OfType<MenuStrip>());           // the meters' menu only
         }
 
         static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
