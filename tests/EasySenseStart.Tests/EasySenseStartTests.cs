@@ -35,7 +35,8 @@ namespace EasySenseStart.Tests
         }
 
         // E1: the home screen holds a button per mode the level allows; Settings > Level moves on
-        // to level 1, where the scope is one of the features switched off in AppConfig.txt.
+        // to level 1, where the scope is one of the features switched off in AppConfig.txt;
+        // Settings > Toolbar keeps the icon size.
         [Fact]
         public void StartShowsTheHomeScreenAndTheLevelChangesItsButtons()
         {
@@ -56,6 +57,15 @@ namespace EasySenseStart.Tests
                 mf.menuLevel_Click(null, EventArgs.Empty);      // back to 3
             }
             Assert.Equal("2", AppDataStore.Get("Level"));
+
+            // Settings > Toolbar (graph modes): small icons are kept and the strip takes them
+            List<string> seen = EasySense.Answer(DialogResult.OK, f => ((DialogToolBar)f).SmallToolbarIcons = true);
+            mf.menuToolbarConf_Click(null, EventArgs.Empty);
+            Assert.Single(seen);
+            Assert.Equal("True", AppDataStore.Get("ToolBarSmallIcons"));
+            Assert.Equal(new System.Drawing.Size(16, 16), mf.m_tsbHome.Owner.ImageScalingSize);
+            EasySense.Answer(DialogResult.OK, f => ((DialogToolBar)f).SmallToolbarIcons = false);
+            mf.menuToolbarConf_Click(null, EventArgs.Empty);
         }
 
         // E10: a .sid file opens as a graph of its channel and points.
