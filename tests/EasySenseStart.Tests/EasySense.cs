@@ -101,6 +101,8 @@ namespace EasySenseStart.Tests
                     seen.Add(f.GetType().Name + ":" + f.Text);
                     if (act != null)
                         act(f);
+                    if (!f.Visible)
+                        return;                 // act has answered it
                     Button button = null;
                     foreach (Control c in f.Controls)
                         if (c is Button && (((Button)c).DialogResult == result || c.Text.Replace("&", "") == result.ToString()))
@@ -117,6 +119,24 @@ namespace EasySenseStart.Tests
             };
             t.Start();
             return seen;
+        }
+
+        /// <summary>Types the file name into Mono's file dialog and presses its Save (or Open) button.</summary>
+        public static void ChooseFile(Form dialog, string strFile)
+        {
+            List<Control> controls = new List<Control>();
+            Collect(dialog, controls);
+            controls.Find(c => c.GetType() == typeof(ComboBox) && !c.Text.Contains("(*.")).Text = strFile;
+            ((Button)controls.Find(c => c is Button && (c.Text == "Save" || c.Text == "Open"))).PerformClick();
+        }
+
+        static void Collect(Control c, List<Control> all)
+        {
+            foreach (Control child in c.Controls)
+            {
+                all.Add(child);
+                Collect(child, all);
+            }
         }
 
         public static ModeBase Mode(MainFrame mf)

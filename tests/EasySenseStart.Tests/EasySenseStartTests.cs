@@ -111,14 +111,22 @@ namespace EasySenseStart.Tests
             Assert.Equal(new[] { "DialogComment:" + MT.LU("NOTES_S1") }, seen);
 
             string strSsl = Path.Combine(Run.NewFolder(), "t.ssl");
-            DS.strOpenFilename = strSsl;                      // as Save As sets it from the dialog
             DS.bDirty = true;
             Mode_GraphBase graph = (Mode_GraphBase)EasySense.Mode(mf);
-            graph.menuLocalSave_Click(null, EventArgs.Empty);   // File > Save of the graph
+            seen = EasySense.Answer(DialogResult.OK, f => EasySense.ChooseFile(f, strSsl));
+            graph.menuLocalSaveAs_Click(null, EventArgs.Empty);   // File > Save As of the graph
+            Assert.Equal(new[] { "DialogForm:" + MT.LU("SAVE_S1") }, seen);
             Assert.False(DS.bDirty);
+            Assert.Equal("t.ssl - " + MT.LU("APP_TITLE"), mf.Text);
+            // File > Save setup: include the data? No; its title; its file
             string strSss = Path.Combine(Path.GetDirectoryName(strSsl), "t.sss");
-            graph.m_bSaveSetupData = false;                     // "include data?" No
-            EasySense.Call(mf, "SaveCommon", "Heating", strSss, Enum.Parse(typeof(MainFrame).GetNestedType("SaveFileType", System.Reflection.BindingFlags.NonPublic), "SetupFile"));
+            seen = EasySense.Answer(DialogResult.No, f => EasySense.Answer(DialogResult.OK, g =>
+            {
+                ((DialogEditString)g).strText = "Heating";
+                EasySense.Answer(DialogResult.OK, h => EasySense.ChooseFile(h, strSss));
+            }));
+            graph.menuLocalWRSave_Click(null, EventArgs.Empty);
+            Assert.Equal(new[] { "MessageBoxForm:" + MT.LU("SAVEWR_E1H") }, seen);
 
             EasySense.Home();
             Open(mf, strSsl);
