@@ -7,8 +7,9 @@ namespace EasySense_Software
 {
 	/// <summary>
 	/// Puts an enhanced metafile on the clipboard as CF_ENHMETAFILE, which Clipboard.SetImage
-	/// cannot do. Where the system clipboard does not take a metafile handle, the picture goes
-	/// on the clipboard as a bitmap instead.
+	/// cannot do. Returns false where the system clipboard does not take a metafile handle or
+	/// the graphics library recorded nothing (libgdiplus keeps no metafile records); the caller
+	/// then puts the picture on the clipboard as a bitmap.
 	/// </summary>
 	public static class ClipboardMetafileHelper
 	{
@@ -30,8 +31,8 @@ namespace EasySense_Software
 		public static bool PutEnhMetafileOnClipboard(IntPtr hWnd, Metafile mf)
 		{
 			bool bResult = false;
-			// A copy for the bitmap route: GetHenhmetafile leaves mf unusable.
-			System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(mf);
+			if (mf.Width == 0 || mf.Height == 0)
+				return false;
 			try
 			{
 				IntPtr hEMF = mf.GetHenhmetafile();
@@ -59,12 +60,6 @@ namespace EasySense_Software
 			{
 				// No Windows clipboard API here (EntryPointNotFound, DllNotFound) or no handle
 				bResult = false;
-			}
-
-			if (!bResult)
-			{
-				Clipboard.SetImage(bmp);
-				bResult = true;
 			}
 			return bResult;
 		}

@@ -19,14 +19,14 @@ namespace EasySense_Software
 
 		static Function_GenPlainAverage()
 		{
-			m_fd = new FunctionBase.FunctionDetails(true, MT.LU(""),	MT.LU(""), true, true, false, null,			FunctionBase.FuncList.GnPlainAverage);
+			m_fd = new FunctionBase.FunctionDetails(true, MT.LU("FUNC_GNPLNAV_GROUP"),	MT.LU("FUNC_GNPLNAV_TITLE"), true, true, false, null,			FunctionBase.FuncList.GnPlainAverage);
 	
 			m_astrDescription = new String[5];
-			m_astrDescription[0] = MT.LU("");
-			m_astrDescription[1] = MT.LU("");
-			m_astrDescription[2] = MT.LU("");
-			m_astrDescription[3] = MT.LU("");
-			m_astrDescription[4] = MT.LU("");
+			m_astrDescription[0] = MT.LU("FUNC_GNPLNAV_DESC1");
+			m_astrDescription[1] = MT.LU("FUNC_GNPLNAV_DESC2");
+			m_astrDescription[2] = MT.LU("FUNC_GNPLNAV_DESC3");
+			m_astrDescription[3] = MT.LU("FUNC_GNPLNAV_DESC4");
+			m_astrDescription[4] = MT.LU("FUNC_GNPLNAV_DESC5");
 			m_fd.m_astrDescription = m_astrDescription;
 		}
 
@@ -37,7 +37,7 @@ namespace EasySense_Software
 
 		public override string[] GetChannelQuestions()
 		{
-			return new string[] {MT.LU("")};
+			return new string[] {MT.LU("FUNC_GNPLNAV_CHAN1")};
 		}
 
 		public override void GetNameAndUnitGuess(out string strName, out string strUnit, out float fMin, out float fMax, out int nNdp, out bool bAuto)
@@ -53,7 +53,7 @@ namespace EasySense_Software
 		public override void GetParameterGuess(out string[] astrParams, out float[] afParams)
 		{
 			astrParams = new string[1];
-			astrParams[0] = MT.LU("");
+			astrParams[0] = MT.LU("FUNC_GNPLNAV_PARAM1");
 			afParams = new float[1];
 			afParams[0] = 1.0F;
 		}

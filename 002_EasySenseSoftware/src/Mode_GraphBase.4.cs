@@ -789,7 +789,8 @@ namespace EasySense_Software
             int nMax = DS.GetMaxChannelSize();
             for (int ngotoR = 0; ngotoR < nMax; ngotoR += 32)
             {
-                for (int k = 0; k < 32; k++)
+                // Only the samples there are: the time stamps hold no more.
+                for (int k = 0; k < 32 && ngotoR + k < nMax; k++)
                 {
                     int nSampleNumber = ngotoR + k;
                     if (DS.nGraphAxis == DS.GraphAxisType.Reading)

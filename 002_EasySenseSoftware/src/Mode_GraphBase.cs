@@ -892,7 +892,16 @@ namespace EasySense_Software
 			g.Dispose();
 			
 			// copy metafile to the clipboard.
-			ClipboardMetafileHelper.PutEnhMetafileOnClipboard(m_Parent.Handle, mf);
+			if (!ClipboardMetafileHelper.PutEnhMetafileOnClipboard(m_Parent.Handle, mf))
+			{
+				// no metafile here: the same drawing as a bitmap
+				Bitmap bmp = new Bitmap(r.Width, r.Height);
+				g = Graphics.FromImage(bmp);
+				g.Clear(Color.White);
+				m_graphical.PrintSubGraphs(g, r);
+				g.Dispose();
+				Clipboard.SetImage(bmp);
+			}
 		}
 
 		protected void menuDelete_Click(object sender, System.EventArgs e)
