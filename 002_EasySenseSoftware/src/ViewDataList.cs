@@ -251,7 +251,8 @@ namespace EasySense_Software
         public void AddNewPoint_EnsureVisible()  // Workaround
         //////////////////////////////////
         {
-            this.EnsureVisible(m_nItemEnsureVisible);
+            // Mono gives a collapsed list (no client width) no scroll range, and scrolling it then throws.
+            if (ClientSize.Width > 0) this.EnsureVisible(m_nItemEnsureVisible);
         }
 
         //////////////////////////////////
