@@ -122,7 +122,7 @@ namespace EasySense_Software
             this.m_alPorts.Clear();
 
 			//Get Local Addresses
-			IPAddress[] alAddress = Dns.GetHostAddresses("");
+			IPAddress[] alAddress = SSAddresses.Local();
 			foreach(IPAddress ipLocal in alAddress) {
 
 				//Filter to IPv4 addresses
@@ -235,10 +235,13 @@ namespace EasySense_Software
 			{
 
 				//Send and retrieve along all ports
-				IPEndPoint epBroadcastWifi = new IPEndPoint(IPAddress.Broadcast, 8888);
 				byte[] abBytesWifi = System.Text.Encoding.UTF8.GetBytes("MIRORIA0");
-				foreach(PortDetails pd in m_alPorts)
-					pd.UdpClient.Send(abBytesWifi, abBytesWifi.Length, epBroadcastWifi);
+				foreach(IPAddress ipDiscovery in SSAddresses.Discovery())
+				{
+					IPEndPoint epBroadcastWifi = new IPEndPoint(ipDiscovery, 8888);
+					foreach(PortDetails pd in m_alPorts)
+						pd.UdpClient.Send(abBytesWifi, abBytesWifi.Length, epBroadcastWifi);
+				}
 
 				//Check responses 15 times
 				IPEndPoint endpointSource = new IPEndPoint(IPAddress.Any, 0);

@@ -72,7 +72,7 @@ namespace EasySense_Software
 
         static private void ThreadProc()
         {
-            IPAddress[]       IPs = Dns.GetHostAddresses("");
+            IPAddress[]       IPs = SSAddresses.Local();
             ArrayList         alList = new ArrayList();
 
             foreach (IPAddress ipaLocal in IPs)
@@ -109,9 +109,10 @@ namespace EasySense_Software
                     byte[]           receiveBytes = udp.Receive(ref ipepSender);
                     string           returnData;
 
-                    // Only 4-byte requests are answered. A packet that arrives while paused is
-                    // read and then thrown away, so it is not handled after resuming.
-                    if (receiveBytes.Length != 4)
+                    // Only 8-byte requests ("MIRORIA0", "MIRORIA2") are answered. A packet that
+                    // arrives while paused is read and then thrown away, so it is not handled
+                    // after resuming.
+                    if (receiveBytes.Length != 8)
                         continue;
 
                     if (m_bPaused)

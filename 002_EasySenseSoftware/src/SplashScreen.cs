@@ -63,6 +63,10 @@ namespace EasySense_Software
 				return;
 
 			m_evShown.Reset();
+			// Mono keeps one marshalling control for the program's BackgroundWorker and
+			// SynchronizationContext posts, made on the thread that makes the first control:
+			// made here on the program's thread, or the posts go to the ended splash thread.
+			new Control().Dispose();
 			m_thread = new Thread(delegate ()
 			{
 				m_form = new SplashScreen(strPicture, astrLines);

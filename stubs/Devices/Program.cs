@@ -27,6 +27,11 @@ namespace Stubs.Devices
                     device = new BluetoothModule().WithConsole();
                     if (args.Length > 1) port = int.Parse(args[1]);
                     break;
+                case "netlogger":
+                    // netlogger <address> [name]: the logger's network discovery and link (NetworkLogger)
+                    new NetworkLogger(args.Length > 1 ? args[1] : "127.0.0.3", args.Length > 2 ? args[2] : "Logger").Start();
+                    Thread.Sleep(Timeout.Infinite);
+                    return 0;
                 case "logger":
                     // logger <model> [firmware, hex] [port]: the data logger (LoggerDevice.Models)
                     device = new LoggerDevice(args.Length > 1 ? args[1] : "Q5p", args.Length > 2 ? Convert.ToByte(args[2], 16) : (byte)0x21);
