@@ -301,11 +301,11 @@ namespace EasySense_Software
 				ParamUnit(m_anParam[i], out strUnit, out fConv);
 				m_alblParam[i].Text = MT.LU("DLG_TMWZ_P4_S" + ((int)m_anParam[i] + 1)) + (strUnit.Length > 0 ? " (" + strUnit + ")" : "");
 				float f = GetParam(m_anParam[i]);
-				m_atbParam[i].Text = m_anParam[i] == Param.PInc ? ((int)f).ToString(CultureInfo.CurrentCulture) : (f / fConv).ToString(CultureInfo.CurrentCulture);
+				m_atbParam[i].Text = m_anParam[i] == Param.PInc ? ((int)f).ToString(CultureInfo.CurrentCulture) : (f * fConv).ToString(CultureInfo.CurrentCulture);
 			}
 		}
 
-		/// <summary>The unit a value is typed in and its factor to the stored unit (AppConfig's
+		/// <summary>The unit a value is typed in and its factor from the stored unit, e.g. 100 cm per m (AppConfig's
 		/// SmallDistanceEntry, LargeDistanceEntry, MassEntry).</summary>
 		private static void ParamUnit(Param p, out string strUnit, out float fConv)
 		{
@@ -381,7 +381,7 @@ namespace EasySense_Software
 				string strUnit;
 				float fConv;
 				ParamUnit(m_anParam[i], out strUnit, out fConv);
-				SetParam(m_anParam[i], m_anParam[i] == Param.PInc ? f : f * fConv);
+				SetParam(m_anParam[i], m_anParam[i] == Param.PInc ? f : f / fConv);
 			}
 			return true;
 		}

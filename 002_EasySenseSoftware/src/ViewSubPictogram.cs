@@ -239,9 +239,10 @@ namespace EasySense_Software
 
 		public ViewSubPictogram(ViewPictogram Parent)
 		{
+			// Set first: Mono scales the control (OnResize, which reads _Parent) in InitializeComponent.
+			_Parent = Parent;
 			InitializeComponent();
 
-			_Parent = Parent;
 			_TitleFont= this.Font;
 			_TitleBrush = Brushes.Black;
 
