@@ -45,6 +45,23 @@ namespace EasySenseGraph.Tests
             return (float)Field(al[nChannel], "m_fData");
         }
 
+        /// <summary>Answers the next dialog of type T (others stay open) from a timer of the modal loop.</summary>
+        static void AnswerDialog<T>(DialogResult result, Action<T> act) where T : Form
+        {
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
+            t.Interval = 200;
+            t.Tick += delegate
+            {
+                T f = Application.OpenForms.OfType<T>().FirstOrDefault(d => d.Visible);
+                if (f == null)
+                    return;
+                t.Stop();
+                act(f);
+                f.DialogResult = result;
+            };
+            t.Start();
+        }
+
         /// <summary>Starts a graph mode from the home screen, answering its wizard with Finish (OK).</summary>
         static MainFrame StartMode(string strChangeTo)
         {
@@ -98,6 +115,91 @@ namespace EasySenseGraph.Tests
             }
             mf.m_tsbStop.PerformClick();
             Assert.Equal(3, ((ChannelInfo)DS.alChannelInfo[0]).nDataSize);
+        }
+        // E14: on a graph of y = 2t read each second, the gradient at any inner point is 2 per
+        // second (centred over two points either side), the area under 0..6 s is 36 (trapezium
+        // rule), and the statistics give mean 6 and sample SD sqrt(112/6).
+        [Fact]
+        public void AnalysisGivesGradientAreaAndStatistics()
+        {
+            MainFrame mf = EasySense.Home();
+            string[] sid = EasySense.Sid.Take(10).Select(l => l.Replace("%%datasize,3,2", "%%datasize,7,2").Replace("%%maxmin,1,2,0", "%%maxmin,1,6,0")
+                                                            .Replace("%%maxmin,2,30,20", "%%maxmin,2,12,0")).ToArray();
+            sid = sid.Concat(Enumerable.Range(0, 7).Select(t => t + "," + 2 * t)).ToArray();
+            Assert.True((bool)EasySense.Call(mf, "GeneralOpen", EasySense.Write("line.sid", sid)));
+
+            DS.nAnalysisMode = DS.AnalysisModeType.Gradient;
+            CallMode(mf, "UpdateAllSelections", null, new EventArgsGeneralUse { nP0 = 3 });
+            Assert.Equal(2f, ((ChannelInfo)DS.alChannelInfo[0]).fGradient);
+
+            DS.nAnalysisMode = DS.AnalysisModeType.Area;
+            for (int i = 0; i < DS.abSelections.Length; i++)
+                DS.abSelections[i] = i < 7;
+            CallMode(mf, "UpdateAllSelections", null, new EventArgsGeneralUse { nP0 = 0 });
+            Assert.Equal(36f, TopDisplay(mf, 0));
+            DS.nAnalysisMode = DS.AnalysisModeType.None;
+
+            DS.bShowStatistics = true;
+            CallMode(mf, "CalcStatistics");
+            DS.bShowStatistics = false;
+            ChannelInfo ci = (ChannelInfo)DS.alChannelInfo[0];
+            Assert.Equal(0f, ci.fStatsMin);
+            Assert.Equal(12f, ci.fStatsMax);
+            Assert.Equal(6f, ci.fStatsMean);
+            Assert.Equal(Math.Sqrt(112.0 / 6), ci.fStatsSD, 4);
+        }
+
+        // E13: File > Retrieve lists the logger's stored sets (newest first), the channels
+        // recorded are chosen, and the set comes back as a graph; ticking "erase after retrieve"
+        // erases it from the logger.
+        [Fact]
+        public void RetrieveBringsAStoredSetIntoAGraphAndErasesIt()
+        {
+            MainFrame mf = EasySense.Home();
+            int nSets = EasySense.Logger.Sets.Count;
+            Stubs.Devices.LoggerDevice.DataSet newest = EasySense.Logger.Sets.OrderBy(s => s.Start).Last();
+            System.Collections.Generic.List<string> seen2 = null;
+            System.Collections.Generic.List<string> seen = EasySense.Answer(DialogResult.OK, f =>
+            {
+                foreach (Control c in f.Controls)
+                    if (c is CheckBox)
+                        ((CheckBox)c).Checked = true;       // erase after retrieve
+                seen2 = EasySense.Answer(DialogResult.OK);  // then the channels
+            });
+            mf.menuRetrieve_Click(null, EventArgs.Empty);
+            Assert.StartsWith("DialogRetrieve", seen.Single());
+            Assert.StartsWith("DialogChooseChannels", seen2.Single());
+            Assert.IsType<Mode_GraphJustDisplay>(EasySense.Mode(mf));
+            Assert.Equal(newest.Count, ((ChannelInfo)DS.alChannelInfo[0]).nDataSize);
+            Assert.Equal(nSets - 1, EasySense.Logger.Sets.Count);
+            Assert.DoesNotContain(newest, EasySense.Logger.Sets);
+        }
+
+        // E21: the voltage sensor (channel 3) has two ranges; from the graph wizard (its Range
+        // button) the range dialog sets the second on the logger, which reads it back as the
+        // current one.
+        [Fact]
+        public void SensorRangeIsSetAndReadBack()
+        {
+            MainFrame mf = EasySense.Home();
+            string strRange = null;
+            try
+            {
+                EasySense.Answer(DialogResult.OK, wizard =>
+                {
+                    AnswerDialog<DialogSetRange>(DialogResult.OK, f => f.Controls.OfType<ListBox>().Single().SelectedIndex = 1);
+                    mf.Wizard_RangeChange(wizard, new EventArgsGeneralUse { nP0 = 2 });
+                    AnswerDialog<DialogSetRange>(DialogResult.Cancel, f => strRange = (string)f.Controls.OfType<ListBox>().Single().SelectedItem);
+                    mf.Wizard_RangeChange(wizard, new EventArgsGeneralUse { nP0 = 2 });
+                });
+                EasySense.Call(mf, "ChangeToEasyLog");
+                Assert.Equal(1, EasySense.Logger.Sensors[2].Range);
+                Assert.Equal("+/-1000 mV", strRange);
+            }
+            finally
+            {
+                EasySense.Logger.Sensors[2].Range = 0;
+            }
         }
     }
 }
