@@ -201,5 +201,40 @@ namespace EasySenseGraph.Tests
                 EasySense.Logger.Sensors[2].Range = 0;
             }
         }
+        // E3: timebase logging with the wizard's defaults logs the sensors at its interval.
+        [Fact]
+        public void TimebaseLogsTheSensors()
+        {
+            MainFrame mf = StartMode("ChangeToGraphTimebase");
+            Assert.IsType<Mode_GraphTimebase>(EasySense.Mode(mf));
+            Log(mf, 3000);
+            Assert.True(((ChannelInfo)DS.alChannelInfo[0]).nDataSize > 0, string.Join("|", EasySense.Channels()));
+        }
+
+        // E5: a scope scan brings a trace back from the logger's fast set.
+        [Fact]
+        public void ScopeBringsATraceEachScan()
+        {
+            MainFrame mf = StartMode("ChangeToGraphScope");
+            Assert.IsType<Mode_GraphScope>(EasySense.Mode(mf));
+            mf.m_tsbStart.PerformClick();
+            EasySense.Pump(() => DS.NumChannels > 0 && ((ChannelInfo)DS.alChannelInfo[0]).nDataSize > 0, 10000);
+            mf.m_tsbStop.PerformClick();
+            EasySense.Pump(() => false, 1000);
+            Assert.True(((ChannelInfo)DS.alChannelInfo[0]).nDataSize > 0, string.Join("|", EasySense.Channels()));
+        }
+
+        // E13: the wizard's remote mode sends the logger its set-up block.
+        [Fact]
+        public void RemoteSetupReachesTheLogger()
+        {
+            MainFrame mf = EasySense.Home();
+            EasySense.Logger.LastSetup = null;
+            System.Collections.Generic.List<string> seen2 = null;
+            System.Collections.Generic.List<string> seen = EasySense.Answer(DialogResult.OK, f => seen2 = EasySense.Answer(DialogResult.OK));
+            mf.menuSetupRemote_Click(null, EventArgs.Empty);
+            Assert.NotNull(EasySense.Logger.LastSetup);
+            Assert.Equal(23, EasySense.Logger.LastSetup.Length);
+        }
     }
 }
