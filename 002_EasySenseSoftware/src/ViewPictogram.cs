@@ -1697,7 +1697,7 @@ namespace EasySense_Software
             p.ChannelColor = ChannelColor;
             p.Location = CalcPictogramLocation();
             p.Size = CalcPictogramSize();
-            p.ChannelImage = Image.FromFile(ImageToUse);
+            p.ChannelImage = PictogramObjects.GetSensorImage(ImageToUse);   // a file name of the pictogram folders
 
             if (this.Controls.Count == 0)
                 p.ShowTopDivider = false;

@@ -88,6 +88,7 @@ namespace Stubs.Devices
         Timer m_Timer;          // scan end, stream or timing edges
         bool m_Scanning;
         bool m_Timing;
+        bool m_Switches;        // push switches on A and B (PlugSwitches)
         int m_Generation;       // bumped by every reset, so a late timer does nothing
 
         /// <param name="model">a name of <see cref="Models"/></param>
@@ -125,6 +126,25 @@ namespace Stubs.Devices
             double s = (t - DateTime.Today).TotalSeconds;
             int max = Model == 1 ? 4095 : 65535;
             return (int)Math.Round(max / 2.0 + max * 0.4 * Math.Sin(2 * Math.PI * s / 10.0 + channel * Math.PI / 2));
+        }
+
+        /// <summary>
+        /// Plugs a push switch (sensor 105) into channels 0 and 1, the digital inputs A and B of
+        /// the Q models, for counting: the edges then press A twice, then B once, and so on.
+        /// </summary>
+        public void PlugSwitches()
+        {
+            for (int i = 0; i < 2; i++)
+                Sensors[i] = new Sensor { Id = 105, SensorClass = 1, Dps = 0, First = 0, Last = 1, FirstAdc = 0, Steps = new[] { 65535 }, Name = "Push switch", Units = "" };
+            m_Switches = true;
+        }
+
+        /// <summary>The data byte of edge k: bit 0 gate (or switch) A, bit 1 B; even edges block.</summary>
+        byte EdgeByte(int k)
+        {
+            if (k % 2 != 0)
+                return 0;
+            return (byte)(m_Switches && (k / 2) % 3 == 2 ? 2 : 1);
         }
 
         /// <summary>Seconds per timer tick (InterfaceEasySense.GetTimingResolution).</summary>
@@ -643,7 +663,7 @@ namespace Stubs.Devices
             {
                 uint ticks = (uint)(EdgeTime(k) / TickSeconds);
                 int n = 1 + 5 * (k - first);
-                b[n] = (byte)(k % 2 == 0 ? 1 : 0);
+                b[n] = EdgeByte(k);
                 b[n + 1] = (byte)(ticks >> 24);
                 b[n + 2] = (byte)(ticks >> 16);
                 b[n + 3] = (byte)(ticks >> 8);
@@ -710,7 +730,7 @@ namespace Stubs.Devices
                     while (EdgeTime(edge) <= elapsed)
                     {
                         uint ticks = (uint)(EdgeTime(edge) / TickSeconds);
-                        Send(new byte[] { (byte)(edge % 2 == 0 ? 1 : 0), (byte)(ticks >> 24), (byte)(ticks >> 16), (byte)(ticks >> 8), (byte)ticks });
+                        Send(new byte[] { EdgeByte(edge), (byte)(ticks >> 24), (byte)(ticks >> 16), (byte)(ticks >> 8), (byte)ticks });
                         edge++;
                     }
                 }

@@ -33,9 +33,10 @@ namespace Stubs.Devices
                     Thread.Sleep(Timeout.Infinite);
                     return 0;
                 case "logger":
-                    // logger <model> [firmware, hex] [port]: the data logger (LoggerDevice.Models)
+                    // logger <model> [firmware, hex] [port] [switches]: the data logger (LoggerDevice.Models)
                     device = new LoggerDevice(args.Length > 1 ? args[1] : "Q5p", args.Length > 2 ? Convert.ToByte(args[2], 16) : (byte)0x21);
                     if (args.Length > 3) port = int.Parse(args[3]);
+                    if (args.Length > 4 && args[4] == "switches") ((LoggerDevice)device).PlugSwitches();   // counting
                     break;
                 default:
                     Console.Error.WriteLine("unknown device " + args[0]);
