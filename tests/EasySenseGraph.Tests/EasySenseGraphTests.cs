@@ -236,5 +236,22 @@ namespace EasySenseGraph.Tests
             Assert.NotNull(EasySense.Logger.LastSetup);
             Assert.Equal(23, EasySense.Logger.LastSetup.Length);
         }
+        // E16: an .ssl logged at the same interval merges into the graph: its channels are
+        // added to the ones shown, with their readings.
+        [Fact]
+        public void MergedFileAddsItsChannels()
+        {
+            MainFrame mf = StartMode("ChangeToEasyLog");
+            Log(mf, 1500);
+            string strFile = System.IO.Path.Combine(TestSupport.Run.NewFolder(), "first.ssl");
+            Type sft = typeof(MainFrame).GetNestedType("SaveFileType", BindingFlags.NonPublic);
+            typeof(Mode_GraphBase).GetField("m_bSaveSetupData", Any).SetValue(EasySense.Mode(mf), true);   // as File > Save
+            EasySense.Call(mf, "SaveCommon", "data", strFile, Enum.Parse(sft, "DataFile"));
+            string[] before = EasySense.Channels();
+            CallMode(mf, "MergeSSLFile", strFile);
+            string[] after = EasySense.Channels();
+            Assert.Equal(2 * before.Length, after.Length);
+            Assert.Equal(before[0].Substring(before[0].IndexOf(':')), after[before.Length].Substring(after[before.Length].IndexOf(':')));
+        }
     }
 }
