@@ -2,12 +2,14 @@ using System.Reflection;
 using System.Windows.Forms;
 using EasySense_Software;
 using JalreNex;
+using EasySenseStart.Tests;
 using Xunit;
 using Param = EasySense_Software.DialogTimingWizard.Param;
 
 namespace EasySenseMeters.Tests
 {
     /// <summary>The rules of the timing and pictogram modes, through the program's classes.</summary>
+    [Collection("EasySense")]
     public class EasySenseMetersTests
     {
         // E7: the card length is kept in metres and typed in the unit of AppConfig's
@@ -17,7 +19,7 @@ namespace EasySenseMeters.Tests
         [Fact]
         public void CardLengthIsTypedInCentimetresAndKeptInMetres()
         {
-            MT.InitialiseMessageStringsFromProgram(new string[0]);
+            EasySense.Ready();
             DS.astrSmallLengthEnteredUnit = new[] { "cm" };
             DS.afSmallLengthEnteredConv = new[] { 100f };
             DS.nSmallLengthEnteredIndex = 0;
@@ -41,7 +43,7 @@ namespace EasySenseMeters.Tests
         [Fact]
         public void PictogramRowIsMadeForItsParent()
         {
-            MT.InitialiseMessageStringsFromProgram(new string[0]);
+            EasySense.Ready();
             using (ViewPictogram parent = new ViewPictogram(null))
             using (ViewSubPictogram row = new ViewSubPictogram(parent))
             {

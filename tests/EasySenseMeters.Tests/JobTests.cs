@@ -1,0 +1,84 @@
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using EasySense_Software;
+using EasySenseStart.Tests;
+using Xunit;
+
+namespace EasySenseMeters.Tests
+{
+    /// <summary>The meters, timing and counting modes from the home screen, with the logger stand-in.</summary>
+    [Collection("EasySense")]
+    public class JobTests
+    {
+        static object Field(object o, string strName)
+        {
+            for (System.Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo fi = t.GetField(strName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (fi != null)
+                    return fi.GetValue(o);
+            }
+            throw new System.MissingFieldException(strName);
+        }
+
+        // E6: meters read the logger's sensors every 0.5 s into the transfer buffer; Transfer to
+        // Graph shows those readings as a graph of the same length.
+        [Fact]
+        public void MetersReadingsAreTransferredToAGraph()
+        {
+            MainFrame mf = EasySense.Home();
+            EasySense.Call(mf, "ChangeToMeters");
+            EasySense.Pump(() => false, 2600);
+            Assert.IsType<Mode_Meters>(EasySense.Mode(mf));
+            Assert.Equal(3, DS.alMetersChannelInfo.Count);
+            ChannelInfo meters = (ChannelInfo)DS.alMetersChannelInfo[0];
+            Assert.InRange(meters.nDataSize, 4, 8);
+            Assert.All(meters.fData.Take(meters.nDataSize), f => Assert.InRange(f, -10f, 110f));
+
+            mf.menuTransferToGraph_Click(null, System.EventArgs.Empty);
+            Assert.IsType<Mode_GraphJustDisplay>(EasySense.Mode(mf));
+            ChannelInfo graph = (ChannelInfo)DS.alChannelInfo[0];
+            Assert.Equal(meters.nDataSize, graph.nDataSize);
+            Assert.Equal(System.TimeSpan.FromMilliseconds(500), DS.atsTimeStamps[1] - DS.atsTimeStamps[0]);
+        }
+
+        // E7: the timing wizard's first measurement (time at gate A) fills a row per pass of
+        // the stand-in's pendulum: blocked 0.04 s, then 0.044 s.
+        [Fact]
+        public void TimingFillsARowPerPass()
+        {
+            MainFrame mf = EasySense.Home();
+            EasySense.Answer(DialogResult.OK);
+            EasySense.Call(mf, "ChangeToTiming");
+            Assert.IsType<Mode_Timing>(EasySense.Mode(mf));
+            mf.m_tsbStart.PerformClick();
+            EasySense.Pump(() => false, 1500);
+            mf.m_tsbStop.PerformClick();
+            EasySense.Pump(() => !DS.bRunning, 3000);
+            ChannelInfo ci = (ChannelInfo)DS.alChannelInfo[0];
+            Assert.True(ci.nDataSize >= 2, ci.nDataSize.ToString());
+            Assert.Equal(0.04f, ci.fData[0], 3);
+            Assert.Equal(0.044f, ci.fData[1], 3);
+        }
+
+        // E9: with push switches on inputs A and B, counting takes the stand-in's presses
+        // (A, A, B, ...) as edges of both inputs.
+        [Fact]
+        public void CountingTakesThePresses()
+        {
+            MainFrame mf = EasySense.Home();
+            EasySense.Logger.PlugSwitches();
+            EasySense.Call(mf, "ChangeToCounting");
+            EasySense.Pump(() => false, 2000);
+            object mode = EasySense.Mode(mf);
+            Assert.IsType<Mode_Pictogram>(mode);
+            Assert.Equal(2, (int)Field(mode, "_SelectedChannels"));
+            int nEdges = (int)Field(mode, "_NumRawEdges");
+            Assert.True(nEdges >= 4, nEdges.ToString());
+            byte[] data = (byte[])Field(mode, "_RawEdgeData");
+            Assert.Contains((byte)2, data.Take(nEdges));
+            mf.m_tsbStop.PerformClick();
+        }
+    }
+}
