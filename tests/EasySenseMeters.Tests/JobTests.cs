@@ -62,6 +62,23 @@ namespace EasySenseMeters.Tests
             Assert.Equal(0.044f, ci.fData[1], 3);
         }
 
+        // E8: the pictogram mode shows the logger's three sensors live; Store keeps their
+        // readings as a snapshot beside the live column.
+        [Fact]
+        public void PictogramStoresASnapshot()
+        {
+            MainFrame mf = EasySense.Home();
+            EasySense.Call(mf, "ChangeToPictogram");
+            EasySense.Pump(() => false, 1500);
+            object mode = EasySense.Mode(mf);
+            Assert.IsType<Mode_Pictogram>(mode);
+            Assert.Equal(3, (int)Field(mode, "_SelectedChannels"));
+            mf.m_tsbStore.PerformClick();
+            EasySense.Pump(() => false, 1000);
+            Assert.Equal(1, (int)Field(mode, "_SamplesTaken"));
+            mf.m_tsbStop.PerformClick();
+        }
+
         // E9: with push switches on inputs A and B, counting takes the stand-in's presses
         // (A, A, B, ...) as edges of both inputs.
         [Fact]
