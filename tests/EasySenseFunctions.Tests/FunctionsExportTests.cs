@@ -12,6 +12,7 @@ namespace EasySenseFunctions.Tests
     /// <summary>E15 and E17 through the program's own classes: a .sid opened as MainFrame opens
     /// it, a post-logging function as Tools > Add post-logging function adds it, and the text
     /// exports of File > Export as text read back.</summary>
+    [Collection("EasySense statics")]      // DS, MT and AppConfig are static: one test at a time
     public class FunctionsExportTests
     {
         const string Sid = "%%identifier,SID\n%%datasize,3,2\n%%fieldname,1,Time\n%%fieldunits,1,Seconds\n%%maxmin,1,2,0\n" +

@@ -12,6 +12,7 @@ namespace EasySenseFunctions.Tests
 {
     /// <summary>E20 through the program's own classes: the PC advertiser of a shared logger and
     /// the frames SSServer and SSClient exchange.</summary>
+    [Collection("EasySense statics")]      // DS, MT and AppConfig are static: one test at a time
     public class ShareTests
     {
         static byte[] Ask(UdpClient udp, string strRequest)
@@ -27,9 +28,10 @@ namespace EasySenseFunctions.Tests
         [Fact]
         public void SharingComputerAnswersDiscovery()
         {
-            string strConfig = Path.Combine(Run.NewFolder(), "AppConfig.txt");
-            File.WriteAllText(strConfig, "ShareLocalAddress=127.0.0.1\nShareDiscoveryAddress=127.0.0.1\n");
-            ApplicationConfigStrings.ReadInValues(strConfig);
+            // the shipped AppConfig.txt binds 127.0.0.1 (read once a run, perhaps by a MainFrame already)
+            if (ApplicationConfigStrings.Get("ShareLocalAddress") == null)
+                ApplicationConfigStrings.ReadInValues(Path.Combine(Run.Folder, "objects", "AppConfig.txt"));
+            Assert.Equal("127.0.0.1", ApplicationConfigStrings.Get("ShareLocalAddress"));
             SSLocalLoggerRedirect.Start("Lab logger");
             try
             {
