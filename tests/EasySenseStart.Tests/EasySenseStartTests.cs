@@ -271,7 +271,8 @@ namespace EasySenseStart.Tests
                 }
                 finally
                 {
-                    first.Kill();
+                    if (!first.HasExited)
+                        first.Kill();
                 }
             }
         }
