@@ -211,6 +211,40 @@ namespace EasySenseGraph.Tests
             Assert.True(((ChannelInfo)DS.alChannelInfo[0]).nDataSize > 0, string.Join("|", EasySense.Channels()));
         }
 
+        // E3: a timebase trigger on channel 1 (temperature, 50 + 48 sin(2 pi s / 10) C by the
+        // stand-in's formula) rising through 50 C: nothing is stored before the next whole ten
+        // seconds of the day, where it crosses, and the first reading stored is just above 50.
+        [Fact]
+        public void TimebaseTriggerStartsLoggingAtTheCrossing()
+        {
+            MainFrame mf = EasySense.Home();
+            EasySense.Answer(DialogResult.OK, f =>
+            {
+                ComboBox on = (ComboBox)Field(f, "m_cbTriggerOn");
+                on.SelectedIndex = on.Items.IndexOf(JalreNex.MT.LU("DLG_GRW_P4_S5"));
+                ((ComboBox)Field(f, "m_cbAnaChannel")).SelectedIndex = 0;
+                ((ComboBox)Field(f, "m_cbAnaComparison")).SelectedIndex = 2;     // rising through
+                ((TextBox)Field(f, "m_tbAnaValue")).Text = 50f.ToString();
+                for (int i = 0; i < 3; i++)
+                    ((Button)Field(f, "m_btnNext")).PerformClick();
+                ((Button)Field(f, "m_btnFinish")).PerformClick();
+            });
+            EasySense.Call(mf, "ChangeToGraphTimebase");
+            if ((DateTime.Now - DateTime.Today).TotalSeconds % 10 > 8)
+                EasySense.Pump(() => false, 2500);
+            DateTime cross = DateTime.Today.AddSeconds(Math.Ceiling((DateTime.Now - DateTime.Today).TotalSeconds / 10) * 10);
+            mf.m_tsbStart.PerformClick();
+            ChannelInfo ci = null;
+            EasySense.Pump(() => DateTime.Now >= cross.AddMilliseconds(-300));
+            int nBefore = ((ChannelInfo)DS.alChannelInfo[0]).nDataSize;
+            EasySense.Pump(() => (ci = (ChannelInfo)DS.alChannelInfo[0]).nDataSize > 0, 5000);
+            mf.m_tsbStop.PerformClick();
+            EasySense.Pump(() => !DS.bRunning, 3000);
+            Assert.Equal(0, nBefore);
+            Assert.True(ci.nDataSize > 0, string.Join("|", EasySense.Channels()));
+            Assert.InRange(ci.fData[0], 50f, 65f);
+        }
+
         // E5: a scope scan brings a trace back from the logger's fast set.
         [Fact]
         public void ScopeBringsATraceEachScan()
