@@ -8,7 +8,7 @@ namespace EasySense_Software
 	/// <summary>Asks for one line of text; strText holds it before and after.</summary>
 	public class DialogEditString : MIRORIA_Dialog
 	{
-		private TextBox m_tb;
+		protected TextBox m_tb;
 
 		public DialogEditString(string strTitle)
 		{
