@@ -66,6 +66,13 @@ namespace EasySenseStart.Tests
             Assert.Equal(new System.Drawing.Size(16, 16), mf.m_tsbHome.Owner.ImageScalingSize);
             EasySense.Answer(DialogResult.OK, f => ((DialogToolBar)f).SmallToolbarIcons = false);
             mf.menuToolbarConf_Click(null, EventArgs.Empty);
+
+            // Capabilities: once a live mode has identified the logger (a Q5p, which keeps
+            // set-ups), the home screen offers Remote.
+            EasySense.Answer(DialogResult.Cancel);
+            EasySense.Call(mf, "ChangeToEasyLog");
+            mf = EasySense.Home();
+            Assert.True(HomeButton(mf, ViewNoData.ResultType.Remote).Visible);
         }
 
         // E10: a .sid file opens as a graph of its channel and points.
