@@ -44,7 +44,7 @@ namespace EasySense_Software
 
 			Label lbl2 = new Label();
 			lbl2.Text = MT.LU("DLG_SMTH_S2");
-			lbl2.SetBounds(10, 50, 100, 20);
+			lbl2.SetBounds(10, 45, 100, 36);
 			m_tb = new TrackBar();
 			m_tb.Minimum = 0;
 			m_tb.Maximum = MAX_SMOOTHING;

@@ -679,9 +679,11 @@ namespace EasySense_Software
                                                                                                m_tstbStatus.Font).Width;
             g.Dispose();
             m_tstbStatus.Size = new Size(n, 32);
+            m_tstbStatus.Control.MinimumSize = new Size(n, 0);     // Mono sizes the box by its TextBox only
             m_tstbStatus.BackColor = Color.White;
             m_tsStatus = new ToolStrip();
             m_tsStatus.Items.Add(m_tstbStatus);
+            m_tsStatus.Size = m_tsStatus.GetPreferredSize(Size.Empty);   // Mono picks the row by this width
 
             // The main toolbar goes in row 0, with the status strip below it in row 1.
             m_tsContainer.TopToolStripPanel.Join(m_tsMain, 0);
@@ -3232,6 +3234,10 @@ namespace EasySense_Software
             // Mono does not size a strip in the panel again when its buttons come and go, so
             // without this all of them would stay in the overflow of a strip of no width.
             m_tsMain.Size = m_tsMain.GetPreferredSize(Size.Empty);
+            // Nor does it move a strip to another row: the status strip, laid out beside the
+            // empty main strip of the home screen, would stay beside it out of sight.
+            m_tsContainer.TopToolStripPanel.Controls.Remove(m_tsStatus);
+            m_tsContainer.TopToolStripPanel.Join(m_tsStatus, 1);
             m_tsContainer.TopToolStripPanel.ResumeLayout();
         }
 

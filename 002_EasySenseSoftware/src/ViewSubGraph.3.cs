@@ -759,7 +759,8 @@ namespace EasySense_Software
 
 		private void Time_DrawDifferenceHighlight_Line(System.Drawing.Graphics g, System.Drawing.Rectangle rectGraphArea)
 		{
-			if (DS.nAnalysisMode == DS.AnalysisModeType.Difference)
+			// -1: the first point is still to be picked, so there is no line to draw
+			if (DS.nAnalysisMode == DS.AnalysisModeType.Difference && DS.nDifferenceIndex != -1)
 			{
 				long lTotalDiscard;
 				if (DS.nDataMode == DS.DataModeType.Continuous)
@@ -768,8 +769,6 @@ namespace EasySense_Software
 				}
 				else
 				{
-					// Expects nDifferenceIndex to be within the timestamp array in non-continuous
-					// mode.
 					lTotalDiscard = DS.atsTimeStamps[DS.nDifferenceIndex].Ticks;
 				}
 				int x = (int)((lTotalDiscard - m_tsZoomXLeft.Ticks) * rectGraphArea.Width 
