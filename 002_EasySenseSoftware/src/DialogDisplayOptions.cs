@@ -94,7 +94,7 @@ namespace EasySense_Software
 			AddLabel(tp, MT.LU("DLG_DOP_T2_S5"), 110);
 			m_nudCross = new NumericUpDown();
 			m_nudCross.Minimum = 0;
-			m_nudCross.Maximum = 10;
+			m_nudCross.Maximum = 4;				// the marker shapes of ViewSubGraph.DrawCross
 			m_nudCross.SetBounds(220, 108, 60, 22);
 			tp.Controls.Add(m_nudThickness);
 			tp.Controls.Add(m_nudCross);
@@ -214,7 +214,7 @@ namespace EasySense_Software
 			m_rbLine.Checked = GraphLine == 0;
 			m_rbBar.Checked = GraphLine == 1;
 			m_nudThickness.Value = Math.Max(1, Math.Min(10, GraphLineThickness));
-			m_nudCross.Value = Math.Max(0, Math.Min(10, GraphCrossSize));
+			m_nudCross.Value = Math.Max(0, Math.Min(4, GraphCrossSize));
 			m_arbGrid[(int)GraphGrid].Checked = true;
 			m_arbAxis[Math.Max(0, Math.Min(2, GraphAxis))].Checked = true;
 			// Discrete data has no time axis to show.

@@ -12,7 +12,7 @@ namespace EasySense_Software
 	/// indexed by Menu), filtered by the user level, and shows its views in the centre panel of
 	/// the main form. The modes also index m_amenuItems by literal numbers, so the order of Menu
 	/// must not change: the top level menus take slots 0 to 7, the graph mode items follow in the
-	/// order Mode_GraphBase.MakeGeneralTopMenus creates them.
+	/// order Mode_GraphBase.MakeGeneralTopMenus creates them, but for Use previous selection before Use selection.
 	/// </summary>
 	public abstract class ModeBase
 	{
@@ -59,8 +59,8 @@ namespace EasySense_Software
 			EDelete,
 			EEraseDataSet,
 			ESelWizard,			// 38
-			EUseSel,			// 39
-			EPreviousSel,
+			EPreviousSel,		// 39: greyed while there is no selection in use to go back from
+			EUseSel,
 
 			DNumberOfGraphs,	// 41
 			DGraphOptions,
