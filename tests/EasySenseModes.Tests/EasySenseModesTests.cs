@@ -27,7 +27,7 @@ namespace EasySenseModes.Tests
             Assert.Equal(new[] { 8, 9, 10, 11, 12, 14, 20, 21, 23, 24, 25 },
                 new[] { Menu.FHome, Menu.FNew, Menu.FOpen, Menu.FSave, Menu.FSaveAs, Menu.FPrint, Menu.FExportExcel,
                         Menu.FExportSIDCSV, Menu.FMergeFile, Menu.FMergeRetrieve, Menu.FInterface }.Select());
-            Assert.Equal(39, (int)Menu.EUseSel);            // only with a saved selection
+            Assert.Equal(39, (int)Menu.EPreviousSel);       // only with a saved selection to go back to
             Assert.Equal(47, (int)Menu.DShowTable);         // ticked while the table shows
             Assert.Equal(55, (int)Menu.SOverlay);           // ticked in overlay mode
             Assert.Equal(56, (int)Menu.SSensorConfig);
