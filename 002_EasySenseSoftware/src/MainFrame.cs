@@ -1937,6 +1937,7 @@ namespace EasySense_Software
                 }
                 m_prndoc.DocumentName = Text;
                 m_nPageNumber = m_nStartPage;
+                m_prndoc.PrintController = new StandardPrintController();   // Mono's preview leaves its own on the document
                 m_prndoc.Print();
             }
         }
@@ -1955,6 +1956,19 @@ namespace EasySense_Software
         private void m_prndoc_PrintPage(object sender, PrintPageEventArgs e)
         {
             Graphics g = e.Graphics;
+            if (e.PageSettings.Landscape && g.VisibleClipBounds.Height > g.VisibleClipBounds.Width)
+            {
+                // Mono's preview hands a portrait page for a landscape one: turn the page onto it
+                g.TranslateTransform(g.VisibleClipBounds.Width, 0);
+                g.RotateTransform(90);
+            }
+            else if (g.VisibleClipBounds.IsEmpty)
+            {
+                // Mono's PostScript page places text in points but lines in hundredths of an
+                // inch: both in points, scaled to hundredths
+                g.PageUnit = GraphicsUnit.Point;
+                g.ScaleTransform(0.72f, 0.72f);
+            }
 
             Rectangle MyMargins;
             System.Drawing.RectangleF RFRG = g.VisibleClipBounds;
