@@ -418,11 +418,6 @@ namespace EasySense_Software
 					if (m_cbIntersample.SelectedIndex < 0)
 						return false;
 					nMaxChannels = m_aii[m_cbIntersample.SelectedIndex].nMaxChannels;
-					if (m_nMode == WizardMode.RealTime && m_aii[m_cbIntersample.SelectedIndex].tsIntersample < tsMinIntersampleRealTime)
-					{
-						RTLHelp.RTLMessageBoxShow(MT.LU("DLG_GRW_P2_S6"));
-						return false;
-					}
 				}
 				// A fast interval is only possible with fewer channels.
 				if (nMaxChannels > 0 && NumSelected() > nMaxChannels)

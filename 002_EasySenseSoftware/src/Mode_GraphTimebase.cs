@@ -73,6 +73,9 @@ namespace EasySense_Software
 			Wizard_GetTriggerState(dlg);
 			m_nSetupNumSamples = dlg.nNumSamples;
 			m_tsSetupIntersample = dlg.tsIntersample;
+			// An interval below the logger's real-time minimum is logged by the logger itself
+			// (fast logging, with the trigger and pre-trigger), as a setup's IntersampleTime sets.
+			m_bLoggingIsRemote = m_tsSetupIntersample.Ticks < caps.nMinIntersampleTimeForRealTimeInMs * 10000L;
 
 			DS.NewData(DS.DataModeType.Continuous, m_nSetupNumSamples);
 			m_Parent.SetFormTitle();
