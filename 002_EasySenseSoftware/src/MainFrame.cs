@@ -1350,7 +1350,7 @@ namespace EasySense_Software
 
         private void ChangeToTiming()
         {
-            if (TestIfModeSuitable() == false)
+            if (SSClient.Started == false && TestIfModeSuitable() == false)
             {
                 return;
             }
@@ -2153,7 +2153,8 @@ namespace EasySense_Software
                 m_wd[i].bPreviouslyNoSensor = m_wd[i].bIsNoSensor;
             }
             Application.DoEvents();
-            if (m_if.Open() == false)
+            // A viewer does not open a logger of its own: its channels come from the sharer.
+            if (SSClient.Started || m_if.Open() == false)
             {
                 // Channel data is filled with the no-sensor details for all eight entries.
                 DS.nNumberInterfaceSensorsPossible = 8;   // must merely be 8 or greater, just do this for all interfaces even if less
@@ -3479,6 +3480,20 @@ namespace EasySense_Software
         public void CentrePanelInvalidate(bool bInvalidateChildren)
         {
             m_tsContainer.ContentPanel.Invalidate(bInvalidateChildren);
+            // Mono's Invalidate(true) reaches the panel's own children only: the views inside
+            // them (a mode's graph in its panel) are invalidated too, as on Windows.
+            if (bInvalidateChildren)
+                foreach (Control c in m_tsContainer.ContentPanel.Controls)
+                    InvalidateAll(c);
+        }
+
+        private static void InvalidateAll(Control c)
+        {
+            foreach (Control child in c.Controls)
+            {
+                child.Invalidate();
+                InvalidateAll(child);
+            }
         }
 
         public void DoSSServer_NewClient()

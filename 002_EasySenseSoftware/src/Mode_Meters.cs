@@ -337,7 +337,8 @@ namespace EasySense_Software
 			Application.DoEvents();
 
 			bool bError;
-			if ( m_Parent.m_if.Open() )
+			// A viewer reads no logger of its own: the sharer sends the readings.
+			if ( !SSClient.Started && m_Parent.m_if.Open() )
 			{
 				// try and read
 				if ( ReadSensorValues(false) )

@@ -3265,7 +3265,8 @@ namespace EasySense_Software
             // Do a dummy read of the interface to get its remote I/O values
             // initialised
             bool bError = false;
-            if (m_Parent.m_if.Open() == true)
+            // A viewer reads no logger of its own: the sharer sends the readings.
+            if (!SSClient.Started && m_Parent.m_if.Open() == true)
             {
                 if (this.ReadSensorValues(false))
                 {

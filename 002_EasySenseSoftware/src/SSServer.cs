@@ -317,8 +317,7 @@ namespace EasySense_Software
                 bExpectResponse = true;
             }
             
-            // Resets flags only on new clients. Established clients keep their flags, which
-            // matters for the removal pass below.
+            // Resets flags only on new clients: only they are sent this notification.
             foreach (ServerConnections scon in m_listServerConnections)
             {
                 if (scon.m_bNewConnection)
@@ -399,10 +398,12 @@ namespace EasySense_Software
             // remove those clients that didnt reply
             List<ServerConnections> lstRemove = new List<ServerConnections>();
 
-            // This pass checks all clients, not only new ones. Established clients keep their
-            // flags from the last notify and can be removed based on that earlier outcome.
+            // Only the new clients were sent this notification: established ones keep the flags of
+            // the last notify to all (unanswered when that asked for no answer) and are not judged here.
             foreach (ServerConnections scon in m_listServerConnections)
             {
+                if (!scon.m_bNewConnection)
+                    continue;
                 if (bExpectResponse)
                 {
                     if (!scon.m_bReceived)

@@ -203,7 +203,12 @@ namespace EasySense_Software
 			// The channel is shown one-based, e.g. channel 0 named "Temp" in "C" gives "1) Temp
 			// (C)".
 			string strText = string.Format("{0}) {1} ({2})", nChannel + 1, m_strName, m_strUnits);
+			if (this.Text == strText)
+				return;
 			this.Text = strText;
+			// Mono paints a section's caption again only when its window state is set: a new text
+			// alone keeps the caption drawn first (a viewer's sections get their details after Show).
+			this.WindowState = this.WindowState;
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
