@@ -181,6 +181,7 @@ namespace EasySenseShare.Tests
                 {
                     sharer.Send(SSSerialise.SeNewMode(SSSerialise.NewMode.Graph_EasyLog));
                     sharer.Send(SSSerialise.SeNewMode(SSSerialise.NewMode.Meters));
+                    sharer.Send(SSSerialise.SeNewMode(SSSerialise.NewMode.Pictogram));
                     sharer.Send(SSSerialise.SeNewMode(SSSerialise.NewMode.Timing));
                     Assert.IsType<Mode_Timing>(EasySense.Mode(mf));
                 }
