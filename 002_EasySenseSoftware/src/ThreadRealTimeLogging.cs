@@ -454,6 +454,7 @@ namespace EasySense_Software
             if (m_nTriggerState == TriggerState.Triggered)
             {
                 bReturn = true;
+                goto EndTest;
             }
             else
             {

@@ -154,14 +154,16 @@ namespace EasySenseLogging.Tests
         }
 
         // E13: Merge retrieve brings the logger's newest stored set (light, read each second,
-        // 20 readings) into a graph just logged each second: its channel is added after the
-        // logged ones, which keep their readings.
+        // 20 readings) into a graph just logged each second for three seconds (3 or 4
+        // readings: the logging timer at 500 ms and more completes its periods): its channel is
+        // added after the logged ones, which keep their readings.
         [Fact]
         public void MergeRetrieveAddsAStoredSetToTheOpenGraph()
         {
             MainFrame mf = LogTimebase(1000, 600);
             string[] logged = EasySense.Channels();
             Assert.Equal(3, logged.Length);
+            Assert.InRange(((ChannelInfo)DS.alChannelInfo[0]).nDataSize, 3, 4);
             System.Collections.Generic.List<string> seen2 = null;
             System.Collections.Generic.List<string> seen = EasySense.Answer(DialogResult.OK, f => seen2 = EasySense.Answer(DialogResult.OK));
             CallMode(mf, "menuMergeRetrieve_Click", null, EventArgs.Empty);
