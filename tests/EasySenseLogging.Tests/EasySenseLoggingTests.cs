@@ -206,12 +206,12 @@ namespace EasySenseLogging.Tests
             Action back = UseLogger(mf, other);
             try
             {
-                Assert.Equal("EasySense_Interface", mf.m_if.GetCapabilities().strName);
                 Assert.IsType<Mode_GraphTimebase>(EasySense.Mode(mf));
                 Assert.NotSame(before, EasySense.Mode(mf));
                 Func<string> text = MessageBoxText();
-                mf.menuSensConf_Click(null, EventArgs.Empty);
+                mf.menuSensConf_Click(null, EventArgs.Empty);              // opens the logger first
                 Assert.Equal(JalreNex.MT.LU("SCONF_S2"), text());
+                Assert.Equal("EasySense_Interface", mf.m_if.GetCapabilities().strName);
             }
             finally
             {
