@@ -115,9 +115,11 @@ namespace EasySensePrint.Tests
             mf.m_tsbStop.PerformClick();
             MenuItem(mf, "menuBarGraph_Click");
             Bitmap bars = Preview(mf, "menuPrintPreview_Click");
-            Assert.True(Count(bars, Red) > 500, "red");
-            Assert.True(Count(bars, c => c.B > 200 && c.R < 80 && c.G < 80) > 500, "blue");
-            Assert.True(Count(bars, c => c.G > 180 && c.R < 80 && c.B < 80) > 500, "green");
+            // the stand-in's sensors follow sines a quarter turn apart, so at most one of them can
+            // be at the bottom of its scale (a bar of no length) when the snapshot is stored
+            int[] anBars = { Count(bars, Red), Count(bars, c => c.B > 200 && c.R < 80 && c.G < 80),
+                             Count(bars, c => c.G > 180 && c.R < 80 && c.B < 80) };
+            Assert.True(anBars.Count(n => n > 500) >= 2, "red, blue, green: " + string.Join(", ", anBars));
 
             EasySense.Home();
             EasySense.Call(mf, "ChangeToMeters");
