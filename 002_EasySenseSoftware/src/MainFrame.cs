@@ -1178,6 +1178,7 @@ namespace EasySense_Software
                 PerformanceStats.Stop(3);
                 m_CurrentMode.LevelChanged();
                 PerformanceStats.Stop(4);
+                m_CurrentMode.SSButton_ModeMayHaveChanged();     // a viewer's home screen starts no mode
             }
             // m_if is still null while the constructor runs, so capabilities are set later in
             // PostLoad.

@@ -150,6 +150,11 @@ namespace EasySenseShare.Tests
                 EasySense.Pump(() => ((ChannelInfo)DS.alChannelInfo[0]).nDataSize == 4, 3000);
                 Assert.Equal(new[] { "Temperature C: 20 21 22 23", "Light lux: 500 490 480 470" }, EasySense.Channels());
                 Assert.False(mf.m_tsbStart.Enabled);     // logging is the sharer's
+
+                // back home with the sharer: the viewer's home screen starts no mode of its own
+                sharer.Send(SSSerialise.SeNewMode(SSSerialise.NewMode.Home));
+                Control home = (Control)Field(EasySense.Mode(mf), "m_nodata");
+                Assert.False(((Button[])Field(home, "m_abtn"))[(int)ViewNoData.ResultType.EasyLog].Enabled);
             });
         }
 
