@@ -19,17 +19,6 @@ namespace EasySenseAnalysis.Tests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-        static object Field(object o, string strName)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo fi = t.GetField(strName, Any);
-                if (fi != null)
-                    return fi.GetValue(o);
-            }
-            throw new MissingFieldException(strName);
-        }
-
         /// <summary>Opens a one-channel .sid of Temp read each second (t = 0, 1, ...).</summary>
         static MainFrame Open(params float[] afTemp)
         {
@@ -54,21 +43,21 @@ namespace EasySenseAnalysis.Tests
 
         static ToolStripMenuItem MenuItem(MainFrame mf, ModeBase.Menu item)
         {
-            return ((ToolStripMenuItem[])Field(EasySense.Mode(mf), "m_amenuItems"))[(int)item];
+            return ((ToolStripMenuItem[])EasySense.Field(EasySense.Mode(mf), "m_amenuItems"))[(int)item];
         }
 
         /// <summary>The (first) graph of the mode's graph view.</summary>
         static Control Graph(MainFrame mf)
         {
-            return ((Control)Field(EasySense.Mode(mf), "m_graphical")).Controls[0];
+            return ((Control)EasySense.Field(EasySense.Mode(mf), "m_graphical")).Controls[0];
         }
 
         /// <summary>The pixel of the graph at t seconds and value v of channel 0.</summary>
         static System.Drawing.Point At(Control graph, float t, float v)
         {
-            System.Drawing.Rectangle r = (System.Drawing.Rectangle)Field(graph, "m_rectGraphArea");
-            long l = ((TimeSpan)Field(graph, "m_tsZoomXLeft")).Ticks, h = ((TimeSpan)Field(graph, "m_tsZoomXRight")).Ticks;
-            float fMin = ((float[])Field(graph, "m_fMinY"))[0], fMax = ((float[])Field(graph, "m_fMaxY"))[0];
+            System.Drawing.Rectangle r = (System.Drawing.Rectangle)EasySense.Field(graph, "m_rectGraphArea");
+            long l = ((TimeSpan)EasySense.Field(graph, "m_tsZoomXLeft")).Ticks, h = ((TimeSpan)EasySense.Field(graph, "m_tsZoomXRight")).Ticks;
+            float fMin = ((float[])EasySense.Field(graph, "m_fMinY"))[0], fMax = ((float[])EasySense.Field(graph, "m_fMaxY"))[0];
             return new System.Drawing.Point((int)Math.Round(r.Left + (t * 1e7 - l) * r.Width / (h - l)),
                                             (int)Math.Round(r.Bottom - (v - fMin) * r.Height / (fMax - fMin)));
         }
@@ -96,8 +85,8 @@ namespace EasySenseAnalysis.Tests
         /// <summary>The value a readout above the graph shows for a channel.</summary>
         static float TopDisplay(MainFrame mf, int nChannel)
         {
-            ArrayList al = (ArrayList)Field(Field(EasySense.Mode(mf), "m_topDisplay"), "m_alSections");
-            return (float)Field(al[nChannel], "m_fData");
+            ArrayList al = (ArrayList)EasySense.Field(EasySense.Field(EasySense.Mode(mf), "m_topDisplay"), "m_alSections");
+            return (float)EasySense.Field(al[nChannel], "m_fData");
         }
 
         static string Time(int nSeconds)
@@ -252,16 +241,16 @@ namespace EasySenseAnalysis.Tests
         {
             MainFrame mf = OpenLine();
             Control graph = Graph(mf);
-            System.Drawing.Rectangle r = (System.Drawing.Rectangle)Field(graph, "m_rectGraphArea");
-            ((ToolStripMenuItem)Field(graph, "m_smPredict")).PerformClick();
+            System.Drawing.Rectangle r = (System.Drawing.Rectangle)EasySense.Field(graph, "m_rectGraphArea");
+            ((ToolStripMenuItem)EasySense.Field(graph, "m_smPredict")).PerformClick();
             Assert.Equal(MT.LU("PREDICT_S1"), mf.m_tsStatusLabel.Text);
             Click(graph, new System.Drawing.Point(r.Left + r.Width / 2, r.Bottom - r.Height / 2));
             Mouse(graph, "Move", new System.Drawing.Point(r.Right - 1, r.Top + 1));
             Click(graph, new System.Drawing.Point(r.Right - 1, r.Top + 1));
-            ((ToolStripMenuItem)Field(graph, "m_smPredict")).PerformClick();     // prediction off
-            ArrayList al = (ArrayList)Field(graph, "m_alPredictions");
+            ((ToolStripMenuItem)EasySense.Field(graph, "m_smPredict")).PerformClick();     // prediction off
+            ArrayList al = (ArrayList)EasySense.Field(graph, "m_alPredictions");
             Assert.Equal(2, ((ArrayList)al.Cast<object>().Single()).Count);
-            float[] af = al.Cast<ArrayList>().Single().Cast<object>().SelectMany(o => new[] { (float)Field(o, "fXScale"), (float)Field(o, "fYScale") }).ToArray();
+            float[] af = al.Cast<ArrayList>().Single().Cast<object>().SelectMany(o => new[] { (float)EasySense.Field(o, "fXScale"), (float)EasySense.Field(o, "fYScale") }).ToArray();
             Assert.Equal(new[] { 0.5, 0.5, 1, 1 }, af.Select(f => Math.Round(f, 1)));
 
             // saved with the data (File > Save writes the graph's lines) and opened again
@@ -273,11 +262,11 @@ namespace EasySenseAnalysis.Tests
             DS.bDirty = false;
             Assert.True((bool)EasySense.Call(mf, "GeneralOpen", strFile));
             graph = Graph(mf);
-            al = (ArrayList)Field(graph, "m_alPredictions");
-            Assert.Equal(af.Select(f => Math.Round(f, 5)), al.Cast<ArrayList>().Single().Cast<object>().SelectMany(o => new[] { Math.Round((float)Field(o, "fXScale"), 5), Math.Round((float)Field(o, "fYScale"), 5) }));
+            al = (ArrayList)EasySense.Field(graph, "m_alPredictions");
+            Assert.Equal(af.Select(f => Math.Round(f, 5)), al.Cast<ArrayList>().Single().Cast<object>().SelectMany(o => new[] { Math.Round((float)EasySense.Field(o, "fXScale"), 5), Math.Round((float)EasySense.Field(o, "fYScale"), 5) }));
 
             AnswerDialog<DialogDeletePrediction>(f => Find<Button>(f, c => c.Text == MT.LU("DLG_DP_S2")).PerformClick());
-            ((ToolStripMenuItem)Field(graph, "m_smDeletePredict")).PerformClick();
+            ((ToolStripMenuItem)EasySense.Field(graph, "m_smDeletePredict")).PerformClick();
             Assert.Empty(al);
         }
     }

@@ -15,34 +15,11 @@ namespace EasySenseGraph.Tests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-        static object Field(object o, string strName)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo fi = t.GetField(strName, Any);
-                if (fi != null)
-                    return fi.GetValue(o);
-            }
-            throw new MissingFieldException(strName);
-        }
-
-        static object CallMode(MainFrame mf, string strMethod, params object[] args)
-        {
-            object mode = EasySense.Mode(mf);
-            for (Type t = mode.GetType(); t != null; t = t.BaseType)
-            {
-                MethodInfo mi = t.GetMethod(strMethod, Any | BindingFlags.DeclaredOnly);
-                if (mi != null)
-                    return mi.Invoke(mode, args);
-            }
-            throw new MissingMethodException(strMethod);
-        }
-
         /// <summary>The value a readout above the graph shows for a channel.</summary>
         static float TopDisplay(MainFrame mf, int nChannel)
         {
-            ArrayList al = (ArrayList)Field(Field(EasySense.Mode(mf), "m_topDisplay"), "m_alSections");
-            return (float)Field(al[nChannel], "m_fData");
+            ArrayList al = (ArrayList)EasySense.Field(EasySense.Field(EasySense.Mode(mf), "m_topDisplay"), "m_alSections");
+            return (float)EasySense.Field(al[nChannel], "m_fData");
         }
 
         /// <summary>Answers the next dialog of type T (others stay open) from a timer of the modal loop.</summary>
@@ -110,7 +87,7 @@ namespace EasySenseGraph.Tests
             EasySense.Pump(() => false, 500);
             for (int i = 0; i < 3; i++)
             {
-                CallMode(mf, "m_graphical_ClickOnGraphArea", null, EventArgs.Empty);
+                EasySense.CallMode(mf, "m_graphical_ClickOnGraphArea", null, EventArgs.Empty);
                 EasySense.Pump(() => false, 300);
             }
             mf.m_tsbStop.PerformClick();
@@ -129,18 +106,18 @@ namespace EasySenseGraph.Tests
             Assert.True((bool)EasySense.Call(mf, "GeneralOpen", EasySense.Write("line.sid", sid)));
 
             DS.nAnalysisMode = DS.AnalysisModeType.Gradient;
-            CallMode(mf, "UpdateAllSelections", null, new EventArgsGeneralUse { nP0 = 3 });
+            EasySense.CallMode(mf, "UpdateAllSelections", null, new EventArgsGeneralUse { nP0 = 3 });
             Assert.Equal(2f, ((ChannelInfo)DS.alChannelInfo[0]).fGradient);
 
             DS.nAnalysisMode = DS.AnalysisModeType.Area;
             for (int i = 0; i < DS.abSelections.Length; i++)
                 DS.abSelections[i] = i < 7;
-            CallMode(mf, "UpdateAllSelections", null, new EventArgsGeneralUse { nP0 = 0 });
+            EasySense.CallMode(mf, "UpdateAllSelections", null, new EventArgsGeneralUse { nP0 = 0 });
             Assert.Equal(36f, TopDisplay(mf, 0));
             DS.nAnalysisMode = DS.AnalysisModeType.None;
 
             DS.bShowStatistics = true;
-            CallMode(mf, "CalcStatistics");
+            EasySense.CallMode(mf, "CalcStatistics");
             DS.bShowStatistics = false;
             ChannelInfo ci = (ChannelInfo)DS.alChannelInfo[0];
             Assert.Equal(0f, ci.fStatsMin);
@@ -220,14 +197,14 @@ namespace EasySenseGraph.Tests
             MainFrame mf = EasySense.Home();
             EasySense.Answer(DialogResult.OK, f =>
             {
-                ComboBox on = (ComboBox)Field(f, "m_cbTriggerOn");
+                ComboBox on = (ComboBox)EasySense.Field(f, "m_cbTriggerOn");
                 on.SelectedIndex = on.Items.IndexOf(JalreNex.MT.LU("DLG_GRW_P4_S5"));
-                ((ComboBox)Field(f, "m_cbAnaChannel")).SelectedIndex = 0;
-                ((ComboBox)Field(f, "m_cbAnaComparison")).SelectedIndex = 2;     // rising through
-                ((TextBox)Field(f, "m_tbAnaValue")).Text = 50f.ToString();
+                ((ComboBox)EasySense.Field(f, "m_cbAnaChannel")).SelectedIndex = 0;
+                ((ComboBox)EasySense.Field(f, "m_cbAnaComparison")).SelectedIndex = 2;     // rising through
+                ((TextBox)EasySense.Field(f, "m_tbAnaValue")).Text = 50f.ToString();
                 for (int i = 0; i < 3; i++)
-                    ((Button)Field(f, "m_btnNext")).PerformClick();
-                ((Button)Field(f, "m_btnFinish")).PerformClick();
+                    ((Button)EasySense.Field(f, "m_btnNext")).PerformClick();
+                ((Button)EasySense.Field(f, "m_btnFinish")).PerformClick();
             });
             EasySense.Call(mf, "ChangeToGraphTimebase");
             if ((DateTime.Now - DateTime.Today).TotalSeconds % 10 > 8)
@@ -282,7 +259,7 @@ namespace EasySenseGraph.Tests
             typeof(Mode_GraphBase).GetField("m_bSaveSetupData", Any).SetValue(EasySense.Mode(mf), true);   // as File > Save
             EasySense.Call(mf, "SaveCommon", "data", strFile, Enum.Parse(sft, "DataFile"));
             string[] before = EasySense.Channels();
-            CallMode(mf, "MergeSSLFile", strFile);
+            EasySense.CallMode(mf, "MergeSSLFile", strFile);
             string[] after = EasySense.Channels();
             Assert.Equal(2 * before.Length, after.Length);
             Assert.Equal(before[0].Substring(before[0].IndexOf(':')), after[before.Length].Substring(after[before.Length].IndexOf(':')));

@@ -14,21 +14,10 @@ namespace EasySenseGraphEdit.Tests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-        static object Field(object o, string strName)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo fi = t.GetField(strName, Any);
-                if (fi != null)
-                    return fi.GetValue(o);
-            }
-            throw new MissingFieldException(strName);
-        }
-
         /// <summary>Clicks the mode's menu item of that slot.</summary>
         static void Menu(MainFrame mf, ModeBase.Menu nItem)
         {
-            ToolStripMenuItem[] items = (ToolStripMenuItem[])Field(EasySense.Mode(mf), "m_amenuItems");
+            ToolStripMenuItem[] items = (ToolStripMenuItem[])EasySense.Field(EasySense.Mode(mf), "m_amenuItems");
             Assert.NotNull(items[(int)nItem]);
             items[(int)nItem].PerformClick();
         }
@@ -54,7 +43,7 @@ namespace EasySenseGraphEdit.Tests
         public void SelectionWizardAndUseSelectionKeepTheRange()
         {
             MainFrame mf = OpenLine();
-            ToolStripMenuItem[] items = (ToolStripMenuItem[])Field(EasySense.Mode(mf), "m_amenuItems");
+            ToolStripMenuItem[] items = (ToolStripMenuItem[])EasySense.Field(EasySense.Mode(mf), "m_amenuItems");
             System.Collections.Generic.List<string> seen = EasySense.Answer(DialogResult.OK, f =>
             {
                 Control<NumericUpDown>(f, "m_nudStart").Value = 3;
@@ -146,16 +135,16 @@ namespace EasySenseGraphEdit.Tests
         public void DisplayOptionsAreKept()
         {
             MainFrame mf = OpenLine();
-            object graphical = Field(EasySense.Mode(mf), "m_graphical");
+            object graphical = EasySense.Field(EasySense.Mode(mf), "m_graphical");
             EasySense.Answer(DialogResult.OK, f => Control<NumericUpDown>(f, "m_nudGraphs").Value = 2);
             Menu(mf, ModeBase.Menu.DNumberOfGraphs);
             Assert.Equal(2, ((ViewGraphical)graphical).NumGraphs);
 
-            EasySense.Answer(DialogResult.OK, f => ((RadioButton[])Field(f, "m_arbGrid"))[(int)DS.GraphGridType.None].Checked = true);
+            EasySense.Answer(DialogResult.OK, f => ((RadioButton[])EasySense.Field(f, "m_arbGrid"))[(int)DS.GraphGridType.None].Checked = true);
             Menu(mf, ModeBase.Menu.DGridOptions);
             Assert.Equal(DS.GraphGridType.None, DS.nGraphGrid);
 
-            EasySense.Answer(DialogResult.OK, f => ((RadioButton[])Field(f, "m_arbAxis"))[1].Checked = true);
+            EasySense.Answer(DialogResult.OK, f => ((RadioButton[])EasySense.Field(f, "m_arbAxis"))[1].Checked = true);
             Menu(mf, ModeBase.Menu.DXAxisOptions);
             Assert.Equal(DS.GraphAxisType.Reading, DS.nGraphAxis);
 
@@ -178,7 +167,7 @@ namespace EasySenseGraphEdit.Tests
             EasySense.Call(mf, "SaveCommon", "data", strFile, Enum.Parse(sft, "DataFile"));
             mf = EasySense.Home();
             Assert.True((bool)EasySense.Call(mf, "GeneralOpen", strFile));
-            Assert.Equal(2, ((ViewGraphical)Field(EasySense.Mode(mf), "m_graphical")).NumGraphs);
+            Assert.Equal(2, ((ViewGraphical)EasySense.Field(EasySense.Mode(mf), "m_graphical")).NumGraphs);
             Assert.Equal(DS.GraphGridType.None, DS.nGraphGrid);
             Assert.Equal(DS.GraphAxisType.Reading, DS.nGraphAxis);
             Assert.Equal(50f, ((ChannelInfo)DS.alChannelInfo[0]).fMax);
@@ -194,8 +183,8 @@ namespace EasySenseGraphEdit.Tests
             EasySense.Answer(DialogResult.OK);
             EasySense.Call(mf, "ChangeToEasyLog");
             Log(mf, 1500);
-            Splitter splitter = (Splitter)Field(EasySense.Mode(mf), "m_splitter");
-            ListView table = (ListView)Field(EasySense.Mode(mf), "m_dlv");
+            Splitter splitter = (Splitter)EasySense.Field(EasySense.Mode(mf), "m_splitter");
+            ListView table = (ListView)EasySense.Field(EasySense.Mode(mf), "m_dlv");
             Assert.Equal(0, table.Width);
             Menu(mf, ModeBase.Menu.DShowTable);
             EasySense.Pump(() => false, 300);
@@ -217,7 +206,7 @@ namespace EasySenseGraphEdit.Tests
 
         static T Control<T>(Form f, string strField) where T : Control
         {
-            return (T)Field(f, strField);
+            return (T)EasySense.Field(f, strField);
         }
     }
 }

@@ -18,29 +18,6 @@ namespace EasySenseLogging.Tests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-        static object Field(object o, string strName)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo fi = t.GetField(strName, Any);
-                if (fi != null)
-                    return fi.GetValue(o);
-            }
-            throw new MissingFieldException(strName);
-        }
-
-        static object CallMode(MainFrame mf, string strMethod, params object[] args)
-        {
-            object mode = EasySense.Mode(mf);
-            for (Type t = mode.GetType(); t != null; t = t.BaseType)
-            {
-                MethodInfo mi = t.GetMethod(strMethod, Any | BindingFlags.DeclaredOnly);
-                if (mi != null)
-                    return mi.Invoke(mode, args);
-            }
-            throw new MissingMethodException(strMethod);
-        }
-
         /// <summary>The text of the next message box, closed with OK; read it after the call.</summary>
         static Func<string> MessageBoxText()
         {
@@ -83,19 +60,19 @@ namespace EasySenseLogging.Tests
                 EasySense.Answer(DialogResult.OK, f =>
                 {
                     Sensors(f);
-                    ((RadioButton)Field(f, "m_rbAdvanced")).Checked = true;
-                    InterfaceBase.AdvancedII[] aii = (InterfaceBase.AdvancedII[])Field(f, "m_aii");
-                    ((ComboBox)Field(f, "m_cbIntersample")).SelectedIndex = Array.FindIndex(aii, ii => ii.tsIntersample == TimeSpan.FromMilliseconds(10));
-                    ((NumericUpDown)Field(f, "m_nudSamples")).Value = 200;
-                    ComboBox on = (ComboBox)Field(f, "m_cbTriggerOn");
+                    ((RadioButton)EasySense.Field(f, "m_rbAdvanced")).Checked = true;
+                    InterfaceBase.AdvancedII[] aii = (InterfaceBase.AdvancedII[])EasySense.Field(f, "m_aii");
+                    ((ComboBox)EasySense.Field(f, "m_cbIntersample")).SelectedIndex = Array.FindIndex(aii, ii => ii.tsIntersample == TimeSpan.FromMilliseconds(10));
+                    ((NumericUpDown)EasySense.Field(f, "m_nudSamples")).Value = 200;
+                    ComboBox on = (ComboBox)EasySense.Field(f, "m_cbTriggerOn");
                     on.SelectedIndex = on.Items.IndexOf(JalreNex.MT.LU("DLG_GRW_P4_S5"));
-                    ((ComboBox)Field(f, "m_cbAnaChannel")).SelectedIndex = 0;
-                    ((ComboBox)Field(f, "m_cbAnaComparison")).SelectedIndex = 2;     // rising through
-                    ((TextBox)Field(f, "m_tbAnaValue")).Text = 50f.ToString();
-                    ((ComboBox)Field(f, "m_cbPreTrigger")).SelectedIndex = 1;         // 25 %
+                    ((ComboBox)EasySense.Field(f, "m_cbAnaChannel")).SelectedIndex = 0;
+                    ((ComboBox)EasySense.Field(f, "m_cbAnaComparison")).SelectedIndex = 2;     // rising through
+                    ((TextBox)EasySense.Field(f, "m_tbAnaValue")).Text = 50f.ToString();
+                    ((ComboBox)EasySense.Field(f, "m_cbPreTrigger")).SelectedIndex = 1;         // 25 %
                     for (int i = 0; i < 2; i++)
-                        ((Button)Field(f, "m_btnNext")).PerformClick();
-                    ((Button)Field(f, "m_btnFinish")).PerformClick();
+                        ((Button)EasySense.Field(f, "m_btnNext")).PerformClick();
+                    ((Button)EasySense.Field(f, "m_btnFinish")).PerformClick();
                 });
                 EasySense.Call(mf, "ChangeToGraphTimebase");
                 Assert.Equal("EasySense_E3L", mf.m_if.GetCapabilities().strName);
@@ -121,7 +98,7 @@ namespace EasySenseLogging.Tests
         /// <summary>Ticks the logger's three sensors on the wizard's first page.</summary>
         static void Sensors(Form wizard)
         {
-            CheckedListBox clb = (CheckedListBox)Field(wizard, "m_clbSensors");
+            CheckedListBox clb = (CheckedListBox)EasySense.Field(wizard, "m_clbSensors");
             for (int i = 0; i < clb.Items.Count; i++)
                 clb.SetItemChecked(i, i < 3);
         }
@@ -136,13 +113,13 @@ namespace EasySenseLogging.Tests
             EasySense.Answer(DialogResult.OK, f =>
             {
                 Sensors(f);
-                InterfaceBase.BasicRTI[] abrti = (InterfaceBase.BasicRTI[])Field(f, "m_abrti");
-                ((RadioButton)Field(f, "m_rbBasic")).Checked = true;
-                ((ListBox)Field(f, "m_lbDurations")).SelectedIndex =
+                InterfaceBase.BasicRTI[] abrti = (InterfaceBase.BasicRTI[])EasySense.Field(f, "m_abrti");
+                ((RadioButton)EasySense.Field(f, "m_rbBasic")).Checked = true;
+                ((ListBox)EasySense.Field(f, "m_lbDurations")).SelectedIndex =
                     Array.FindIndex(abrti, r => r.tsIntersample == TimeSpan.FromMilliseconds(nIntervalMs) && r.nNumSamples == nReadings);
                 for (int i = 0; i < 2; i++)
-                    ((Button)Field(f, "m_btnNext")).PerformClick();
-                ((Button)Field(f, "m_btnFinish")).PerformClick();
+                    ((Button)EasySense.Field(f, "m_btnNext")).PerformClick();
+                ((Button)EasySense.Field(f, "m_btnFinish")).PerformClick();
             });
             EasySense.Call(mf, "ChangeToGraphTimebase");
             Assert.Equal(TimeSpan.FromMilliseconds(nIntervalMs), DS.tsInterval);
@@ -166,7 +143,7 @@ namespace EasySenseLogging.Tests
             Assert.InRange(((ChannelInfo)DS.alChannelInfo[0]).nDataSize, 3, 4);
             System.Collections.Generic.List<string> seen2 = null;
             System.Collections.Generic.List<string> seen = EasySense.Answer(DialogResult.OK, f => seen2 = EasySense.Answer(DialogResult.OK));
-            CallMode(mf, "menuMergeRetrieve_Click", null, EventArgs.Empty);
+            EasySense.CallMode(mf, "menuMergeRetrieve_Click", null, EventArgs.Empty);
             Assert.StartsWith("DialogRetrieve", seen.Single());
             Assert.StartsWith("DialogChooseChannels", seen2.Single());
             string[] channels = EasySense.Channels();
@@ -185,7 +162,7 @@ namespace EasySenseLogging.Tests
             string[] logged = EasySense.Channels();
             Func<string> text = null;
             EasySense.Answer(DialogResult.OK, f => EasySense.Answer(DialogResult.OK, c => text = MessageBoxText()));
-            CallMode(mf, "menuMergeRetrieve_Click", null, EventArgs.Empty);
+            EasySense.CallMode(mf, "menuMergeRetrieve_Click", null, EventArgs.Empty);
             Assert.Equal(JalreNex.MT.LU("MRGREM_S5"), text());
             Assert.Equal(logged, EasySense.Channels());
         }
@@ -233,7 +210,7 @@ namespace EasySenseLogging.Tests
             System.Collections.Generic.List<string> seen = EasySense.Answer(DialogResult.OK, f =>
             {
                 ListBox lb = f.Controls.OfType<ListBox>().Single();
-                Button range = (Button)Field(f, "m_btnRange");
+                Button range = (Button)EasySense.Field(f, "m_btnRange");
                 items = lb.Items.Cast<string>().ToArray();
                 ranges = new bool[3];
                 for (int i = 0; i < 3; i++)

@@ -11,17 +11,6 @@ namespace EasySenseMeters.Tests
     [Collection("EasySense")]
     public class JobTests
     {
-        static object Field(object o, string strName)
-        {
-            for (System.Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo fi = t.GetField(strName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                if (fi != null)
-                    return fi.GetValue(o);
-            }
-            throw new System.MissingFieldException(strName);
-        }
-
         // E6: meters read the logger's sensors every 0.5 s into the transfer buffer; Transfer to
         // Graph shows those readings as a graph of the same length.
         [Fact]
@@ -72,10 +61,10 @@ namespace EasySenseMeters.Tests
             EasySense.Pump(() => false, 1500);
             object mode = EasySense.Mode(mf);
             Assert.IsType<Mode_Pictogram>(mode);
-            Assert.Equal(3, (int)Field(mode, "_SelectedChannels"));
+            Assert.Equal(3, (int)EasySense.Field(mode, "_SelectedChannels"));
             mf.m_tsbStore.PerformClick();
             EasySense.Pump(() => false, 1000);
-            Assert.Equal(1, (int)Field(mode, "_SamplesTaken"));
+            Assert.Equal(1, (int)EasySense.Field(mode, "_SamplesTaken"));
             mf.m_tsbStop.PerformClick();
         }
 
@@ -90,10 +79,10 @@ namespace EasySenseMeters.Tests
             EasySense.Pump(() => false, 2000);
             object mode = EasySense.Mode(mf);
             Assert.IsType<Mode_Pictogram>(mode);
-            Assert.Equal(2, (int)Field(mode, "_SelectedChannels"));
-            int nEdges = (int)Field(mode, "_NumRawEdges");
+            Assert.Equal(2, (int)EasySense.Field(mode, "_SelectedChannels"));
+            int nEdges = (int)EasySense.Field(mode, "_NumRawEdges");
             Assert.True(nEdges >= 4, nEdges.ToString());
-            byte[] data = (byte[])Field(mode, "_RawEdgeData");
+            byte[] data = (byte[])EasySense.Field(mode, "_RawEdgeData");
             Assert.Contains((byte)2, data.Take(nEdges));
             mf.m_tsbStop.PerformClick();
         }

@@ -23,17 +23,6 @@ namespace EasySenseShare.Tests
     {
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
-        static object Field(object o, string strName)
-        {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo fi = t.GetField(strName, Any);
-                if (fi != null)
-                    return fi.GetValue(o);
-            }
-            throw new MissingFieldException(strName);
-        }
-
         /// <summary>
         /// The computer that shares its logger: answers discovery where the viewer asks (AppConfig
         /// ShareDiscoveryAddress) as SSLocalLoggerRedirect does ('0': another computer, not a
@@ -106,8 +95,8 @@ namespace EasySenseShare.Tests
                 {
                     EasySense.Answer(DialogResult.OK, f =>
                     {
-                        ListBox lb = (ListBox)Field(f, "listBox1");
-                        Button ok = (Button)Field(f, "button1");
+                        ListBox lb = (ListBox)EasySense.Field(f, "listBox1");
+                        Button ok = (Button)EasySense.Field(f, "button1");
                         EasySense.Pump(() => lb.Items.Count > 0 && ok.Enabled, 5000);
                         lb.SelectedIndex = 0;
                     });
@@ -141,8 +130,8 @@ namespace EasySenseShare.Tests
                 };
                 sharer.Send(SSSerialise.SeNewGraphSetup(new SSSerialise.NewGraphSampleSetup(DS.DataModeType.Continuous, 100, TimeSpan.FromMilliseconds(100)), ach));
                 EasySense.Pump(() => false, 500);
-                Control graph = ((Control)Field(EasySense.Mode(mf), "m_graphical")).Controls[0];
-                Assert.NotEqual(Rectangle.Empty, (Rectangle)Field(graph, "m_rectGraphArea"));
+                Control graph = ((Control)EasySense.Field(EasySense.Mode(mf), "m_graphical")).Controls[0];
+                Assert.NotEqual(Rectangle.Empty, (Rectangle)EasySense.Field(graph, "m_rectGraphArea"));
 
                 sharer.Send(SSSerialise.SeGraphStartLogging(SSSerialise.StartLoggingType.RealTime));
                 for (int i = 0; i < 4; i++)
@@ -153,8 +142,8 @@ namespace EasySenseShare.Tests
 
                 // back home with the sharer: the viewer's home screen starts no mode of its own
                 sharer.Send(SSSerialise.SeNewMode(SSSerialise.NewMode.Home));
-                Control home = (Control)Field(EasySense.Mode(mf), "m_nodata");
-                Assert.False(((Button[])Field(home, "m_abtn"))[(int)ViewNoData.ResultType.EasyLog].Enabled);
+                Control home = (Control)EasySense.Field(EasySense.Mode(mf), "m_nodata");
+                Assert.False(((Button[])EasySense.Field(home, "m_abtn"))[(int)ViewNoData.ResultType.EasyLog].Enabled);
             });
         }
 
@@ -216,7 +205,7 @@ namespace EasySenseShare.Tests
                         (CalroVan.InterfaceBase.SensorClass)5, 412, 0, 1000, 400, 420, i != 1);
                 sharer.Send(SSSerialise.SeMetersChannelData(amcd));
                 EasySense.Pump(() => false, 500);
-                Form section = ((ViewSectionBase[])Field(EasySense.Mode(mf), "m_Sections"))[0];
+                Form section = ((ViewSectionBase[])EasySense.Field(EasySense.Mode(mf), "m_Sections"))[0];
                 Assert.Equal("2) Light (lux)", section.Text);
                 // the caption on the screen is the one a fresh showing of the section draws
                 Bitmap bmpShown = Caption(section);

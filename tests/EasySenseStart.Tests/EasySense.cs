@@ -139,6 +139,33 @@ namespace EasySenseStart.Tests
             }
         }
 
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+
+        /// <summary>A field of the object, declared in its class or a base class.</summary>
+        public static object Field(object o, string strName)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo fi = t.GetField(strName, Any);
+                if (fi != null)
+                    return fi.GetValue(o);
+            }
+            throw new MissingFieldException(strName);
+        }
+
+        /// <summary>Calls a method of the current mode, declared in its class or a base class.</summary>
+        public static object CallMode(MainFrame mf, string strMethod, params object[] args)
+        {
+            object mode = Mode(mf);
+            for (Type t = mode.GetType(); t != null; t = t.BaseType)
+            {
+                MethodInfo mi = t.GetMethod(strMethod, Any | BindingFlags.DeclaredOnly);
+                if (mi != null)
+                    return mi.Invoke(mode, args);
+            }
+            throw new MissingMethodException(strMethod);
+        }
+
         public static ModeBase Mode(MainFrame mf)
         {
             return (ModeBase)typeof(MainFrame).GetField("m_CurrentMode", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mf);
