@@ -99,6 +99,18 @@ namespace JalreNex
           ms.m_control.Text = MT.LU(ms.m_strMessageID);
       }
     }
+    //*****************************************************
+    protected void SetFixedDialogFrame()
+      //*****************************************************
+    {
+      // The frame of a dialog laid out in code: fixed size, no minimise or maximise box, not
+      // in the taskbar, over its parent.
+      FormBorderStyle = FormBorderStyle.FixedDialog;
+      MaximizeBox = false;
+      MinimizeBox = false;
+      ShowInTaskbar = false;
+      StartPosition = FormStartPosition.CenterParent;
+    }
     //**************************************
     public struct MessageSetting
       //**************************************

@@ -12,11 +12,7 @@ namespace EasySense_Software
 		public DialogAbout()
 		{
 			Text = MT.LU("DLG_ABT_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(360, 190);
 
 			PictureBox pb = new PictureBox();

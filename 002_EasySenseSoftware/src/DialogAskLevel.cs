@@ -13,11 +13,7 @@ namespace EasySense_Software
 		public DialogAskLevel()
 		{
 			Text = MT.LU("DLG_ASKL_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(320, 190);
 
 			Label lbl = new Label();

@@ -30,11 +30,7 @@ namespace EasySense_Software
 		public DialogBestFit()
 		{
 			Text = MT.LU("DLG_BF_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(380, 230);
 
 			m_apnl = new Panel[3];

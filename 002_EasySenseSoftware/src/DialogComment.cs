@@ -13,11 +13,7 @@ namespace EasySense_Software
 		public DialogComment(string strTitle)
 		{
 			Text = strTitle;
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(400, 250);
 
 			m_tb = new TextBox();

@@ -27,11 +27,7 @@ namespace EasySense_Software
 			m_nCurrent = 0;
 
 			Text = MT.LU("DLG_DP_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(280, 50);
 
 			m_btnNext = new Button();

@@ -57,11 +57,7 @@ namespace EasySense_Software
 			m_astrNames = new string[0];
 
 			Text = MT.LU("DLG_DOP_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(470, 340);
 
 			m_tc = new TabControl();

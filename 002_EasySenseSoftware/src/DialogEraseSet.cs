@@ -13,11 +13,7 @@ namespace EasySense_Software
 		public DialogEraseSet()
 		{
 			Text = MT.LU("DLG_ERDS_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(300, 105);
 
 			Label lbl = new Label();

@@ -62,11 +62,7 @@ namespace EasySense_Software
 			m_anDps = anDps;
 
 			Text = MT.LU(nFt == FunctionBase.FunctionTime.Pre ? "DLG_FH_TITLE1" : "DLG_FH_TITLE2");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(460, 330);
 
 			m_apnl = new Panel[3];

@@ -80,11 +80,7 @@ namespace EasySense_Software
 			dtTriggerTime = DateTime.Now;
 
 			Text = MT.LU(wm == WizardMode.RealTime ? "DLG_GRW_TITLE1" : "DLG_GRW_TITLE2");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(440, 330);
 
 			m_apnl = new Panel[3];

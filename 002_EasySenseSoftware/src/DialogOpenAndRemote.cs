@@ -17,11 +17,7 @@ namespace EasySense_Software
 
 		public DialogOpenAndRemote()
 		{
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(260, 200);
 
 			button1 = new Button();

@@ -17,11 +17,7 @@ namespace EasySense_Software
 		public DialogPictographOptions()
 		{
 			Text = MT.LU("DLG_PIC_IMG_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(420, 340);
 
 			ImageListView = new ListView();

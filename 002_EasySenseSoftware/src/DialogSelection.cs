@@ -24,11 +24,7 @@ namespace EasySense_Software
 		public DialogSelection()
 		{
 			Text = MT.LU("DLG_SEL_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(300, 185);
 
 			m_nudStart = AddRow(MT.LU("DLG_SEL_S1"), 10);

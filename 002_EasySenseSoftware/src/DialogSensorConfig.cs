@@ -22,11 +22,7 @@ namespace EasySense_Software
 			m_if = ifBase;
 
 			Text = MT.LU("DLG_SETV_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(380, 260);
 
 			Label lbl = new Label();

@@ -23,11 +23,7 @@ namespace EasySense_Software
 			m_nChannel = nChannel;
 
 			Text = MT.LU("DLG_SNRNG_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(340, 250);
 
 			Label lblSensor = new Label();

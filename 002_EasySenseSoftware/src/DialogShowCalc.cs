@@ -38,11 +38,7 @@ namespace EasySense_Software
 			m_alBars = new ArrayList();
 
 			Text = MT.LU("MNU_T_SC");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			int nRows = (NUM_LABELS + COLUMNS - 1) / COLUMNS;
 			ClientSize = new Size(COLUMNS * CELL_WIDTH + 20, nRows * CELL_HEIGHT + 60);
 

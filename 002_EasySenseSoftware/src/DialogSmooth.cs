@@ -26,11 +26,7 @@ namespace EasySense_Software
 			m_anSmoothing = (int[])anSmoothing.Clone();
 
 			Text = MT.LU("DLG_SMTH_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(320, 160);
 
 			Label lbl1 = new Label();

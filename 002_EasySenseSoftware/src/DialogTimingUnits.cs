@@ -16,11 +16,7 @@ namespace EasySense_Software
 		public DialogTimingUnits()
 		{
 			Text = MT.LU("DLG_TMU_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(320, 250);
 
 			string[][] aastrUnits = { DS.strTimeUnit, DS.strDistanceUnit, DS.strVelocityUnit,

@@ -75,11 +75,7 @@ namespace EasySense_Software
 			nPage3Button = 1;
 
 			Text = MT.LU("DLG_TMWZ_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(460, 340);
 
 			m_apnl = new Panel[NUM_PAGES];

@@ -14,11 +14,7 @@ namespace EasySense_Software
 		public DialogToolBar()
 		{
 			Text = MT.LU("DLG_TBO_TITLE");
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = false;
-			MinimizeBox = false;
-			ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
+			SetFixedDialogFrame();
 			ClientSize = new Size(280, 120);
 
 			m_cbSmall = new CheckBox();
