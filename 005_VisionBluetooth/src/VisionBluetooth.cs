@@ -1400,7 +1400,7 @@ namespace VisionBluetooth
 				}
 				ResponseData[ctr] = 0;
 
-				for (int j = 0; j < ResponseData.Length; j++)
+				for (int j = 0; j < ctr; j++)
 					ResponseData[ctr] += ResponseData[j];
 			}
 

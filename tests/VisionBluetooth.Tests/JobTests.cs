@@ -239,6 +239,7 @@ namespace VisionBluetooth.Tests
                 Assert.Equal(22, samples.Length);
                 Assert.Equal((byte)'S', samples[0]);
                 Assert.Equal(new byte[] { 0, 0 }, samples.Skip(1).Take(2).ToArray());   // the stream's first reading
+                Assert.Equal((byte)samples.Take(21).Sum(b => b), samples[21]);
             }
         }
     }
