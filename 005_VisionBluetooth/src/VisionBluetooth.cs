@@ -672,6 +672,7 @@ namespace VisionBluetooth
 			// 
 			// ExitButton
 			// 
+			this.ExitButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.ExitButton.Location = new System.Drawing.Point(36, 239);
 			this.ExitButton.Name = "ExitButton";
 			this.ExitButton.Size = new System.Drawing.Size(72, 20);
@@ -681,6 +682,7 @@ namespace VisionBluetooth
 			// 
 			// SettingsButton
 			// 
+			this.SettingsButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.SettingsButton.Location = new System.Drawing.Point(142, 239);
 			this.SettingsButton.Name = "SettingsButton";
 			this.SettingsButton.Size = new System.Drawing.Size(72, 20);
