@@ -81,6 +81,7 @@ namespace VisionLaunch
 			// OkButton
 			// 
 			this.OkButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.OkButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.OkButton.Location = new System.Drawing.Point(42, 87);
 			this.OkButton.Name = "OkButton";
 			this.OkButton.Size = new System.Drawing.Size(72, 20);
@@ -90,6 +91,7 @@ namespace VisionLaunch
 			// CancelButton
 			// 
 			this.CancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.CancelButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
 			this.CancelButton.Location = new System.Drawing.Point(156, 87);
 			this.CancelButton.Name = "CancelButton";
 			this.CancelButton.Size = new System.Drawing.Size(72, 20);
