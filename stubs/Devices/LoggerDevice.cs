@@ -4,7 +4,8 @@
 // and 38400 after it (the Interface model stays at 9600). It identifies as the model it is given,
 // reads its sensors from a formula over time (a sine per channel), keeps two stored data sets and
 // adds one for each logging set-up, streams samples (AW) and light-gate edges (AG). A drop of DTR
-// (the host's line pulse on open) or closing the port resets it, as a PIC reset does.
+// (the host's line pulse on open) or closing the port resets it, as a PIC reset does; the PIC reset of
+// launchpad.dll (RESETDEV) stops it too, and it then answers at the link's speed.
 // Calibration tables follow the layout of InterfaceEasySense.ParseCalTable (see there).
 // The PIC bootloader commands live in LoggerDevice.Bootloader.cs (OnBootloader, below).
 using System;
@@ -176,6 +177,11 @@ namespace Stubs.Devices
         {
             if (function == 6) // CLRDTR: the line pulse that resets the PIC
                 Reset();
+            if (function == 7) // RESETDEV: the PIC reset of launchpad.dll (visionPicReset); the link keeps its speed
+            {
+                Reset();
+                m_Baud = BaudRate;
+            }
         }
 
         void Reset()

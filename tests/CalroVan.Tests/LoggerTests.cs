@@ -215,7 +215,8 @@ namespace CalroVan.Tests
             ies.Close();
         }
 
-        // C5: light-gate edges with their times; the raw pass-through.
+        // C5: light-gate edges with their times; after Timing_Stop the logger answers in step; the
+        // raw pass-through.
         [Fact]
         public void ReadsTimingEdgesAndPassesRawFrames()
         {
@@ -240,6 +241,7 @@ namespace CalroVan.Tests
             }
             Assert.Equal(4, edges);
             Assert.True(ies.Timing_Stop());
+            Thread.Sleep(1000);     // edges would have come by now, had the PIC reset not stopped the timing
 
             byte[] frame = { (byte)'A', (byte)'A', 0, 0, 0, 0, 0, 0x82 };
             Assert.True(ies.RAW_Serial(frame, 8, 5));

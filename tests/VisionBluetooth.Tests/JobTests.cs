@@ -153,7 +153,8 @@ namespace VisionBluetooth.Tests
         }
 
         // B5 pass-through to the logger: calibration table (AJ), ranges (DA, DC, DD), light-gate timing
-        // (AG streams the edges until AQ), clock (BG), and the commands answered with SACK (BJ, EA).
+        // (AG streams the edges until AQ; the logger then answers in step), clock (BG), and the commands
+        // answered with SACK (BJ, EA).
         [Fact]
         public void B5_PassesLoggerCommandsThroughAndTimes()
         {
@@ -165,11 +166,6 @@ namespace VisionBluetooth.Tests
                 Assert.Equal(aj[2] + 1, aj.Length);
                 Assert.Equal((byte)aj.Take(aj.Length - 1).Sum(b => b), aj[aj.Length - 1]);
                 Assert.Equal(5, session.Command(201, "DA", 2, 1).Length);
-                foreach (byte[] reply in new[] { session.Command(202, "DC", 2), session.Command(203, "DD", 2, 0) })
-                {
-                    Assert.Equal(reply[2] + 1, reply.Length);
-                    Assert.Equal((byte)reply.Take(reply.Length - 1).Sum(b => b), reply[reply.Length - 1]);
-                }
 
                 // The first edges may come before the SACK.
                 session.Module.SendPacket(204, Session.Payload("AG"));
@@ -186,6 +182,12 @@ namespace VisionBluetooth.Tests
                 Assert.Equal(5, first.Length);
                 Assert.True((second[1] << 24 | second[2] << 16 | second[3] << 8 | second[4]) > (first[1] << 24 | first[2] << 16 | first[3] << 8 | first[4]));
                 Assert.Equal(SACK, session.Command(205, "AQ"));
+                System.Threading.Thread.Sleep(1000);     // edges would have come by now, had the PIC reset not stopped the timing
+                foreach (byte[] reply in new[] { session.Command(202, "DC", 2), session.Command(203, "DD", 2, 0) })
+                {
+                    Assert.Equal(reply[2] + 1, reply.Length);
+                    Assert.Equal((byte)reply.Take(reply.Length - 1).Sum(b => b), reply[reply.Length - 1]);
+                }
 
                 Assert.Equal(SACK, session.Command(206, "BG", 0x13, 0x45, 0x30));
                 Assert.EndsWith("13:45:30", File.ReadAllLines(session.StubLog).Last(l => l.StartsWith("SetSystemTime")));
