@@ -30,8 +30,6 @@ namespace EasySense_Software
 			m_splitter.MinExtra = 0;
 			m_splitter.MinSize = 0;
 			m_graphical.Dock = DockStyle.Fill;
-			// Mono makes the window of a collapsed (0 wide) table 1 pixel wide: keep the width set
-			int nTableWidth = m_dlv.Width;
 
 			if (DS.nProgMode == DS.ProgramModeType.Graph_Scope)
 			{
@@ -69,7 +67,6 @@ namespace EasySense_Software
 			m_Parent.CentrePanel.Controls.Add(m_topDisplay);
 
 			m_Parent.CentrePanel.ResumeLayout(true);
-			m_dlv.Width = nTableWidth;
 			m_splitterTop.SplitPosition = nMinHeight;
 
 			base.Redisplay();

@@ -346,7 +346,7 @@ namespace EasySense_Software
 
 			// The table counts as shown only when the splitter has moved away from zero. The data
 			// list starts at width 0, so a new mode opens with the Show Table item unchecked.
-			bool bTableShown = m_splitter.SplitPosition > 0;
+			bool bTableShown = m_splitter.SplitPosition > 1;	// 1 on Mono when collapsed (menuShowTableAndGraph_Click)
 			if (m_amenuItems[47] != null)
 			{
 				m_amenuItems[47].Checked = bTableShown;

@@ -267,7 +267,9 @@ namespace EasySense_Software
         //////////////////////////////////
         {
             if (nPos >= 0)
-                this.EnsureVisible(nPos);
+            {
+                if (ClientSize.Width > 0) this.EnsureVisible(nPos);   // see AddNewPoint_EnsureVisible
+            }
             else
                 UpdateSelection();
         }

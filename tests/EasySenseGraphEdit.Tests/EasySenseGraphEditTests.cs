@@ -174,8 +174,9 @@ namespace EasySenseGraphEdit.Tests
         }
 
         // Display > Show table on a logged EasyLog graph: the first click opens the table beside
-        // the graph with a column per sensor and a row per reading (the list of a collapsed table
-        // was left 1 pixel wide, which counted as shown); the second closes it.
+        // the graph with a column per sensor and a row per reading (Mono leaves the list of a
+        // collapsed table 1 pixel wide, which counted as shown); the second closes it. A click on the
+        // graph selects a reading, with the table hidden (Mono's list threw when scrolled) and shown.
         [Fact]
         public void ShowTableShowsTheRows()
         {
@@ -185,15 +186,17 @@ namespace EasySenseGraphEdit.Tests
             Log(mf, 1500);
             Splitter splitter = (Splitter)EasySense.Field(EasySense.Mode(mf), "m_splitter");
             ListView table = (ListView)EasySense.Field(EasySense.Mode(mf), "m_dlv");
-            Assert.Equal(0, table.Width);
+            Assert.InRange(table.Width, 0, 1);
+            ClickGraph(mf);
             Menu(mf, ModeBase.Menu.DShowTable);
             EasySense.Pump(() => false, 300);
             Assert.True(splitter.SplitPosition > 0 && table.Width > 0);
             Assert.Equal(((ChannelInfo)DS.alChannelInfo[0]).nDataSize, table.Items.Count);
+            ClickGraph(mf);
             Assert.Equal(EasySense.Channels().Select(c => c.Substring(0, c.IndexOf(':'))),
                          table.Columns.Cast<ColumnHeader>().Skip(1).Take(DS.NumChannels).Select(c => c.Text.Replace("(", "").Replace(")", "")));
             Menu(mf, ModeBase.Menu.DShowTable);
-            Assert.Equal(0, table.Width);
+            Assert.InRange(table.Width, 0, 1);
         }
 
         static void Log(MainFrame mf, int ms)
@@ -202,6 +205,21 @@ namespace EasySenseGraphEdit.Tests
             EasySense.Pump(() => false, ms);
             mf.m_tsbStop.PerformClick();
             EasySense.Pump(() => !DS.bRunning, 3000);
+        }
+
+        /// <summary>A left click in the middle of the first graph's plot: it selects the reading there.</summary>
+        static void ClickGraph(MainFrame mf)
+        {
+            Control graph = Descendants(mf).First(c => c is ViewSubGraph);
+            System.Drawing.Rectangle plot = (System.Drawing.Rectangle)EasySense.Field(graph, "m_rectGraphArea");
+            typeof(Control).GetMethod("OnMouseDown", Any).Invoke(graph, new object[] { new MouseEventArgs(MouseButtons.Left, 1, plot.X + plot.Width / 2, plot.Y + plot.Height / 2, 0) });
+            typeof(Control).GetMethod("OnMouseUp", Any).Invoke(graph, new object[] { new MouseEventArgs(MouseButtons.Left, 1, plot.X + plot.Width / 2, plot.Y + plot.Height / 2, 0) });
+            Assert.Contains(true, DS.abSelections);
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> Descendants(Control c)
+        {
+            return c.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
         }
 
         static T Control<T>(Form f, string strField) where T : Control
