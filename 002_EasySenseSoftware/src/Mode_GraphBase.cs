@@ -804,7 +804,7 @@ namespace EasySense_Software
 				return;
 			}
 
-			OpenFileDialog ofd = new OpenFileDialog();
+			System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
 			string strExtension = MT.LU("MRGFL_S3");
 			strExtension = strExtension + "|" + "*.ssl";
 			ofd.Filter = strExtension;

@@ -269,7 +269,7 @@ public class Mode_Workroom : ModeBase
 
 	private void OpenFileFromLocation(object sender, EventArgs e)
 	{
-		OpenFileDialog fDlg = new OpenFileDialog();
+		System.Windows.Forms.OpenFileDialog fDlg = new System.Windows.Forms.OpenFileDialog();
 
 		fDlg.Filter = "Setup Files (*.SSS)|*.sss";
 		fDlg.FilterIndex = 1;

@@ -247,8 +247,9 @@ namespace EasySenseGraph.Tests
             Assert.NotNull(EasySense.Logger.LastSetup);
             Assert.Equal(23, EasySense.Logger.LastSetup.Length);
         }
-        // E16: an .ssl logged at the same interval merges into the graph: its channels are
-        // added to the ones shown, with their readings.
+        // E16: an .ssl logged at the same interval, picked by File > Merge file in the folder
+        // the program saves to, merges into the graph: its channels are added to the ones shown,
+        // with their readings.
         [Fact]
         public void MergedFileAddsItsChannels()
         {
@@ -259,7 +260,9 @@ namespace EasySenseGraph.Tests
             typeof(Mode_GraphBase).GetField("m_bSaveSetupData", Any).SetValue(EasySense.Mode(mf), true);   // as File > Save
             EasySense.Call(mf, "SaveCommon", "data", strFile, Enum.Parse(sft, "DataFile"));
             string[] before = EasySense.Channels();
-            EasySense.CallMode(mf, "MergeSSLFile", strFile);
+            mf.m_strSaveDataLocation = System.IO.Path.GetDirectoryName(strFile);
+            EasySense.Answer(DialogResult.OK, f => EasySense.ChooseFile(f, "first.ssl"));
+            EasySense.CallMode(mf, "menuMergeFile_Click", null, EventArgs.Empty);
             string[] after = EasySense.Channels();
             Assert.Equal(2 * before.Length, after.Length);
             Assert.Equal(before[0].Substring(before[0].IndexOf(':')), after[before.Length].Substring(after[before.Length].IndexOf(':')));

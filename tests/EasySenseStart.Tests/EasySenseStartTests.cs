@@ -164,6 +164,7 @@ namespace EasySenseStart.Tests
 
         // E12: the workroom lists the setups of the setup folders; one with a worksheet
         // (index.html in the folder named after it) shows the worksheet first, Launch opens it.
+        // The workroom's Open setup picks it in the folder the program saves to, with its worksheet.
         [Fact]
         public void WorkroomLaunchesASetupWithItsWorksheet()
         {
@@ -190,6 +191,12 @@ namespace EasySenseStart.Tests
             mf.m_tsbLaunch.PerformClick();
             Assert.Equal(DS.ProgramModeType.Meters, DS.nProgMode);
             Assert.Single(mf.Controls.OfType<MenuStrip>());           // the meters' menu only
+
+            EasySense.Call(mf, "WorkroomOpen", true);
+            mf.m_strSaveDataLocation = strDir;
+            EasySense.Answer(DialogResult.OK, f => EasySense.ChooseFile(f, "Cooling.sss"));
+            mf.m_tsbOpenSetup.PerformClick();
+            Assert.Contains(Descendants(mf.CentrePanel), c => c.Text.Contains("Watch the meter."));
         }
 
         static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
