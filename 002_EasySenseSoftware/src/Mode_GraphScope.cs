@@ -163,10 +163,10 @@ namespace EasySense_Software
                 DS.tsMaxDisplayTime = new TimeSpan((m_nSetupNumSamples - 1) * m_tsSetupIntersample.Ticks);
 				DS.ResetTimeFormat();
 				DS.tsInterval = m_tsSetupIntersample;
-				ScopeUpdateControlsInterval();
 				m_graphical.Repopulate(false, ViewGraphical.RepopType.Normal);
 				m_graphical.Invalidate(true);
 			}
+			ScopeUpdateControlsInterval();
             return true;
 		}
 

@@ -56,7 +56,7 @@ namespace EasySense_Software
 
 			m_gbTrigger = new GroupBox();
 			m_gbTrigger.Text = MT.LU("SCOPEC_S10");
-			m_gbTrigger.SetBounds(5, y, 160, 230);
+			m_gbTrigger.SetBounds(5, y, 160, 264);
 			Controls.Add(m_gbTrigger);
 
 			int gy = 18;
@@ -215,10 +215,10 @@ namespace EasySense_Software
 			m_cbPreTrigger.Visible = bAvailable;
 		}
 
-		/// <summary>Greys the trigger settings, which a rolling display does not use.</summary>
-		public void GreyTriggerOptions(bool bGrey)
+		/// <summary>The trigger settings are usable in scan mode (true) and greyed in roll mode, which does not use them.</summary>
+		public void GreyTriggerOptions(bool bScan)
 		{
-			m_gbTrigger.Enabled = !bGrey;
+			m_gbTrigger.Enabled = bScan;
 		}
 	}
 }

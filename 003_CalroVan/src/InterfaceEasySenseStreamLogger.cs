@@ -112,6 +112,10 @@ namespace CalroVan
 					bTriggered = IsTriggered(anSample, ref fLast);
 					if(bTriggered)
 					{
+						// Only the pre-trigger samples stay in front of a trigger; Auto's forced
+						// trigger keeps the readings taken.
+						if(!m_bForceTrigger && m_alSamples.Count > m_nPreTrigger)
+							m_alSamples.RemoveRange(0, m_alSamples.Count - m_nPreTrigger);
 						m_nPreTriggerSample = m_alSamples.Count;
 						m_dtTriggered = DateTime.Now;
 					}
@@ -119,8 +123,8 @@ namespace CalroVan
 				lock(m_alSamples.SyncRoot)
 				{
 					m_alSamples.Add(anSample);
-					// Before the trigger only the pre-trigger samples are kept.
-					if(!bTriggered && m_alSamples.Count > m_nPreTrigger)
+					// Before the trigger the last sweep is kept: Auto shows it when no trigger comes.
+					if(!bTriggered && m_alSamples.Count > m_nLogs)
 						m_alSamples.RemoveAt(0);
 				}
 				if(bTriggered && m_alSamples.Count >= m_nLogs)

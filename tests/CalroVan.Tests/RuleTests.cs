@@ -193,5 +193,36 @@ namespace CalroVan.Tests
             Assert.Equal(sets, m_Device.Sets.Count);
             ies.Close();
         }
+
+        // The scope's Auto trigger on a stream logger: a level the temperature (-10..110 C) never
+        // reaches, so after its timeout the trigger is forced and the scan aborted, as the scope
+        // mode does; the sweep is the readings taken, with the trigger point at the timeout.
+        [Fact]
+        public void AutoTimeoutGivesTheSweepOfTheReadingsTaken()
+        {
+            InterfaceEasySense ies = Open("E3L");
+            Assert.True(ies.SupportsStreamMode());
+            Assert.True(ies.SetupFastScopeScan(InterfaceBase.TriggerOnType.TriggerOnChannel, DateTime.Now, InterfaceBase.TriggerComparisonType.GreaterOrEquals, 0, 200,
+                InterfaceBase.TriggerDigitalChannelType.A, InterfaceBase.TriggerPrePositionType.N_0PC, TimeSpan.FromTicks(1000), 0x01, 256,
+                InterfaceBase.ScanCommsAction.OnlyBreakTheFirst, new AutoResetEvent(false)));
+            Thread.Sleep(1000);
+            ies.ScopeDoAutoScan();
+            Assert.True(ies.FastAndScopeAbortScan());
+            InterfaceBase.RetrieveDataType type;
+            Assert.True(ies.RetrieveLastDataSetWithDelete_Open(out type));
+            int channels, samples, pre;
+            bool hasPre;
+            TimeSpan interval;
+            DateTime t0;
+            string description;
+            Assert.True(ies.RetrieveDataSet_GetAnalogueInfo(out channels, out samples, out hasPre, out pre, out interval, out t0, out description));
+            Assert.InRange(samples, 256, 257);
+            Assert.Equal(256, pre);
+            float[] values = new float[1];
+            Assert.True(ies.RetrieveDataSet_GetAnalogueSamples(ref values));
+            Assert.InRange(values[0], -10f, 110f);
+            Assert.True(ies.RetrieveDataSet_Close());
+            ies.Close();
+        }
     }
 }
