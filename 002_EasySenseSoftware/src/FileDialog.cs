@@ -533,8 +533,8 @@ namespace EasySense_Software
 		private void TrimName( ref string strPath )
 		{
 			char[] c = strPath.ToCharArray(); 
-			// With no backslash LastIndexOf gives -1 and the whole string is kept.
-			int pos = strPath.LastIndexOf("\\"); 
+			// With no backslash or slash LastIndexOfAny gives -1 and the whole string is kept.
+			int pos = strPath.LastIndexOfAny(new char[] { '\\', '/' }); 
 			
 			strPath = ""; 
 			for (int i=(int)pos+1; i<c.Length; i++)

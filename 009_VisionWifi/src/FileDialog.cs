@@ -243,14 +243,14 @@ namespace VisionWifi
         }
 
         /// <summary>
-        /// Keeps only the text after the last backslash. A string with no backslash is returned
-        /// unchanged, because LastIndexOf gives -1 and copying starts at 0.
+        /// Keeps only the text after the last backslash or slash. A string with neither is returned
+        /// unchanged, because LastIndexOfAny gives -1 and copying starts at 0.
         /// </summary>
         private void TrimName(ref string strPath)
         {
             char[] achPath = strPath.ToCharArray();
 
-            int nLastSlash = strPath.LastIndexOf("\\");
+            int nLastSlash = strPath.LastIndexOfAny(new char[] { '\\', '/' });
             strPath = "";
             for (int x = nLastSlash + 1; x < achPath.Length; x++)
                 strPath += achPath[x];
@@ -644,7 +644,7 @@ namespace VisionWifi
             this.OKButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.OKButton.Location = new System.Drawing.Point(360, 5);
             this.OKButton.Name = "OKButton";
-            this.OKButton.Size = new System.Drawing.Size(20, 20);
+            this.OKButton.Size = new System.Drawing.Size(23, 20);
             this.OKButton.TabIndex = 12;
             this.OKButton.Text = "OK";
             // 

@@ -43,6 +43,7 @@ namespace VisionWifi
             // OkButton
             // 
             this.OkButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.OkButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.OkButton.Location = new System.Drawing.Point(31, 101);
             this.OkButton.Name = "OkButton";
             this.OkButton.Size = new System.Drawing.Size(72, 20);
@@ -52,6 +53,7 @@ namespace VisionWifi
             // CancelButton
             // 
             this.CancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.CancelButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.CancelButton.Location = new System.Drawing.Point(139, 101);
             this.CancelButton.Name = "CancelButton";
             this.CancelButton.Size = new System.Drawing.Size(72, 20);

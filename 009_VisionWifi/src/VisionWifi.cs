@@ -383,6 +383,7 @@ namespace VisionWifi
             // OkButton
             // 
             this.OkButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.OkButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.OkButton.Location = new System.Drawing.Point(151, 219);
             this.OkButton.Name = "OkButton";
             this.OkButton.Size = new System.Drawing.Size(72, 20);
@@ -391,6 +392,7 @@ namespace VisionWifi
             // 
             // CACertAddButton
             // 
+            this.CACertAddButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.CACertAddButton.Location = new System.Drawing.Point(286, 24);
             this.CACertAddButton.Name = "CACertAddButton";
             this.CACertAddButton.Size = new System.Drawing.Size(72, 20);
@@ -418,6 +420,7 @@ namespace VisionWifi
             // 
             // CACertRemoveButton
             // 
+            this.CACertRemoveButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.CACertRemoveButton.Location = new System.Drawing.Point(367, 24);
             this.CACertRemoveButton.Name = "CACertRemoveButton";
             this.CACertRemoveButton.Size = new System.Drawing.Size(72, 20);
@@ -445,6 +448,7 @@ namespace VisionWifi
             // 
             // ClientCertRemoveButton
             // 
+            this.ClientCertRemoveButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.ClientCertRemoveButton.Location = new System.Drawing.Point(367, 22);
             this.ClientCertRemoveButton.Name = "ClientCertRemoveButton";
             this.ClientCertRemoveButton.Size = new System.Drawing.Size(72, 20);
@@ -454,6 +458,7 @@ namespace VisionWifi
             // 
             // ClientCertAddButton
             // 
+            this.ClientCertAddButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.ClientCertAddButton.Location = new System.Drawing.Point(286, 22);
             this.ClientCertAddButton.Name = "ClientCertAddButton";
             this.ClientCertAddButton.Size = new System.Drawing.Size(72, 20);
@@ -489,6 +494,7 @@ namespace VisionWifi
             // 
             // ClientKeyRemoveButton
             // 
+            this.ClientKeyRemoveButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.ClientKeyRemoveButton.Location = new System.Drawing.Point(367, 21);
             this.ClientKeyRemoveButton.Name = "ClientKeyRemoveButton";
             this.ClientKeyRemoveButton.Size = new System.Drawing.Size(72, 20);
@@ -498,6 +504,7 @@ namespace VisionWifi
             // 
             // ClientKeyAddButton
             // 
+            this.ClientKeyAddButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.ClientKeyAddButton.Location = new System.Drawing.Point(286, 21);
             this.ClientKeyAddButton.Name = "ClientKeyAddButton";
             this.ClientKeyAddButton.Size = new System.Drawing.Size(72, 20);
@@ -524,6 +531,7 @@ namespace VisionWifi
             // CancelButton
             // 
             this.CancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.CancelButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.CancelButton.Location = new System.Drawing.Point(246, 219);
             this.CancelButton.Name = "CancelButton";
             this.CancelButton.Size = new System.Drawing.Size(72, 20);

@@ -152,6 +152,51 @@ namespace VisionWifi.Tests
             Assert.Equal("Lab  (WPA2-PSK, saved)", ((ListBox)Find("NetworksListbox")).Items[0]);
         }
 
+        // W2: an enterprise network's CA certificate, in a folder of the USB disk, is picked through
+        // the file dialog (the folder listed by its own name), kept and sent to the module.
+        [Fact]
+        public void CertificateInAUsbDiskFolderIsPickedAndSent()
+        {
+            Directory.CreateDirectory("/USB Disk/Wifi Certificates");
+            File.WriteAllText("/USB Disk/Wifi Certificates/campus-ca.der", "CA " + Guid.NewGuid());
+            Start();
+            ListBox list = (ListBox)Find("NetworksListbox");
+            list.SelectedIndex = list.Items.Cast<string>().ToList().FindIndex(s => s.StartsWith("Campus "));
+            bool added = false;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f != m_Form);
+                if (dialog is PasswordEapDialog)
+                {
+                    ((PasswordEapDialog)dialog).UserTextbox.Text = "student";
+                    ((PasswordEapDialog)dialog).PasswordTextbox.Text = "campus-pass";
+                    dialog.DialogResult = DialogResult.OK;
+                }
+                else if (dialog is CertsDialog && !added)
+                {
+                    added = true;
+                    dialog.BeginInvoke((MethodInvoker)((Button)dialog.Controls.Find("CACertAddButton", true)[0]).PerformClick);
+                }
+                else if (dialog is CertsDialog)
+                    dialog.DialogResult = DialogResult.OK;
+                else if (dialog is FileDialog)
+                {
+                    FileDialog files = (FileDialog)dialog;
+                    files.tvDir.SelectedNode = files.tvDir.Nodes[0].Nodes.Cast<TreeNode>().FirstOrDefault(n => n.Text == "Wifi Certificates");
+                    ((ListBox)files.Controls.Find("lbFiles", true)[0]).SelectedItem = "campus-ca.der";
+                    files.DialogResult = DialogResult.OK;
+                }
+            };
+            timer.Start();
+            ((Button)Find("ConnectButton")).PerformClick();
+            timer.Dispose();
+
+            Assert.Equal("Campus", m_Module.JoinedSsid);
+            Assert.Equal(File.ReadAllBytes("/USB Disk/Wifi Certificates/campus-ca.der"), m_Module.Certificate(0));
+        }
+
         [Fact]
         public void WrongPasswordDoesNotJoin()
         {
