@@ -3615,6 +3615,14 @@ namespace EasySense_Software
                     for (int j = 0; j < _Pictogram.SampleNumber; j++)
                     {
                         _Pictogram.SetPictogramImage(nCurrentPic, _StoredChannels[i].UnscaledImage);
+                        // Sorted snapshots are shown again from their stored copies: those take the picture too
+                        if (_OriginalSnapShots != null)
+                        {
+                            foreach (ViewSubPictogram vsp in _OriginalSnapShots)
+                            {
+                                if (vsp.Name == nCurrentPic.ToString()) vsp.ChannelImage = _StoredChannels[i].UnscaledImage;
+                            }
+                        }
                         nCurrentPic += SampleModifier;
                     }
 

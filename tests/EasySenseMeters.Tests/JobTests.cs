@@ -52,11 +52,19 @@ namespace EasySenseMeters.Tests
         }
 
         // E8: the pictogram mode shows the logger's three sensors live; Store keeps their
-        // readings as a snapshot beside the live column.
+        // readings as a snapshot beside the live column. A picture of one's own, chosen in
+        // Pictogram options for the first sensor, shows on its stored snapshots after a sort.
         [Fact]
         public void PictogramStoresASnapshot()
         {
             MainFrame mf = EasySense.Home();
+            PictogramObjects.LocalImagesDirectory = TestSupport.Run.NewFolder();   // LocalPictogramDirectory, found at start
+            string strOwn = System.IO.Path.Combine(PictogramObjects.LocalImagesDirectory, "Own.png");
+            using (System.Drawing.Bitmap own = new System.Drawing.Bitmap(8, 8))
+            {
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(own)) g.Clear(System.Drawing.Color.Red);
+                own.Save(strOwn, System.Drawing.Imaging.ImageFormat.Png);
+            }
             EasySense.Call(mf, "ChangeToPictogram");
             EasySense.Pump(() => false, 1500);
             object mode = EasySense.Mode(mf);
@@ -65,7 +73,23 @@ namespace EasySenseMeters.Tests
             mf.m_tsbStore.PerformClick();
             EasySense.Pump(() => false, 1000);
             Assert.Equal(1, (int)EasySense.Field(mode, "_SamplesTaken"));
+            mf.m_tsbStore.PerformClick();
+            EasySense.Pump(() => false, 1000);
             mf.m_tsbStop.PerformClick();
+
+            EasySense.Answer(DialogResult.OK);
+            EasySense.CallMode(mf, "menuSortData_Click", null, System.EventArgs.Empty);
+            string[] astrFiles;
+            PictogramObjects.GetFileListing(out astrFiles);
+            EasySense.Answer(DialogResult.OK, f =>
+            {
+                ((int[])EasySense.Field(f, "_NewImageIndex"))[0] = System.Array.IndexOf(astrFiles, strOwn);
+                f.GetType().GetField("_SensorsChanged", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(f, true);
+            });
+            EasySense.CallMode(mf, "menuGraphOptions_Click", null, System.EventArgs.Empty);
+            ViewPictogram view = (ViewPictogram)EasySense.Field(mode, "_Pictogram");
+            foreach (string strName in new[] { "0", "3" })   // the first sensor's two snapshots
+                Assert.Equal(System.Drawing.Color.Red.ToArgb(), ((System.Drawing.Bitmap)view.GetPictogramByName(int.Parse(strName)).ChannelImage).GetPixel(4, 4).ToArgb());
         }
 
         // E9: with push switches on inputs A and B, counting takes the stand-in's presses
