@@ -371,7 +371,7 @@ namespace EasySense_Software
 				float f;
 				if (!float.TryParse(m_atbParam[i].Text, NumberStyles.Float, CultureInfo.CurrentCulture, out f) || f <= 0)
 				{
-					RTLHelp.RTLMessageBoxShow(MT.LU("DLG_TMWZ_P4_S2") + ": " + m_alblParam[i].Text);
+					RTLHelp.RTLMessageBoxShow(MT.LU("DLG_FH_G3_S7") + ": " + m_alblParam[i].Text);
 					return false;
 				}
 				string strUnit;

@@ -1113,7 +1113,9 @@ namespace EasySense_Software
 			// The header needs the decimal places of the possibly changed units.
 			SetTopDisplayNdp();
 
-			m_dlv.Invalidate(true);
+			// The table's headers and the readouts above it take their units when they are filled
+			m_dlv.Repopulate(false);
+			m_topDisplay.SetDetails();
             m_graphical.Repopulate(false, ViewGraphical.RepopType.Normal);
             m_graphical.Invalidate(true);
         }

@@ -15,7 +15,8 @@ namespace EasySenseMeters.Tests
         // E7: the card length is kept in metres and typed in the unit of AppConfig's
         // SmallDistanceEntry (cm,100: 100 cm to the metre), as Mode_Timing.5.cs shows it
         // (m_fSICLength * afSmallLengthEnteredConv). A card of 10 cm must reach the state
-        // machine as 0.1 m, or a speed comes out 10000 times too large.
+        // machine as 0.1 m, or a speed comes out 10000 times too large. A length that is not a
+        // number is refused with the message that asks for a number.
         [Fact]
         public void CardLengthIsTypedInCentimetresAndKeptInMetres()
         {
@@ -29,6 +30,12 @@ namespace EasySenseMeters.Tests
                 dlg.SetPage4Parameters(0, 0, Param.SICLen, Param.None, Param.None);
                 TextBox[] boxes = (TextBox[])typeof(DialogTimingWizard).GetField("m_atbParam", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
                 Assert.Equal(5f, float.Parse(boxes[0].Text), 3);
+
+                boxes[0].Text = "ten";
+                string strMessage = null;
+                EasySense.Answer(DialogResult.OK, f => strMessage = (string)EasySense.Field(f, "msgbox_text"));
+                Assert.False((bool)typeof(DialogTimingWizard).GetMethod("SavePage4", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, null));
+                Assert.StartsWith(MT.LU("DLG_FH_G3_S7") + ": ", strMessage);
 
                 boxes[0].Text = "10";
                 bool ok = (bool)typeof(DialogTimingWizard).GetMethod("SavePage4", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dlg, null);

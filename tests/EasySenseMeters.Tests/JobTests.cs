@@ -33,7 +33,8 @@ namespace EasySenseMeters.Tests
         }
 
         // E7: the timing wizard's first measurement (time at gate A) fills a row per pass of
-        // the stand-in's pendulum: blocked 0.04 s, then 0.044 s.
+        // the stand-in's pendulum: blocked 0.04 s, then 0.044 s. Settings > Change Units to ms
+        // gives 40 and 44, and the table's header and the readout above it say ms.
         [Fact]
         public void TimingFillsARowPerPass()
         {
@@ -49,6 +50,16 @@ namespace EasySenseMeters.Tests
             Assert.True(ci.nDataSize >= 2, ci.nDataSize.ToString());
             Assert.Equal(0.04f, ci.fData[0], 3);
             Assert.Equal(0.044f, ci.fData[1], 3);
+
+            int nMs = System.Array.IndexOf(DS.strTimeUnit, "ms");
+            EasySense.Answer(DialogResult.OK, f => ((ComboBox[])EasySense.Field(f, "m_acb"))[0].SelectedIndex = nMs);
+            EasySense.CallMode(mf, "menuChangeUnits_Click", null, System.EventArgs.Empty);
+            ci = (ChannelInfo)DS.alChannelInfo[0];
+            Assert.Equal(44f, ci.fData[1], 1);
+            ListView table = (ListView)EasySense.Field(EasySense.Mode(mf), "m_dlv");
+            Assert.EndsWith("(ms)", table.Columns[1].Text);
+            object readout = ((System.Collections.ArrayList)EasySense.Field(EasySense.Field(EasySense.Mode(mf), "m_topDisplay"), "m_alSections"))[0];
+            Assert.Equal("ms", EasySense.Field(readout, "m_strUnits"));
         }
 
         // E8: the pictogram mode shows the logger's three sensors live; Store keeps their
