@@ -101,6 +101,7 @@ namespace JalreNex
                 // OkButton
                 // 
                 this.OkButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+                this.OkButton.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
                 this.OkButton.Location = new System.Drawing.Point(72, 71);
                 this.OkButton.Name = "OkButton";
                 this.OkButton.Size = new System.Drawing.Size(124, 20);

@@ -63,6 +63,7 @@ namespace JalreNex
       // button1
       // 
       this.button1.DialogResult = System.Windows.Forms.DialogResult.OK;
+      this.button1.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
       this.button1.Location = new System.Drawing.Point(202, 14);
       this.button1.Name = "button1";
       this.button1.Size = new System.Drawing.Size(72, 20);
@@ -72,6 +73,7 @@ namespace JalreNex
       // button2
       // 
       this.button2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+      this.button2.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
       this.button2.Location = new System.Drawing.Point(202, 40);
       this.button2.Name = "button2";
       this.button2.Size = new System.Drawing.Size(72, 20);

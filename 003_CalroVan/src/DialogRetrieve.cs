@@ -95,6 +95,7 @@ namespace CalroVan
             // button1
             // 
             this.button1.DialogResult = System.Windows.Forms.DialogResult.OK;
+            this.button1.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.button1.Location = new System.Drawing.Point(19, 162);
             this.button1.Name = "button1";
             this.button1.Size = new System.Drawing.Size(72, 20);
@@ -104,6 +105,7 @@ namespace CalroVan
             // button2
             // 
             this.button2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+            this.button2.Font = new System.Drawing.Font("Tahoma", 8F, System.Drawing.FontStyle.Regular);
             this.button2.Location = new System.Drawing.Point(146, 162);
             this.button2.Name = "button2";
             this.button2.Size = new System.Drawing.Size(72, 20);
