@@ -3252,6 +3252,7 @@ namespace EasySense_Software
         public override void Exit()
         {
             m_Parent.ResetStatusBar(this._StatusFont);
+            StopDisplay();      // as the other modes: its menu leaves with it
         }
         // ---------------------------------------------------------------------------
 

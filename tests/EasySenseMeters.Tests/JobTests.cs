@@ -65,6 +65,7 @@ namespace EasySenseMeters.Tests
         // E8: the pictogram mode shows the logger's three sensors live; Store keeps their
         // readings as a snapshot beside the live column. A picture of one's own, chosen in
         // Pictogram options for the first sensor, shows on its stored snapshots after a sort.
+        // Home then shows its own menu only.
         [Fact]
         public void PictogramStoresASnapshot()
         {
@@ -101,6 +102,9 @@ namespace EasySenseMeters.Tests
             ViewPictogram view = (ViewPictogram)EasySense.Field(mode, "_Pictogram");
             foreach (string strName in new[] { "0", "3" })   // the first sensor's two snapshots
                 Assert.Equal(System.Drawing.Color.Red.ToArgb(), ((System.Drawing.Bitmap)view.GetPictogramByName(int.Parse(strName)).ChannelImage).GetPixel(4, 4).ToArgb());
+
+            EasySense.Home();
+            Assert.Single(mf.Controls.OfType<MenuStrip>());      // the pictogram's menu has gone with it
         }
 
         // E9: with push switches on inputs A and B, counting takes the stand-in's presses
