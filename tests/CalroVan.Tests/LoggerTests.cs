@@ -127,14 +127,10 @@ namespace CalroVan.Tests
                 Thread.Sleep(50);
             }
             Assert.True(finished);
-            InterfaceBase.RetrieveDataType type;
-            Assert.True(ies.RetrieveLastDataSetWithDelete_Open(out type));
             int channels, samples, pre;
             bool hasPre;
             TimeSpan interval;
-            DateTime t0;
-            string description;
-            Assert.True(ies.RetrieveDataSet_GetAnalogueInfo(out channels, out samples, out hasPre, out pre, out interval, out t0, out description));
+            LastSet.Open(ies, out channels, out samples, out hasPre, out pre, out interval);
             Assert.Equal(new object[] { 1, 50, TimeSpan.FromMilliseconds(10) }, new object[] { channels, samples, interval });
             Assert.True(ies.RetrieveDataSet_Close());
             Assert.Equal(sets, m_Device.Sets.Count);
@@ -247,6 +243,19 @@ namespace CalroVan.Tests
             Assert.True(ies.RAW_Serial(frame, 8, 5));
             Assert.Equal(new byte[] { (byte)'S', (byte)'V', 14, 0x21 }, frame.Take(4));
             ies.Close();
+        }
+    }
+
+    static class LastSet
+    {
+        /// <summary>Opens the logger's newest set and reads its analogue header.</summary>
+        public static void Open(InterfaceEasySense ies, out int channels, out int samples, out bool hasPre, out int pre, out TimeSpan interval)
+        {
+            InterfaceBase.RetrieveDataType type;
+            Assert.True(ies.RetrieveLastDataSetWithDelete_Open(out type));
+            DateTime t0;
+            string description;
+            Assert.True(ies.RetrieveDataSet_GetAnalogueInfo(out channels, out samples, out hasPre, out pre, out interval, out t0, out description));
         }
     }
 
