@@ -413,8 +413,7 @@ namespace EasySense_Software
 
 		protected void menuShowTableAndGraph_Click(object sender, System.EventArgs e)
 		{
-			// Mono's window of a collapsed (0 wide) table is 1 pixel wide, and the table takes that width
-			if ( m_splitter.SplitPosition > 1 ) {
+			if ( TableShown ) {
 				m_splitter.SplitPosition = 0;
 			} else {
 				// Shows the table at one third of the panel width. A position of 0 hides it.

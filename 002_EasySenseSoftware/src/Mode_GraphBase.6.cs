@@ -220,7 +220,7 @@ namespace EasySense_Software
             sw.WriteLine("OverlayMode=" + strTemp);
 
             float fFrac;
-            if (m_splitter.SplitPosition <= 1)    // 1 on Mono when collapsed (menuShowTableAndGraph_Click)
+            if (!TableShown)
             {
                 fFrac = 0;
             }

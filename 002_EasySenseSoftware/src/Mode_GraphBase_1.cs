@@ -13,6 +13,8 @@ namespace EasySense_Software
 		protected ViewGraphical m_graphical;
 		protected ViewDataList m_dlv;
 		protected Splitter m_splitter;
+		/// <summary>The table beside the graph is open. Mono's window of a collapsed (0 wide) table is 1 pixel wide, and the table takes that width.</summary>
+		protected bool TableShown { get { return m_splitter.SplitPosition > 1; } }
 		protected Splitter m_splitterTop;
 		protected Panel m_panelSub;
 		protected ViewTopDisplay m_topDisplay;
@@ -346,7 +348,7 @@ namespace EasySense_Software
 
 			// The table counts as shown only when the splitter has moved away from zero. The data
 			// list starts at width 0, so a new mode opens with the Show Table item unchecked.
-			bool bTableShown = m_splitter.SplitPosition > 1;	// 1 on Mono when collapsed (menuShowTableAndGraph_Click)
+			bool bTableShown = TableShown;
 			if (m_amenuItems[47] != null)
 			{
 				m_amenuItems[47].Checked = bTableShown;
