@@ -94,22 +94,6 @@ namespace EasySenseAnalysis.Tests
             return DS.TimeString(new TimeSpan(0, 0, nSeconds));
         }
 
-        /// <summary>Answers the next dialog of type T from a timer of the modal loop; act closes it.</summary>
-        static void AnswerDialog<T>(Action<T> act) where T : Form
-        {
-            Timer t = new Timer();
-            t.Interval = 200;
-            t.Tick += delegate
-            {
-                T f = Application.OpenForms.OfType<T>().FirstOrDefault(d => d.Visible);
-                if (f == null)
-                    return;
-                t.Stop();
-                act(f);
-            };
-            t.Start();
-        }
-
         static T Find<T>(Control c, Func<T, bool> which) where T : Control
         {
             foreach (Control child in c.Controls)
@@ -184,7 +168,7 @@ namespace EasySenseAnalysis.Tests
         {
             MainFrame mf = Open(0, 0, 0, 0, 0, 10, 0, 0, 0, 0, 0);
             float[] af = null, afAfter = null;
-            AnswerDialog<DialogSmooth>(f =>
+            EasySense.AnswerDialog<DialogSmooth>(f =>
             {
                 TrackBar tb = Find<TrackBar>(f, c => true);
                 tb.Value = 1;
@@ -208,7 +192,7 @@ namespace EasySenseAnalysis.Tests
             MainFrame mf = OpenLine();
             Control graph = Graph(mf);
             DS.alBestFits.Clear();
-            AnswerDialog<DialogBestFit>(f =>
+            EasySense.AnswerDialog<DialogBestFit>(f =>
             {
                 Find<RadioButton>(f, c => c.Text == MT.LU("DLG_BF_P1_S3")).Checked = true;
                 Find<Button>(f, c => c.Text == MT.LU("DLG_BF_S3")).PerformClick();
@@ -220,7 +204,7 @@ namespace EasySenseAnalysis.Tests
             Assert.Equal(0f, bf.fC, 4);
             Assert.Equal(1f, bf.fRR, 4);
 
-            AnswerDialog<DialogBestFit>(f => Find<Button>(f, c => c.Text == MT.LU("DLG_BF_S3")).PerformClick());   // draw it myself
+            EasySense.AnswerDialog<DialogBestFit>(f => Find<Button>(f, c => c.Text == MT.LU("DLG_BF_S3")).PerformClick());   // draw it myself
             MenuItem(mf, ModeBase.Menu.TBestFit).PerformClick();
             Click(graph, At(graph, 2, 4));
             Mouse(graph, "Move", At(graph, 8, 16));
@@ -265,7 +249,7 @@ namespace EasySenseAnalysis.Tests
             al = (ArrayList)EasySense.Field(graph, "m_alPredictions");
             Assert.Equal(af.Select(f => Math.Round(f, 5)), al.Cast<ArrayList>().Single().Cast<object>().SelectMany(o => new[] { Math.Round((float)EasySense.Field(o, "fXScale"), 5), Math.Round((float)EasySense.Field(o, "fYScale"), 5) }));
 
-            AnswerDialog<DialogDeletePrediction>(f => Find<Button>(f, c => c.Text == MT.LU("DLG_DP_S2")).PerformClick());
+            EasySense.AnswerDialog<DialogDeletePrediction>(f => Find<Button>(f, c => c.Text == MT.LU("DLG_DP_S2")).PerformClick());
             ((ToolStripMenuItem)EasySense.Field(graph, "m_smDeletePredict")).PerformClick();
             Assert.Empty(al);
         }

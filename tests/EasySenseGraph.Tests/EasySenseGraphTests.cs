@@ -22,23 +22,6 @@ namespace EasySenseGraph.Tests
             return (float)EasySense.Field(al[nChannel], "m_fData");
         }
 
-        /// <summary>Answers the next dialog of type T (others stay open) from a timer of the modal loop.</summary>
-        static void AnswerDialog<T>(DialogResult result, Action<T> act) where T : Form
-        {
-            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
-            t.Interval = 200;
-            t.Tick += delegate
-            {
-                T f = Application.OpenForms.OfType<T>().FirstOrDefault(d => d.Visible);
-                if (f == null)
-                    return;
-                t.Stop();
-                act(f);
-                f.DialogResult = result;
-            };
-            t.Start();
-        }
-
         /// <summary>Starts a graph mode from the home screen, answering its wizard with Finish (OK).</summary>
         static MainFrame StartMode(string strChangeTo)
         {
@@ -164,9 +147,9 @@ namespace EasySenseGraph.Tests
             {
                 EasySense.Answer(DialogResult.OK, wizard =>
                 {
-                    AnswerDialog<DialogSetRange>(DialogResult.OK, f => f.Controls.OfType<ListBox>().Single().SelectedIndex = 1);
+                    EasySense.AnswerDialog<DialogSetRange>(f => { f.Controls.OfType<ListBox>().Single().SelectedIndex = 1; f.DialogResult = DialogResult.OK; });
                     mf.Wizard_RangeChange(wizard, new EventArgsGeneralUse { nP0 = 2 });
-                    AnswerDialog<DialogSetRange>(DialogResult.Cancel, f => strRange = (string)f.Controls.OfType<ListBox>().Single().SelectedItem);
+                    EasySense.AnswerDialog<DialogSetRange>(f => { strRange = (string)f.Controls.OfType<ListBox>().Single().SelectedItem; f.DialogResult = DialogResult.Cancel; });
                     mf.Wizard_RangeChange(wizard, new EventArgsGeneralUse { nP0 = 2 });
                 });
                 EasySense.Call(mf, "ChangeToEasyLog");

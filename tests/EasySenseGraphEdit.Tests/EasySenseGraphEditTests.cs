@@ -210,16 +210,11 @@ namespace EasySenseGraphEdit.Tests
         /// <summary>A left click in the middle of the first graph's plot: it selects the reading there.</summary>
         static void ClickGraph(MainFrame mf)
         {
-            Control graph = Descendants(mf).First(c => c is ViewSubGraph);
+            Control graph = EasySense.Descendants(mf).First(c => c is ViewSubGraph);
             System.Drawing.Rectangle plot = (System.Drawing.Rectangle)EasySense.Field(graph, "m_rectGraphArea");
             typeof(Control).GetMethod("OnMouseDown", Any).Invoke(graph, new object[] { new MouseEventArgs(MouseButtons.Left, 1, plot.X + plot.Width / 2, plot.Y + plot.Height / 2, 0) });
             typeof(Control).GetMethod("OnMouseUp", Any).Invoke(graph, new object[] { new MouseEventArgs(MouseButtons.Left, 1, plot.X + plot.Width / 2, plot.Y + plot.Height / 2, 0) });
             Assert.Contains(true, DS.abSelections);
-        }
-
-        static System.Collections.Generic.IEnumerable<Control> Descendants(Control c)
-        {
-            return c.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
         }
 
         static T Control<T>(Form f, string strField) where T : Control

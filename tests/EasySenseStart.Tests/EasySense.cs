@@ -124,19 +124,40 @@ namespace EasySenseStart.Tests
         /// <summary>Types the file name into Mono's file dialog and presses its Save (or Open) button.</summary>
         public static void ChooseFile(Form dialog, string strFile)
         {
-            List<Control> controls = new List<Control>();
-            Collect(dialog, controls);
+            List<Control> controls = new List<Control>(Descendants(dialog));
             controls.Find(c => c.GetType() == typeof(ComboBox) && !c.Text.Contains("(*.")).Text = strFile;
             ((Button)controls.Find(c => c is Button && (c.Text == "Save" || c.Text == "Open"))).PerformClick();
         }
 
-        static void Collect(Control c, List<Control> all)
+        /// <summary>The controls inside c, at every depth.</summary>
+        public static IEnumerable<Control> Descendants(Control c)
         {
             foreach (Control child in c.Controls)
             {
-                all.Add(child);
-                Collect(child, all);
+                yield return child;
+                foreach (Control grandchild in Descendants(child))
+                    yield return grandchild;
             }
+        }
+
+        /// <summary>Answers the next dialog of type T (others stay open) from a timer of the modal loop; act closes it.</summary>
+        public static void AnswerDialog<T>(Action<T> act) where T : Form
+        {
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
+            t.Interval = 200;
+            t.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms)
+                {
+                    if (f is T && f.Visible)
+                    {
+                        t.Stop();
+                        act((T)f);
+                        return;
+                    }
+                }
+            };
+            t.Start();
         }
 
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;

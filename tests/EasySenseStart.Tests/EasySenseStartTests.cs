@@ -14,19 +14,9 @@ namespace EasySenseStart.Tests
     /// <summary>E1, E10-E12, E19 and E22 of EasySense (002) through its main window.</summary>
     public class EasySenseStartTests
     {
-        static IEnumerable<Control> Descendants(Control c)
-        {
-            foreach (Control child in c.Controls)
-            {
-                yield return child;
-                foreach (Control grandchild in Descendants(child))
-                    yield return grandchild;
-            }
-        }
-
         static Button HomeButton(MainFrame mf, ViewNoData.ResultType rt)
         {
-            return Descendants(mf.CentrePanel).OfType<Button>().Single(b => b.Tag is ViewNoData.ResultType && (ViewNoData.ResultType)b.Tag == rt);
+            return EasySense.Descendants(mf.CentrePanel).OfType<Button>().Single(b => b.Tag is ViewNoData.ResultType && (ViewNoData.ResultType)b.Tag == rt);
         }
 
         static void Open(MainFrame mf, string strFile)
@@ -176,17 +166,17 @@ namespace EasySenseStart.Tests
             MainFrame mf = EasySense.Home();
             EasySense.Call(mf, "WorkroomOpen", true);
             Assert.Equal(DS.ProgramModeType.Workroom, DS.nProgMode);
-            TreeView tree = Descendants(mf.CentrePanel).OfType<TreeView>().Single();
+            TreeView tree = EasySense.Descendants(mf.CentrePanel).OfType<TreeView>().Single();
             TreeNode node = Flatten(tree.Nodes).Single(n => n.Text == "Heat");
             tree.SelectedNode = node;
-            ListView list = Descendants(mf.CentrePanel).OfType<ListView>().Single();
+            ListView list = EasySense.Descendants(mf.CentrePanel).OfType<ListView>().Single();
             ListViewItem item = list.Items.Cast<ListViewItem>().Single();
             Assert.Equal("Cooling", item.Text);
             item.Selected = true;
             typeof(Mode_Workroom).GetMethod("m_vsl_DoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .Invoke(EasySense.Mode(mf), new object[] { list, EventArgs.Empty });
 
-            Assert.Contains(Descendants(mf.CentrePanel), c => c.Text.Contains("Watch the meter."));
+            Assert.Contains(EasySense.Descendants(mf.CentrePanel), c => c.Text.Contains("Watch the meter."));
             Assert.Equal(ToolStripItemPlacement.Main, mf.m_tsbLaunch.Placement);   // on the toolbar, not in its overflow
             mf.m_tsbLaunch.PerformClick();
             Assert.Equal(DS.ProgramModeType.Meters, DS.nProgMode);
@@ -196,7 +186,7 @@ namespace EasySenseStart.Tests
             mf.m_strSaveDataLocation = strDir;
             EasySense.Answer(DialogResult.OK, f => EasySense.ChooseFile(f, "Cooling.sss"));
             mf.m_tsbOpenSetup.PerformClick();
-            Assert.Contains(Descendants(mf.CentrePanel), c => c.Text.Contains("Watch the meter."));
+            Assert.Contains(EasySense.Descendants(mf.CentrePanel), c => c.Text.Contains("Watch the meter."));
         }
 
         static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
