@@ -95,6 +95,7 @@ namespace EasySense_Software
 			cb.DropDownStyle = ComboBoxStyle.DropDownList;
 			cb.SetBounds(x, y, 200, 22);
 			parent.Controls.Add(cb);
+			cb.BringToFront();	// over the row's label, which is wider than the gap before the list
 			return cb;
 		}
 

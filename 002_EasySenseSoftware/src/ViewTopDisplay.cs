@@ -55,7 +55,7 @@ namespace EasySense_Software
 				Controls.Add(vs);
 				vs.Show();
 			}
-			if (m_aOverride != null && m_aOverride.Length < nChannels)
+			if (m_aOverride != null && m_aOverride.Length != nChannels)
 				m_aOverride = null;
 
 			for (int i = 0; i < nChannels; i++)

@@ -184,8 +184,9 @@ namespace EasySenseAnalysis.Tests
             Assert.Equal(0, ((ChannelInfo)DS.alChannelInfo[0]).nSmooth);
         }
 
-        // Best fit (Tools menu): worked out, the line through y = 2t has slope 2, intercept 0
-        // and r² 1; drawn by hand from (2 s, 4) to (8 s, 16) its slope is 2 within a pixel.
+        // Best fit (Tools menu): page 2's Y list can be seen; worked out, the line through y = 2t
+        // has slope 2, intercept 0 and r² 1; drawn by hand from (2 s, 4) to (8 s, 16) its slope
+        // is 2 within a pixel.
         [Fact]
         public void BestFitOfALineThroughY2t()
         {
@@ -194,6 +195,8 @@ namespace EasySenseAnalysis.Tests
             DS.alBestFits.Clear();
             EasySense.AnswerDialog<DialogBestFit>(f =>
             {
+                ComboBox cbY = (ComboBox)EasySense.Field(f, "m_cbY");     // page 2's list lies over its row's label
+                Assert.Same(cbY, cbY.Parent.GetChildAtPoint(new System.Drawing.Point(cbY.Left + 5, cbY.Top + 5)));
                 Find<RadioButton>(f, c => c.Text == MT.LU("DLG_BF_P1_S3")).Checked = true;
                 Find<Button>(f, c => c.Text == MT.LU("DLG_BF_S3")).PerformClick();
             });

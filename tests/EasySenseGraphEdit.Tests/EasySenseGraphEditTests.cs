@@ -89,11 +89,13 @@ namespace EasySenseGraphEdit.Tests
             Assert.Equal(new[] { 0.0, 3, 4, 5, 6 }, DS.atsTimeStamps.Take(5).Select(ts => ts.TotalSeconds));
         }
 
-        // Edit > Erase data set: the first of two sets chosen and confirmed leaves the second.
+        // Edit > Erase data set during Analysis > Area: the first of two sets chosen and confirmed
+        // leaves the second, and the readout above it names it.
         [Fact]
         public void EraseDataSetRemovesTheChosenSet()
         {
             MainFrame mf = OpenLine(true);
+            Menu(mf, ModeBase.Menu.AArea);
             System.Collections.Generic.List<string> seen2 = null;
             System.Collections.Generic.List<string> seen = EasySense.Answer(DialogResult.OK, f =>
             {
@@ -104,6 +106,8 @@ namespace EasySenseGraphEdit.Tests
             Assert.StartsWith("DialogEraseSet", seen.Single());
             Assert.Single(seen2);
             Assert.Equal(new[] { "Light lux: 10 11 12 13 14 15 16" }, EasySense.Channels());
+            Control topDisplay = (Control)EasySense.Field(EasySense.Mode(mf), "m_topDisplay");
+            Assert.Equal(new[] { "1) Light (lux)" }, topDisplay.Controls.Cast<Control>().Select(c => c.Text));
         }
 
         // Settings > Overlay (toolbar Overlay): a second EasyLog run adds its own channels beside
