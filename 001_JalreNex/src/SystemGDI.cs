@@ -228,13 +228,16 @@ namespace JalreNex
                 int i = bitmapdata.Stride * m_imageGrey.Height;
                 byte[] abyte0 = new byte[i];
                 System.Runtime.InteropServices.Marshal.Copy(intptr, abyte0, 0, i);
-                // Walks the buffer in 3-byte steps, padding bytes at the row ends included. The
+                // Walks each row in 3-byte steps, skipping the padding bytes at the row ends. The
                 // weights 77+151+28 add up to 256, so >>8 gives a grey value in the range 0..255.
                 // Pure red 255 gives 76.
-                for (int j = 0; j < i; j += 3)
+                for (int nRow = 0; nRow < m_imageGrey.Height; nRow++)
                 {
-                    int k = (((int)abyte0[j + 2]) * 77 + ((int)abyte0[j + 1]) * 151 + ((int)abyte0[j]) * 28) >> 8;
-                    abyte0[j + 2] = abyte0[j + 1] = abyte0[j] = (byte)k;
+                    for (int j = nRow * bitmapdata.Stride; j < nRow * bitmapdata.Stride + m_imageGrey.Width * 3; j += 3)
+                    {
+                        int k = (((int)abyte0[j + 2]) * 77 + ((int)abyte0[j + 1]) * 151 + ((int)abyte0[j]) * 28) >> 8;
+                        abyte0[j + 2] = abyte0[j + 1] = abyte0[j] = (byte)k;
+                    }
                 }
                 System.Runtime.InteropServices.Marshal.Copy(abyte0, 0, intptr, i);
                 m_imageGrey.UnlockBits(bitmapdata);
@@ -273,6 +276,7 @@ namespace JalreNex
             else
                 brush = new SolidBrush(this.Parent.BackColor);
             g.FillRectangle(brush, this.ClientRectangle);
+            brush.Dispose();
 
             Image imgGrey;
             // Both the enabled and the disabled image come from the Image setter, so they are null
@@ -300,14 +304,16 @@ namespace JalreNex
                 // Black pixels in the image become transparent.
                 imageAttributes.SetColorKey(BackgroundImageColor(imgGrey), BackgroundImageColor(imgGrey));
                 g.DrawImage(imgGrey, dest, 0, 0, imgGrey.Width, imgGrey.Height, GraphicsUnit.Pixel, imageAttributes);
+                imageAttributes.Dispose();
             }
             if (m_bShowPushed || m_bPushed)
             {
                 Rectangle rect = this.ClientRectangle;
                 rect.Width -= 1;
                 rect.Height -= 1;
-                g.DrawRectangle(new Pen(Color.Black), rect);
+                g.DrawRectangle(Pens.Black, rect);
             }
+            g.Dispose();
             e.Graphics.DrawImage(m_bmpOffscreen, 0, 0);
             base.OnPaint(e);
         }
@@ -534,13 +540,13 @@ namespace JalreNex
         #region MethodPublic
         /// <summary>
         /// Places the available items in a row 2 pixels apart and hides the rest. In right-to-left
-        /// mode the placing starts at x=442.
+        /// mode they are placed leftward from the right, with the first item's right edge at x 478.
         /// </summary>
         public void PerformLayout()
         {
             int left = 2;
             if (RTLHelp.RTL)
-                left = 480 - 480 + 442;
+                left = 480;
             foreach (Control item in Items)
             {
                 bool bAvailable;
@@ -561,12 +567,12 @@ namespace JalreNex
                 }
                 if (bAvailable)
                 {
+                    if (RTLHelp.RTL)
+                        left -= item.Width + 2;
                     item.Left = left;
                     item.Top = 2;
                     if (!RTLHelp.RTL)
                         left += item.Width + 2;
-                    else
-                        left = left - item.Width + 2;
                     item.Visible = true;
                 }
                 else
