@@ -452,7 +452,7 @@ namespace EasySense_Software
 				if (strOriginal.Substring(0,7).ToUpper() != "INTCHAN")
 					return 0;
 
-				string str = strOriginal.Substring(7,1);
+				string str = strOriginal.Substring(7);
 
 				return int.Parse(str, CultureInfo.InvariantCulture);
 			}
@@ -1224,7 +1224,7 @@ namespace EasySense_Software
 		// from the loadsave file we do all the commands for us,
 		public static void Override_PassLoadString(string[] strP)
 		{
-			// GetINTCHAN reads just one character after the prefix. Anything that does not parse
+			// GetINTCHAN reads the characters after the prefix. Anything that does not parse
 			// gives channel 0.
 			int nChan = DS.GetINTCHAN(strP[0]);
 
@@ -1278,9 +1278,9 @@ namespace EasySense_Software
 		
 			bf.nFirstReading = 0;
 			bf.nLastReading = nReadings-1;
-			// A single reading has its last index at 0, which is too few points for a line, so the
-			// fit is refused.
-			if (bf.nLastReading == 0)
+			// A single reading has its last index at 0, and no readings gives -1. Either is too few
+			// points for a line, so the fit is refused.
+			if (bf.nLastReading <= 0)
 				return false;
 
 			if (bUseSelection)
