@@ -319,6 +319,7 @@ namespace EasySense_Software
 				_SortingCritera = SortCriteria.SensorData;
 				MinMaxCheckbox.Enabled = true;
 				MaxMinCheckbox.Enabled = true;
+				_SortingOrder = MinMaxCheckbox.Checked ? SortOrder.MinMax : (MaxMinCheckbox.Checked ? SortOrder.MaxMin : SortOrder.None);
 			}
 		}
 		#endregion
