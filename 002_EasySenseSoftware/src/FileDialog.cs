@@ -491,9 +491,9 @@ namespace EasySense_Software
 				nIndex++;  
 			}	
 			
-			// FilterIndex is 1-based like the desktop dialog, so 1 selects the first entry and the
-			// default -1 becomes -2.
-			cmbFilters.SelectedIndex = m_nFilterIndex-1;
+			// FilterIndex is 1-based like the desktop dialog, so 1 selects the first entry; a
+			// value below 1, such as the default -1, also selects the first entry.
+			cmbFilters.SelectedIndex = (m_nFilterIndex > 0) ? m_nFilterIndex-1 : (cmbFilters.Items.Count > 0 ? 0 : -1);
 		}
 
 		private bool CheckUsbDisk()
@@ -709,6 +709,9 @@ namespace EasySense_Software
 
 			else if (lbFiles.SelectedIndex == -1 )
 			{
+				if (tvDir.SelectedNode == null )
+					return; 
+
 				// check for root dirs to preserve 
 				if (tvDir.SelectedNode.Text == "User Files" || 
 					tvDir.SelectedNode.Text == "Memory Stick" )
