@@ -244,7 +244,7 @@ namespace EasySense_Software
             float fValue = Single.NaN;
 
             double fTime;
-            double fVelocity=0;
+            double fVelocity=Double.NaN;
             if (DS.nDataMode == DS.DataModeType.Continuous || DS.nDataMode == DS.DataModeType.Timestamp)
             {
 
@@ -273,7 +273,7 @@ namespace EasySense_Software
                         double fT1 = m_fTimeHistoryM4;
                         double fT2 = fTime;
 
-                         // If either position is NaN, fVelocity stays 0 and 0 is stored as that
+                         // If either position is NaN, fVelocity stays NaN and NaN is stored as that
                          // reading's velocity.
                          fVelocity = (float)((fX2 - fX1) / (fT2 - fT1));
 
