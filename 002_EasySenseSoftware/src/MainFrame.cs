@@ -3526,7 +3526,7 @@ namespace EasySense_Software
             {
                 SSServer.NotifyNewClients(SSSerialise.SeNewMode(SSSerialise.NewMode.Graph_DisplayOnly));
             }
-            else if (m_CurrentMode is Mode_Pictogram)
+            else if ((m_CurrentMode is Mode_Pictogram) && (DS.nProgMode != DS.ProgramModeType.Counting))
             {
                 SSServer.NotifyNewClients(SSSerialise.SeNewMode(SSSerialise.NewMode.Pictogram));
             }
@@ -3575,7 +3575,7 @@ namespace EasySense_Software
             {
                 SSServer.NotifyClients(SSSerialise.SeNewMode(SSSerialise.NewMode.Graph_DisplayOnly));
             }
-            else if (m_CurrentMode is Mode_Pictogram)
+            else if ((m_CurrentMode is Mode_Pictogram) && (DS.nProgMode != DS.ProgramModeType.Counting))
             {
                 SSServer.NotifyClients(SSSerialise.SeNewMode(SSSerialise.NewMode.Pictogram));
             }
