@@ -151,6 +151,9 @@ namespace EasySense_Software
                 CalroVan.InterfaceBase.ScanCommsAction.AttemptCommsClose,
                 null) == false)
             {
+                m_timerFast.Enabled = false;
+                m_dlgLogStatus.Hide();
+                m_Parent.DoSSServer_SetViewerBusyState(false, "", "");
                 DS.bRunning = false;
                 m_Parent.SetToolbarAndMenuState();
                 m_Parent.m_if.IndicateProgramMode(CalroVan.InterfaceBase.ProgramMode.Idle);
@@ -161,6 +164,17 @@ namespace EasySense_Software
             }
 
             KeepAwake.Start();
+        }
+
+        private void EndFastLoggingAfterError()
+        {
+            m_Parent.m_if.IndicateProgramMode(CalroVan.InterfaceBase.ProgramMode.Idle);
+            m_Parent.m_if.Close();
+            KeepAwake.Stop();
+            DS.bRunning = false;
+            m_Parent.SetToolbarAndMenuState();
+            m_dlgLogStatus.Hide();
+            m_Parent.DoSSServer_SetViewerBusyState(false, "", "");
         }
 
         private void Stop_Remote_Logging()
@@ -188,6 +202,7 @@ namespace EasySense_Software
                 {
                     //error
                     m_timerFast.Enabled = false;
+                    EndFastLoggingAfterError();
                     RTLHelp.RTLMessageBoxShow(MT.LU("LOGGING_S1"));
                     return;
                 }
@@ -198,6 +213,7 @@ namespace EasySense_Software
             {
                 //error
                 m_timerFast.Enabled = false;
+                EndFastLoggingAfterError();
                 RTLHelp.RTLMessageBoxShow(MT.LU("LOGGING_S1"));
                 return;
             }
