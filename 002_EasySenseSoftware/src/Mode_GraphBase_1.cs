@@ -137,8 +137,8 @@ namespace EasySense_Software
 		/// ***************************************************************************
 		public override Rectangle GetGraphArea()
 		{
-			Point ptCentre = m_Parent.CentrePanel.PointToScreen(new Point(m_Parent.CentrePanel.Location.X, m_Parent.CentrePanel.Location.Y));
-			Point ptGraph = m_graphical.PointToScreen(new Point(m_graphical.Location.X, m_graphical.Location.Y));
+			Point ptCentre = m_Parent.CentrePanel.PointToScreen(new Point(0, 0));
+			Point ptGraph = m_graphical.PointToScreen(new Point(0, 0));
 			// The rectangle takes its left edge and width from the centre panel and its top and
 			// height from the graph. A graph narrower than the panel still gives a rectangle the
 			// full width of the panel.
