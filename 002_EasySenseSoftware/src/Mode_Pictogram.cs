@@ -922,9 +922,9 @@ namespace EasySense_Software
             {
                 _RawEdgeData[i] = NCD.EdgeData[i];
                 _RawEdgeTimes[i] = NCD.EdgeTimes[i];
-                if (_NumRawEdges < i)
+                if (_NumRawEdges < i + 1)
                 {
-                    _NumRawEdges = i;
+                    _NumRawEdges = i + 1;
                 }
             }
         }
@@ -4049,6 +4049,7 @@ namespace EasySense_Software
                 this.CurrentPictogramMode = PictogramMode.Meters;
                 this.Start();
             }
+            this._Pictogram.ResumeLayout();
         }
 
         private void StartMeters()
@@ -4466,6 +4467,7 @@ namespace EasySense_Software
                 int SwitchesDetected;
                 if (DetectPushSwitches(out SwitchesDetected) == false)
                 {
+                    _Pictogram.ResumeLayout();
                     return;
                 }
 
@@ -4481,6 +4483,7 @@ namespace EasySense_Software
                     Start();
                 }
             }
+            _Pictogram.ResumeLayout();
         }
 
         private bool DetectPushSwitches(out int NoDetected)
@@ -4715,6 +4718,7 @@ namespace EasySense_Software
                     Stop();
                     RTLHelp.RTLMessageBoxShow(MT.LU("LOGGING_S1"));
 
+                    this._InEvent = false;
                     return;
                 }
 
@@ -4724,6 +4728,15 @@ namespace EasySense_Software
                 }
 
                 DS.bDirty = true;
+
+                if (_NumRawEdges == _MaxEdges)
+                {
+                    Stop();
+                    RTLHelp.RTLMessageBoxShow("The data storage is full.");
+
+                    this._InEvent = false;
+                    return;
+                }
 
                 _RawEdgeData[_NumRawEdges] = newdata;
                 _RawEdgeTimes[_NumRawEdges] = newtime;
@@ -4738,12 +4751,14 @@ namespace EasySense_Software
                     Stop();
                     RTLHelp.RTLMessageBoxShow("The data storage is full.");
 
+                    this._InEvent = false;
                     return;
                 }
 
                 if(AddTimingData(newdata, newtime)==false)
                 {
                     Stop();
+                    this._InEvent = false;
                     return;
                 }
 
@@ -5304,9 +5319,9 @@ namespace EasySense_Software
 
                     if (ChannelNo < NewOverrides.Length)
                     {
-                        if (NewOverrides[i].strName != null)
+                        if (NewOverrides[ChannelNo].strName != null)
                         {
-                            sd.strName = NewOverrides[i].strName;
+                            sd.strName = NewOverrides[ChannelNo].strName;
                         }
                     }
 
@@ -5672,6 +5687,7 @@ namespace EasySense_Software
                         ChannelInfo ci = (ChannelInfo)DS.alChannelInfo[ChanNo];
 
                         SortFloatArray(ci.fData, _SamplesTaken, Order, out SortedData);
+                        bool[] SampleUsed = new bool[SortedData.Length];
 
                         for (int k = 0; k < SortedData.Length; k++)
                         {
@@ -5687,9 +5703,11 @@ namespace EasySense_Software
                             }
 
                             ViewSubPictogram Temp = (ViewSubPictogram)_Pictogram.Pictograms[_Pictogram.Pictograms.Count - 1];
-                            if (this._AllLabelDetails[ChanNo] != null)
+                            int nSample = FindSampleIndex(ci.fData, SortedData[k], SampleUsed);
+                            int nLabelIndex = nSample * this._SelectedChannels + ChanNo;
+                            if (nSample >= 0 && this._AllLabelDetails[nLabelIndex] != null)
                             {
-                                foreach (ViewSubPictogram.LabelDetails ld in this._AllLabelDetails[k])
+                                foreach (ViewSubPictogram.LabelDetails ld in this._AllLabelDetails[nLabelIndex])
                                 {
                                     Temp.AddLabel(ld);
                                 }
@@ -5737,6 +5755,19 @@ namespace EasySense_Software
             }
 
             SortedData = Items.ToArray();
+        }
+
+        private int FindSampleIndex(float[] RawData, float Value, bool[] Used)
+        {
+            for (int i = 0; i < Used.Length; i++)
+            {
+                if (!Used[i] && RawData[i].Equals(Value))
+                {
+                    Used[i] = true;
+                    return i;
+                }
+            }
+            return -1;
         }
 
         private int FindChannelLocation(int Number)

@@ -124,6 +124,18 @@ namespace EasySenseMeters.Tests
             byte[] data = (byte[])EasySense.Field(mode, "_RawEdgeData");
             Assert.Contains((byte)2, data.Take(nEdges));
             mf.m_tsbStop.PerformClick();
+
+            // The edge that fills the store (2000) stops counting with a message, and so does
+            // each Start after it.
+            mode.GetType().GetField("_NumRawEdges", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(mode, 1999);
+            for (int i = 0; i < 2; i++)
+            {
+                System.Collections.Generic.List<string> seen = EasySense.Answer(DialogResult.OK);
+                mf.m_tsbStart.PerformClick();
+                EasySense.Pump(() => seen.Count == 1 && !DS.bRunning, 3000);
+                Assert.Single(seen);
+                Assert.False(DS.bRunning);
+            }
         }
     }
 }
