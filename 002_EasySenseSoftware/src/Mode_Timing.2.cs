@@ -355,6 +355,13 @@ namespace EasySense_Software
 
 				DS.bDirty = true;
 
+				if(m_nNumRawEdges >= 2000)
+				{
+					Stop();
+					RTLHelp.RTLMessageBoxShow("The data storage is full.");
+					return;
+				}
+
 				// Raw edges are kept before processing so ReinterpretData can replay them through
 				// a different timing mode.
 				m_acRawEdgeData[m_nNumRawEdges]  = cData;

@@ -60,6 +60,15 @@ namespace EasySenseMeters.Tests
             Assert.EndsWith("(ms)", table.Columns[1].Text);
             object readout = ((System.Collections.ArrayList)EasySense.Field(EasySense.Field(EasySense.Mode(mf), "m_topDisplay"), "m_alSections"))[0];
             Assert.Equal("ms", EasySense.Field(readout, "m_strUnits"));
+
+            // With the store full (2000 edges), Start again stops at the next edge with a message.
+            object mode = EasySense.Mode(mf);
+            mode.GetType().GetField("m_nNumRawEdges", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(mode, 2000);
+            System.Collections.Generic.List<string> seen = EasySense.Answer(DialogResult.OK);
+            mf.m_tsbStart.PerformClick();
+            EasySense.Pump(() => seen.Count == 1 && !DS.bRunning, 3000);
+            Assert.Single(seen);
+            Assert.False(DS.bRunning);
         }
 
         // E8: the pictogram mode shows the logger's three sensors live; Store keeps their
