@@ -144,7 +144,7 @@ namespace EasySense_Software
             if (!float.IsNaN(DS.afTimingFullData[nIndex, 2]))
             {
                 strBu.AppendFormat(System.Globalization.CultureInfo.CurrentCulture, "{0} {1} x {2} {3}",
-                    m_fMassA * DS.afMassEnteredConv[DS.nMassEnteredIndex], DS.astrMassEnteredUnit[DS.nMassEnteredIndex],
+                    m_fMassB * DS.afMassEnteredConv[DS.nMassEnteredIndex], DS.astrMassEnteredUnit[DS.nMassEnteredIndex],
                     DS.fToS(DS.afTimingFullData[nIndex, 5], DS.nVelocityNDP), DS.strVelocityUnit[DS.nVelocityIndex]);
                 dlg.SetLabelText(16, strBu.ToString());
                 strBu.Length = 0;
@@ -154,7 +154,7 @@ namespace EasySense_Software
                 strBu.Length = 0;
 
                 strBu.AppendFormat(System.Globalization.CultureInfo.CurrentCulture, "(½ {0} {1}) x ({2} {3}) ²",
-                    m_fMassA * DS.afMassEnteredConv[DS.nMassEnteredIndex], DS.astrMassEnteredUnit[DS.nMassEnteredIndex],
+                    m_fMassB * DS.afMassEnteredConv[DS.nMassEnteredIndex], DS.astrMassEnteredUnit[DS.nMassEnteredIndex],
                     DS.fToS(DS.afTimingFullData[nIndex, 5], DS.nVelocityNDP), DS.strVelocityUnit[DS.nVelocityIndex]);
                 dlg.SetLabelText(29, strBu.ToString());
                 strBu.Length = 0;
