@@ -58,10 +58,10 @@ public class Mode_Workroom : ModeBase
         string strLocationV1;
         string strLocationV2, strProgramFiles;
 
-        // The stored path must be at least 14 characters long, or Substring throws;
+        // A stored path that does not start with "[ProgramFiles]" is used as it is;
         // "[ProgramFiles]\Setups" gives "\Setups", and the leading separator is dropped so
         // Path.Combine does not discard the Program Files root.
-        if (String.Compare(m_Parent.m_strMIRORIASetupDirectory.Substring(0, 14), "[ProgramFiles]", true) == 0)
+        if (m_Parent.m_strMIRORIASetupDirectory.StartsWith("[ProgramFiles]", StringComparison.CurrentCultureIgnoreCase))
              {
                  strLocationV1 = m_Parent.m_strMIRORIASetupDirectory.Substring(14);
                  if (Path.IsPathRooted(strLocationV1))
@@ -81,7 +81,7 @@ public class Mode_Workroom : ModeBase
 
              string strPlace = strDirectoryPath;
 
-             if (String.Compare(m_Parent.m_strMIRORIASetupDirectoryV2.Substring(0, 14), "[ProgramFiles]", true) == 0)
+             if (m_Parent.m_strMIRORIASetupDirectoryV2.StartsWith("[ProgramFiles]", StringComparison.CurrentCultureIgnoreCase))
              {
                  strLocationV2 = m_Parent.m_strMIRORIASetupDirectoryV2.Substring(14);
                  if (Path.IsPathRooted(strLocationV2))
@@ -103,9 +103,9 @@ public class Mode_Workroom : ModeBase
 
              this.ReadDirectoryTreeToTree(strPlace, MT.LU("WR_S1"));
 
-             // "[MyDocuments]" is 13 characters; the same length rule and leading-separator trim
+             // "[MyDocuments]" is 13 characters; the same prefix rule and leading-separator trim
              // apply as for the Program Files paths.
-             if (String.Compare(m_Parent.m_strLocalSetupDirectory.Substring(0, 13), "[MyDocuments]", true) == 0)
+             if (m_Parent.m_strLocalSetupDirectory.StartsWith("[MyDocuments]", StringComparison.CurrentCultureIgnoreCase))
              {
                  strLocationV1 = m_Parent.m_strLocalSetupDirectory.Substring(13);
                  if (Path.IsPathRooted(strLocationV1))

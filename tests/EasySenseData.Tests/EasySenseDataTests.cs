@@ -112,8 +112,8 @@ namespace EasySenseData.Tests
 
         // D3: the other start-up files are in the same folder: the icons Program.Main opens at the
         // sizes it asks for, no debug.txt, and an AppConfig.txt that ApplicationConfigStrings reads
-        // with every key MainFrame and Mode_Timing look up by name, the setup folders long enough
-        // for the Substring(0, 13/14) calls of the workroom.
+        // with every key MainFrame and Mode_Timing look up by name, the setup folders longer than
+        // the "[MyDocuments]" and "[ProgramFiles]" prefixes that the workroom looks for.
         [Fact]
         public void StartUpFilesAreInTheLanguageFolder()
         {

@@ -187,6 +187,13 @@ namespace EasySenseStart.Tests
             EasySense.Answer(DialogResult.OK, f => EasySense.ChooseFile(f, "Cooling.sss"));
             mf.m_tsbOpenSetup.PerformClick();
             Assert.Contains(EasySense.Descendants(mf.CentrePanel), c => c.Text.Contains("Watch the meter."));
+
+            // A local setup folder set as a plain path, shorter than "[MyDocuments]", is read as it is.
+            string strLocal = mf.m_strLocalSetupDirectory;
+            mf.m_strLocalSetupDirectory = "Lab";
+            EasySense.Call(mf, "WorkroomOpen", true);
+            mf.m_strLocalSetupDirectory = strLocal;
+            Assert.Equal(DS.ProgramModeType.Workroom, DS.nProgMode);
         }
 
         static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
