@@ -67,7 +67,7 @@ namespace EasySense_Software
                 if (!bControlling)
                 {
                     // We are a viewer of the logger.
-                    m_bs              = ButtonState.Local;
+                    m_bs              = ButtonState.Viewing;
                     m_bButtonEnabled  = false;
                 }
                 else
