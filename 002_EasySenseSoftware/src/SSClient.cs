@@ -103,6 +103,8 @@ namespace EasySense_Software
             // Timer ticks run on the UI thread, but Invoke and Write can still re-enter this
             // handler, so this flag skips any tick that overlaps one still running.
             _InEvent = true;
+            try
+            {
 
             // Test the socket has not been disconnected - send a close if so.
             if (!m_tcpClient.Client.IsSocketConnected())
@@ -155,8 +157,11 @@ namespace EasySense_Software
                     try { m_nws.Write(b, 0, b.Length); } catch (IOException) { }
                 }
             }
-
-            _InEvent = false;
+            }
+            finally
+            {
+                _InEvent = false;
+            }
         }
 
         static private ArrayList ParseFrameIntoPackets(byte[] BytesReceived)
