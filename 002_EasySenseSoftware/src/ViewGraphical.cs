@@ -70,11 +70,10 @@ namespace EasySense_Software
             {
                 Rectangle rectChild = GetGraphLocation( i, rect );
                 // GetGraphLocation works in the parent's coordinates (rect starts at Left, Top),
-                // so X is shifted back by Left. Top is not shifted, so it stays right only while
-                // this control sits at the parent's top edge.
+                // so X is shifted back by Left and Y is shifted back by Top.
                 ctrl.Left = rectChild.Left - Left;
                 ctrl.Width = rectChild.Width;
-                ctrl.Top = rectChild.Top;
+                ctrl.Top = rectChild.Top - Top;
                 ctrl.Height = rectChild.Height;
                 i++;
                 ctrl.Invalidate();
