@@ -712,8 +712,15 @@ namespace EasySense_Software
             {
                 // A new bitmap is made on every clear. If construction fails, for example at zero
                 // size, the previous surface and _g stay in use.
-                _SurfaceBmp = new Bitmap(this.Width, this.Height);
-                _g = Graphics.FromImage( _SurfaceBmp );
+                Bitmap newBmp = new Bitmap(this.Width, this.Height);
+                Graphics newG = Graphics.FromImage( newBmp );
+                // While printing, _g belongs to the printer and is not ours to dispose.
+                if (!_Printing && _g != null)
+                    _g.Dispose();
+                if (_SurfaceBmp != null)
+                    _SurfaceBmp.Dispose();
+                _SurfaceBmp = newBmp;
+                _g = newG;
                 _g.Clear(this.BackColor);
             }
             catch
