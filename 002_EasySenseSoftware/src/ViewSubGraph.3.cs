@@ -737,7 +737,7 @@ namespace EasySense_Software
 					}
 				}
 				// A selection that runs to the last reading is closed here.
-				if (m_abSelCopy[nTo] == true)
+				if (nTo >= 0 && m_abSelCopy[nTo] == true)
 				{
 					DrawCommonHighlight(g, hdc, rectGraphArea, nStart, nEnd, drawDest, true);
 				}
