@@ -432,9 +432,9 @@ namespace EasySense_Software
          int i = 0;
          foreach(BestFitInfo bf in DS.alBestFits)
          {
-            // Unlike the end test, this one matches any visible fit on any axis type, whether
-            // manual or not.
-            if(m_abVisible[bf.nYChannel])
+            // Unlike the end test, this one matches any visible fit on the current axis type,
+            // whether manual or not.
+            if(bf.nGraphAxis == DS.nGraphAxis && m_abVisible[bf.nYChannel])
             {
                int c1x = 0;
                int c2x = 0;
