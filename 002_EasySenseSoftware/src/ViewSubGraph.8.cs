@@ -223,8 +223,8 @@ namespace EasySense_Software {
 			apt[2] = new Point(r.Right, r.Bottom);
 			apt[3] = new Point(r.Left, r.Bottom);
 			apt[4] = new Point(r.Left, r.Top);
-			// Ends with a diagonal from the top-left corner to the bottom-right corner.
-			apt[5] = new Point(r.Right, r.Bottom);
+			// Repeats the top-left corner, so the final segment has zero length.
+			apt[5] = new Point(r.Left, r.Top);
 			Win32.Polyline(hDC, apt, apt.Length);
 		}
 	}
