@@ -162,9 +162,9 @@ namespace CalroVan
                         /// 33+6 entries
                         aRti = new BasicRTI[39];
 
-                        aRti[nI++] = new BasicRTI( MT.LU( "IG_DUR_S2" ),
+                        aRti[nI++] = new BasicRTI( MT.LU( "IG_DUR_S1" ),
                                                    new TimeSpan( 0, 0, 0, 0,  20 ),
-                                                   new TimeSpan( 250 ),
+                                                   new TimeSpan( 200 ),
                                                    1000,
                                                    1 );
 
