@@ -778,8 +778,8 @@ namespace CalroVan
 				bNewPort = false;
 			}
 
-			// Even when no device replies, execution goes on to read the model from whatever is in
-			// m_buf.
+			// When no device replies, the error is shown and the port is closed without reading
+			// a model.
 			if(bFound == false)
 			{
 				if(bShowEnhancedDialogue == false)
@@ -792,6 +792,8 @@ namespace CalroVan
 					JalreNex.RTLHelp.RTLMessageBoxShow(JalreNex.MT.LU("IES_E8_B"), JalreNex.MT.LU("IES_E8_H"), MessageBoxButtons.OK);
 					JalreNex.Vision.lpReset();
 				}
+				Close();
+				return(false);
 			}
 
 			// Establish comms.
@@ -825,6 +827,8 @@ namespace CalroVan
 			{
 				JalreNex.RTLHelp.RTLMessageBoxShow(JalreNex.MT.LU("IES_E8_B"), JalreNex.MT.LU("IES_E8_H"), MessageBoxButtons.OK);
 				JalreNex.Vision.lpReset();
+				Close();
+				return(false);
 			}
 
 			// Leaves time for the command exchange to finish before the port is reconfigured.
