@@ -179,13 +179,16 @@ namespace VisionLaunch
                 byte[] abImage = new byte[nTotalBytes];
                 System.Runtime.InteropServices.Marshal.Copy(pImageBits, abImage, 0, nTotalBytes);
 
-                // Walks the buffer in 3-byte BGR steps and converts each pixel to grey. The
-                // weights add up to 256, so white stays 255. The loop includes stride padding
-                // bytes, and it assumes the total byte count is a multiple of 3.
-                for (int i = 0; i < nTotalBytes; i += 3)
+                // Walks each row in 3-byte BGR steps and converts each pixel to grey. The
+                // weights add up to 256, so white stays 255. Stride padding bytes at the end of
+                // each row are skipped.
+                for (int nRow = 0; nRow < m_imageGrey.Height; nRow++)
                 {
-                    int nSum = (abImage[i + 2] * 77) + (abImage[i + 1] * 151) + (abImage[i] * 28);
-                    abImage[i + 2] = abImage[i + 1] = abImage[i] = (byte)(nSum / 256);
+                    for (int i = nRow * bmpData.Stride; i < nRow * bmpData.Stride + m_imageGrey.Width * 3; i += 3)
+                    {
+                        int nSum = (abImage[i + 2] * 77) + (abImage[i + 1] * 151) + (abImage[i] * 28);
+                        abImage[i + 2] = abImage[i + 1] = abImage[i] = (byte)(nSum / 256);
+                    }
                 }
 
                 System.Runtime.InteropServices.Marshal.Copy(abImage, 0, pImageBits, nTotalBytes);
@@ -218,6 +221,7 @@ namespace VisionLaunch
                 brushClient = new System.Drawing.SolidBrush(Parent.BackColor);
 
             g.FillRectangle(brushClient, ClientRectangle);
+            brushClient.Dispose();
 
             Image image;
             if (Enabled)
@@ -244,6 +248,7 @@ namespace VisionLaunch
                 // them.
                 imageAttributes.SetColorKey(BackgroundImageColor(image), BackgroundImageColor(image));
                 g.DrawImage(image, r, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, imageAttributes);
+                imageAttributes.Dispose();
             }
             if (m_bShowPushed || m_bPushed)
             {
@@ -252,8 +257,9 @@ namespace VisionLaunch
                 // client area.
                 r.Width -= 1;
                 r.Height -= 1;
-                g.DrawRectangle(new Pen(Color.Black), r);
+                g.DrawRectangle(Pens.Black, r);
             }
+            g.Dispose();
             e.Graphics.DrawImage(m_bmpOffscreen, 0, 0);
             base.OnPaint(e);
         }
@@ -443,15 +449,15 @@ namespace VisionLaunch
 
         /// <summary>
         /// Must be called after Available changes. Hidden items take up no space. In right-to-left
-        /// mode, items are placed leftward from the right, starting at a fixed x of 442.
+        /// mode, items are placed leftward from the right, with the first item's right edge at x 478.
         /// </summary>
         new public void PerformLayout()
         {
             int nPos = 2;
-            // 442 assumes a 480-pixel-wide screen, with a 2-pixel margin and a 36-pixel first
-            // item.
+            // 480 assumes a 480-pixel-wide screen; each item is placed with a 2-pixel margin
+            // to its right.
             if (RTLHelp.RTL)
-                nPos = 442; // 480 - 2 -36;
+                nPos = 480;
 
             bool bAvailable;
             foreach (System.Windows.Forms.Control Item in Items)
@@ -465,12 +471,12 @@ namespace VisionLaunch
                     
                 if (bAvailable)
                 {
+                    if (RTLHelp.RTL)
+                        nPos -= Item.Width + 2;
                     Item.Left = nPos;
                     Item.Top = 2;
                     if(!RTLHelp.RTL)
                         nPos += Item.Width + 2;
-                    else
-                        nPos -= Item.Width + 2;
                              
                     Item.Visible = true;
                 }
