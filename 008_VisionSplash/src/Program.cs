@@ -261,7 +261,7 @@ namespace VisionSplash
       SelectObject (hMemDC, hImage);
 
       //fill up
-      BitBlt(hdcDest, iImageX, iImageY, iImageX+480, iImageY+272, hMemDC, 0, 0, 0x00cc0020 /*SRCCOPY*/);
+      BitBlt(hdcDest, iImageX, iImageY, 480, 272, hMemDC, 0, 0, 0x00cc0020 /*SRCCOPY*/);
 
 
       //free resources
