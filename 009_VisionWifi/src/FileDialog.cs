@@ -409,7 +409,8 @@ namespace VisionWifi
             else if (lbFiles.SelectedIndex == -1)
             {
                 // block deleting of general folders
-                if (tvDir.SelectedNode.Text == "User Files" ||
+                if (tvDir.SelectedNode == null ||
+                    tvDir.SelectedNode.Text == "User Files" ||
                     tvDir.SelectedNode.Text == "Memory Stick")
                     return;
 
@@ -478,8 +479,9 @@ namespace VisionWifi
         {
             // The selected node is shown grey while the tree does not have focus. The node is
             // saved so GotFocus can set it back to white.
-            tvDir.SelectedNode.BackColor = System.Drawing.Color.LightGray;
             m_tnLastNode = tvDir.SelectedNode;
+            if (m_tnLastNode != null)
+                m_tnLastNode.BackColor = System.Drawing.Color.LightGray;
         }
 
         private void tvDir_GotFocus(object sender, EventArgs e)
