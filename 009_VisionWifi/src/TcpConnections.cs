@@ -119,9 +119,11 @@ namespace VisionWifi
 
         public String GetControllerCID()
         {
-            // Reads slot 0 regardless of which slot holds the controller, and throws when slot 0
-            // is empty.
-            return this._ClientCid[0].ToString();
+            // Returns an empty string when no controller is connected.
+            Int32 Index = FindController();
+
+            if (Index == -1) return "";
+            return this._ClientCid[Index];
         }
 
         public String GetControllerIp()
