@@ -169,6 +169,7 @@ namespace VisionWifi
             _FastLogThread = new Thread( new ThreadStart( FastLogThreadProc ) );
             // Highest priority keeps the read loop draining blocks at the acquisition rate.
             _FastLogThread.Priority = ThreadPriority.Highest;
+            _ThreadRunning = true;
             _FastLogThread.Start();
         }
 
@@ -191,9 +192,8 @@ namespace VisionWifi
 
             if( started )
             {
-                _ThreadRunning = true;
-                // _ThreadRunning is set only after the stream has started, so a StopLogging that
-                // runs before this point is overwritten and the loop keeps going.
+                // _ThreadRunning is set before the thread starts, so a StopLogging that runs
+                // before this point ends the loop straight away.
                 while( _ThreadRunning )
                 {
                     fixed( ushort *buf = _VisionBuffer )
