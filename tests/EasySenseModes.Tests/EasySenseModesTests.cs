@@ -9,7 +9,7 @@ namespace EasySenseModes.Tests
     /// <summary>The rules the modes' menus and saved functions rest on, through the program's classes.</summary>
     public class EasySenseModesTests
     {
-        // The modes index the menu slots both by Menu and by literal numbers (Mode_GraphBase_1.cs
+        // The modes index the menu slots both by Menu and by literal numbers (Mode_GraphBase.ConstructionAndMenus.cs
         // SetMenuGreyStates and GraphMakeMainMenu, Mode_GraphSnapshot.cs, Mode_NoData.cs): each
         // number must be the slot of the item its code means, or the wrong item is greyed,
         // ticked or removed.
