@@ -127,7 +127,7 @@ namespace EasySenseData.Tests
             Assert.False(File.Exists(LanguageObjects.GetObjectLocation("debug.txt")));
 
             ApplicationConfigStrings.ReadInValues(LanguageObjects.GetObjectLocation("AppConfig.txt"));
-            foreach (string file in new[] { "MainFrame.cs", "Mode_Timing.5.cs" })
+            foreach (string file in new[] { "MainFrame.cs", "Mode_Timing.StatesAndGateA.cs" })
                 foreach (Match m in Regex.Matches(Source(file), @"ApplicationConfigStrings\.Get\(\s*""(\w+)""\)"))
                     Assert.NotNull(ApplicationConfigStrings.Get(m.Groups[1].Value));
             Assert.True(ApplicationConfigStrings.Get("LocalSetupDirectory").Length >= 13);

@@ -13,7 +13,7 @@ namespace EasySenseMeters.Tests
     public class EasySenseMetersTests
     {
         // E7: the card length is kept in metres and typed in the unit of AppConfig's
-        // SmallDistanceEntry (cm,100: 100 cm to the metre), as Mode_Timing.5.cs shows it
+        // SmallDistanceEntry (cm,100: 100 cm to the metre), as Mode_Timing.StatesAndGateA.cs shows it
         // (m_fSICLength * afSmallLengthEnteredConv). A card of 10 cm must reach the state
         // machine as 0.1 m, or a speed comes out 10000 times too large. A length that is not a
         // number is refused with the message that asks for a number.
