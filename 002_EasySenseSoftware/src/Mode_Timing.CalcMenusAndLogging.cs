@@ -355,7 +355,7 @@ namespace EasySense_Software
 
 				DS.bDirty = true;
 
-				if(m_nNumRawEdges >= 2000)
+				if(m_nNumRawEdges >= m_nMaxEdges)
 				{
 					Stop();
 					RTLHelp.RTLMessageBoxShow("The data storage is full.");
@@ -379,7 +379,7 @@ namespace EasySense_Software
 
 				// Stops as soon as the 2000th raw edge is stored, before it is processed, since
 				// the raw arrays have no room for another.
-				if(m_nNumRawEdges == 2000)
+				if(m_nNumRawEdges == m_nMaxEdges)
 				{
 					// Note - this is done first as user might press cancel
 					Stop();
@@ -675,7 +675,7 @@ namespace EasySense_Software
 			// Stops at 2000 samples, matching the raw edge limit in TimerEventProcessor; returning
 			// false ends the run or the replay.
 			++m_nNumSamplesTaken;
-			if(m_nNumSamplesTaken == 2000)
+			if(m_nNumSamplesTaken == m_nMaxSize)
 			{
 				return false;
 			}

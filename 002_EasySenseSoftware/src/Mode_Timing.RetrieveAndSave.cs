@@ -99,7 +99,7 @@ namespace EasySense_Software
                 // A stored set with more than 2000 edges is not loaded. The user sees a message,
                 // the method returns false, and the current raw edges, count and start time are
                 // left as they were.
-                if (nRawSize > 2000)
+                if (nRawSize > m_nMaxEdges)
                 {
                     RTLHelp.RTLMessageBoxShow(MT.LU("REMRET_S3"));
                 }

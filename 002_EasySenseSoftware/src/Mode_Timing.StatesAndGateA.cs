@@ -417,12 +417,12 @@ namespace EasySense_Software
 			int nTMIndex = GetTMIndex( m_nTimingMode);
 
 			// Set full data for side panel readout
-			DS.NewData( DS.DataModeType.Timestamp, 2000);
+			DS.NewData( DS.DataModeType.Timestamp, m_nMaxSize);
 			ColInfo[] aColWork = m_aTInfo[nTMIndex].aColInfo;
 			// Columns are sized by m_nMaxColumns, not by the chosen columns, so each row keeps
 			// every computed value even when not shown; the calc dialogs read fixed columns such
 			// as 4 and 6.
-			DS.afTimingFullData = new float[2000, m_nMaxColumns];
+			DS.afTimingFullData = new float[m_nMaxSize, m_nMaxColumns];
 
 			// Count the number of true values in the choice array
 			//  and build the mapping between the column index and the data index
