@@ -13,7 +13,7 @@ using Xunit;
 
 namespace EasySenseData.Tests
 {
-    /// <summary>The files 002_EasySenseSoftware reads at start and while it runs, as they ship.</summary>
+    /// <summary>The files EasySense_Software reads at start and while it runs, as they ship.</summary>
     public class EasySenseDataTests
     {
         static readonly Assembly EasySense = Assembly.Load("EasySense");
@@ -21,9 +21,9 @@ namespace EasySenseData.Tests
         static string Source(string file)
         {
             string dir = Run.Folder;
-            while (!Directory.Exists(Path.Combine(dir, "002_EasySenseSoftware")))
+            while (!Directory.Exists(Path.Combine(dir, "EasySense_Software")))
                 dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
-            return File.ReadAllText(Path.Combine(dir, "002_EasySenseSoftware", "src", file));
+            return File.ReadAllText(Path.Combine(dir, "EasySense_Software", "src", file));
         }
 
         // D1: the language folder beside the exe holds a message.txt with exactly the IDs of the
