@@ -1,5 +1,5 @@
 // Stand-in for the data logger (the PIC of the handheld, or an EasySense logger) behind the port
-// of JalreNex.Vision.ComPort, as 003_CalroVan talks to it: 8-byte command frames `c0 c1 a2..a6 cs`
+// of JalreNex.Vision.ComPort, as CalroVan talks to it: 8-byte command frames `c0 c1 a2..a6 cs`
 // (cs = byte sum of 0..6), fixed-length or `b0 b1 LEN payload cs` replies, at 9600 baud until AF
 // and 38400 after it (the Interface model stays at 9600). It identifies as the model it is given,
 // reads its sensors from a formula over time (a sine per channel), keeps two stored data sets and
