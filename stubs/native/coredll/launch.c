@@ -1,5 +1,5 @@
 /* Stand-in for the shell, disk and window-message functions of Windows CE's coredll.dll that the
- * launcher (007_VisionLaunch) calls.
+ * launcher (VisionLaunch) calls.
  * SHGetFileInfo: the programs here carry no icon resource, so every file that exists gets the
  * shell's application icon, read from \DataFlash\Vision\app.ico (a blank placeholder shipped with
  * 007) through libgdiplus, whose image handle is what Mono's Icon.FromHandle takes as an HICON.
