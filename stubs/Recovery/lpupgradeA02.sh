@@ -1,5 +1,5 @@
 #!/bin/sh
-# Stand-in for lpupgradeA02.exe, the handheld's OS upgrade program that the updater (010_VisionUpdate)
+# Stand-in for lpupgradeA02.exe, the handheld's OS upgrade program that the updater (VisionUpdate)
 # starts as \USB Disk\Updates\Recovery\lpupgradeA02.exe: it "flashes" each file of \USB Disk\Updates\OS
 # (one line per file with its size in $STUB_LOG) and then reboots the handheld, which here ends the
 # program that started it. Installed under that name by the updater's start command and tests.

@@ -1,5 +1,5 @@
 /* Stand-in for the power and registry functions of Windows CE's coredll.dll that the updater
- * (010_VisionUpdate) calls.
+ * (VisionUpdate) calls.
  * GetSystemPowerStatusEx2: there is no battery or DC jack here; the AC line status comes from the
  * setting STUB_AC_LINE (0 not plugged in, 1 plugged in, 255 unknown; default 1).
  * RegOpenKeyEx, RegSetValueEx, RegCloseKey: the keys of HKEY_LOCAL_MACHINE are the folders of Mono's
