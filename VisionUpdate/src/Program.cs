@@ -26,7 +26,7 @@ namespace VisionUpdate
             {
                 // Blocks until the form closes; anything the form sets in m_nReboot before then
                 // becomes the exit code.
-                Application.Run(new Form1());
+                Application.Run(new UpdaterForm());
                 return m_nReboot;
             }
         }

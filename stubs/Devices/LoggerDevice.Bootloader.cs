@@ -1,5 +1,5 @@
 // Stand-in for the boot code of the handheld's PIC (the logger of LoggerDevice), as the updater
-// (VisionUpdate, Form1.PIC_ThreadProc) programs it: 8-byte frames `L c 0 0 0 0 0 cs`, replies of
+// (VisionUpdate, UpdaterForm.PIC_ThreadProc) programs it: 8-byte frames `L c 0 0 0 0 0 cs`, replies of
 // four letters and their byte sum. After a reset the boot code waits for L1; any other command
 // first starts the logger's code, which answers L1 with SNAK until AQ 2 asks it into the boot code.
 //   L1 enter the bootloader: BACK      LB erase the program: BF      L5 reset the address: BACK

@@ -14,7 +14,7 @@ using JalreNex;
 
 namespace VisionUpdate
 {
-    public class Form1 : Form
+    public class UpdaterForm : Form
     {
 
         //....................................
@@ -184,7 +184,7 @@ namespace VisionUpdate
 
         private System.ComponentModel.IContainer components = null;
 
-        public Form1()
+        public UpdaterForm()
         {
             InitializeComponent();
             this.WindowState = FormWindowState.Maximized;
@@ -271,7 +271,7 @@ namespace VisionUpdate
             this.label1.Size = new System.Drawing.Size(427, 20);
             this.label1.Text = "Warning: Vision may restart several times during update.";
             // 
-            // Form1
+            // UpdaterForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
@@ -285,7 +285,7 @@ namespace VisionUpdate
             this.Controls.Add(this.lblUpdate);
             this.MaximizeBox = false;
             this.MinimizeBox = false;
-            this.Name = "Form1";
+            this.Name = "UpdaterForm";
             this.Text = "Vision Update";
             this.ResumeLayout(false);
 
