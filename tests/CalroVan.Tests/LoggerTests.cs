@@ -10,7 +10,7 @@ namespace CalroVan.Tests
 {
     /// <summary>
     /// The jobs of the logger layer (C1-C5), through InterfaceHandler and InterfaceEasySense as
-    /// 002 uses them, against the logger stand-in on "COM4:" (JalreNex.Vision.ComPort).
+    /// EasySense uses them, against the logger stand-in on "COM4:" (JalreNex.Vision.ComPort).
     /// </summary>
     [Collection("logger")]
     public class LoggerTests : IDisposable

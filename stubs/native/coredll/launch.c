@@ -2,7 +2,7 @@
  * launcher (VisionLaunch) calls.
  * SHGetFileInfo: the programs here carry no icon resource, so every file that exists gets the
  * shell's application icon, read from \DataFlash\Vision\app.ico (a blank placeholder shipped with
- * 007) through libgdiplus, whose image handle is what Mono's Icon.FromHandle takes as an HICON.
+ * VisionLaunch) through libgdiplus, whose image handle is what Mono's Icon.FromHandle takes as an HICON.
  * A missing file fails as on the device.
  * GetDiskFreeSpaceEx: the free and total bytes of the file system that holds the folder here.
  * SendMessage: there is no CE window behind Mono's handles, so a message is only logged and
