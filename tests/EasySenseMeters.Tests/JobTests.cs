@@ -146,5 +146,35 @@ namespace EasySenseMeters.Tests
                 Assert.False(DS.bRunning);
             }
         }
+
+        // E9: counting with its one switch on input B is saved, and the file opens again as
+        // counting with that channel.
+        [Fact]
+        public void CountingOnInputBIsSavedAndOpened()
+        {
+            MainFrame mf = EasySense.Home();
+            EasySense.Logger.PlugSwitches();
+            Stubs.Devices.LoggerDevice.Sensor a = EasySense.Logger.Sensors[0];
+            EasySense.Logger.Sensors[0] = new Stubs.Devices.LoggerDevice.Sensor { Id = 0, Name = "", Units = "" };
+            try
+            {
+                EasySense.Call(mf, "ChangeToCounting");
+                EasySense.Pump(() => false, 2000);
+                mf.m_tsbStop.PerformClick();
+                Assert.Equal(1, (int)EasySense.Field(EasySense.Mode(mf), "_SelectedChannels"));
+                string strFile = System.IO.Path.Combine(TestSupport.Run.NewFolder(), "b.ssl");
+                EasySense.Answer(DialogResult.OK, f => EasySense.ChooseFile(f, strFile));
+                mf.menuSaveAs_Click(null, System.EventArgs.Empty);
+
+                EasySense.Home();
+                Assert.True((bool)EasySense.Call(mf, "GeneralOpen", strFile));
+                Assert.Equal(DS.ProgramModeType.Counting, DS.nProgMode);
+                Assert.Equal(1, DS.NumChannels);
+            }
+            finally
+            {
+                EasySense.Logger.Sensors[0] = a;
+            }
+        }
     }
 }
