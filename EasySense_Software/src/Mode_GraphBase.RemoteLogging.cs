@@ -166,15 +166,19 @@ namespace EasySense_Software
             KeepAwake.Start();
         }
 
-        private void EndFastLoggingAfterError()
+        /// <summary>
+        /// Puts the interface back to Idle and closes it, and ends the run on this side, whether
+        /// the scan finished or a comms error stopped it.
+        /// </summary>
+        private void EndFastLogging()
         {
             m_Parent.m_if.IndicateProgramMode(CalroVan.InterfaceBase.ProgramMode.Idle);
             m_Parent.m_if.Close();
             KeepAwake.Stop();
+
             DS.bRunning = false;
             m_Parent.SetToolbarAndMenuState();
             m_dlgLogStatus.Hide();
-            m_Parent.DoSSServer_SetViewerBusyState(false, "", "");
         }
 
         private void Stop_Remote_Logging()
@@ -202,7 +206,8 @@ namespace EasySense_Software
                 {
                     //error
                     m_timerFast.Enabled = false;
-                    EndFastLoggingAfterError();
+                    EndFastLogging();
+                    m_Parent.DoSSServer_SetViewerBusyState(false, "", "");
                     RTLHelp.RTLMessageBoxShow(MT.LU("LOGGING_S1"));
                     return;
                 }
@@ -213,7 +218,8 @@ namespace EasySense_Software
             {
                 //error
                 m_timerFast.Enabled = false;
-                EndFastLoggingAfterError();
+                EndFastLogging();
+                m_Parent.DoSSServer_SetViewerBusyState(false, "", "");
                 RTLHelp.RTLMessageBoxShow(MT.LU("LOGGING_S1"));
                 return;
             }
@@ -298,13 +304,7 @@ namespace EasySense_Software
                 m_Parent.m_if.RetrieveDataSet_Close();
             }
 
-            m_Parent.m_if.IndicateProgramMode(CalroVan.InterfaceBase.ProgramMode.Idle);
-            m_Parent.m_if.Close();
-            KeepAwake.Stop();
-
-            DS.bRunning = false;
-            m_Parent.SetToolbarAndMenuState();
-            m_dlgLogStatus.Hide();
+            EndFastLogging();
             m_timerFast.Enabled = false;
             System.GC.Collect();
 
