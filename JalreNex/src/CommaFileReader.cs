@@ -98,8 +98,8 @@ namespace JalreNex
         }
 
         /// <summary>
-        /// Escapes newline, carriage return and comma so a value fits in one comma-separated field.
-        /// For example "a,b" becomes "a\cb". Backslashes are left as they are.
+        /// Escapes backslash, newline, carriage return and comma so a value fits in one
+        /// comma-separated field. For example "a,b" becomes "a\cb" and "C:\new" becomes "C:\\new".
         /// </summary>
         public static string StringConvertToEscape(string str)
         {
@@ -112,6 +112,8 @@ namespace JalreNex
                     sb.Append("\\r");
                 else if (str[i] == ',')
                     sb.Append("\\c");
+                else if (str[i] == '\\')
+                    sb.Append("\\\\");
                 else
                     sb.Append(str[i]);
             }
@@ -119,33 +121,24 @@ namespace JalreNex
         }
 
         /// <summary>
-        /// Reverses the escapes one kind at a time: \r first, then \n, then \c.
+        /// Reverses the escapes in one pass from the left, so an escaped backslash before r, n or c
+        /// stays a backslash. A backslash before any other character is kept as it is.
         /// </summary>
         public static string StringConvertFromEscape(string str)
         {
-            int i;
-            while (true)
+            StringBuilder sb = new StringBuilder();
+            for (int i = 0; i < str.Length; i++)
             {
-                if ((i = str.IndexOf("\\r")) >= 0)
-                    str = str.Substring(0, i) + '\r' + str.Substring(i + 2, str.Length - i - 2);
+                char ch = i + 1 < str.Length ? str[i + 1] : '\0';
+                if (str[i] == '\\' && (ch == 'r' || ch == 'n' || ch == 'c' || ch == '\\'))
+                {
+                    sb.Append(ch == 'r' ? '\r' : ch == 'n' ? '\n' : ch == 'c' ? ',' : '\\');
+                    i++;
+                }
                 else
-                    break;
+                    sb.Append(str[i]);
             }
-            while (true)
-            {
-                if ((i = str.IndexOf("\\n")) >= 0)
-                    str = str.Substring(0, i) + '\n' + str.Substring(i + 2, str.Length - i - 2);
-                else
-                    break;
-            }
-            while (true)
-            {
-                if ((i = str.IndexOf("\\c")) >= 0)
-                    str = str.Substring(0, i) + ',' + str.Substring(i + 2, str.Length - i - 2);
-                else
-                    break;
-            }
-            return str;
+            return sb.ToString();
         }
     }
 }

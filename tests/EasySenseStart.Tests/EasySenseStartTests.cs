@@ -103,7 +103,7 @@ namespace EasySenseStart.Tests
         {
             MainFrame mf = EasySense.Home();
             Open(mf, EasySense.Write("t.sid", EasySense.Sid));
-            List<string> seen = EasySense.Answer(DialogResult.OK, f => ((DialogComment)f).Comment = "Heated from 20 C\r\nby hand");
+            List<string> seen = EasySense.Answer(DialogResult.OK, f => ((DialogComment)f).Comment = "Heated from 20 C\r\nby hand, see C:\\new");
             mf.menuComment_Click(null, EventArgs.Empty);
             Assert.Equal(new[] { "DialogComment:" + MT.LU("NOTES_S1") }, seen);
 
@@ -129,7 +129,7 @@ namespace EasySenseStart.Tests
             Open(mf, strSsl);
             Assert.Equal(DS.ProgramModeType.Graph_DisplayOnly, DS.nProgMode);
             Assert.Equal(new[] { "Temp C: 20.5 21 21.5" }, EasySense.Channels());
-            Assert.Equal("Heated from 20 C\r\nby hand\r\n", DS.strComment);
+            Assert.Equal("Heated from 20 C\r\nby hand, see C:\\new\r\n", DS.strComment);
             Assert.Equal("t.ssl - " + MT.LU("APP_TITLE"), mf.Text);
 
             string[] astrSetup = File.ReadAllLines(strSss);
