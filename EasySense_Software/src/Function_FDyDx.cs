@@ -78,7 +78,7 @@ namespace EasySense_Software
 			}
 			else
 			{
-				if (!float.IsNaN(afSourceData[0]) || !float.IsNaN(afSourceData[1]) || !double.IsNaN(m_fYHistory) || !double.IsNaN(m_fXHistory))
+				if (!float.IsNaN(afSourceData[0]) && !float.IsNaN(afSourceData[1]) && !double.IsNaN(m_fYHistory) && !double.IsNaN(m_fXHistory) && afSourceData[0] != m_fXHistory)
 				{
 					fOut = (float)((double)m_afParams[0] * (afSourceData[1] - m_fYHistory) / (afSourceData[0] - m_fXHistory));	
 				}

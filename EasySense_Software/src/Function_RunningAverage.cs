@@ -84,14 +84,16 @@ namespace EasySense_Software
 			else
 			{
 				fOut = 0;
+				int nCount = 0;
 				for (int i=0 ; i<nLen ; i++)
 				{
 					if (!float.IsNaN(m_afReadings[i]))
 					{
 						fOut += m_afReadings[i];
+						nCount++;
 					}
 				}
-				fOut /= nLen;
+				fOut /= nCount;
 			}
 			
 			return fOut;
@@ -107,7 +109,7 @@ namespace EasySense_Software
 				ci.fData[i] = ci.fData[i+nHalfSize];
 			}
 
-			for (int i=nDataSize-nHalfSize ; i<nDataSize ; i++)
+			for (int i=Math.Max(0, nDataSize-nHalfSize) ; i<nDataSize ; i++)
 			{
 				ci.fData[i] = float.NaN;
 			}

@@ -115,6 +115,29 @@ namespace EasySenseFunctions.Tests
             }
         }
 
+        // gaps and short runs: dy/dx over an unchanged x is a gap, the running averages leave a
+        // missing reading out of the mean, and a run shorter than half the window has no average
+        [Fact]
+        public void FunctionsLeaveGapsAndShortRuns()
+        {
+            lock (Lock)
+            {
+                MainFrame mf = Frame();
+                Assert.True((bool)Call(mf, "ReadSIDFile", Write("g.sid", Sid.Replace("%%datasize,3,2", "%%datasize,4,3")
+                    .Replace("%%starttime", "%%fieldname,3,Volts\n%%fieldunits,3,V\n%%maxmin,3,5,0\n%%starttime")
+                    .Replace("0,20.5\n1,21.0\n2,21.5\n", "0,20.5,1\n1,,2\n2,21.5,3\n3,21.5,4\n"))));
+                AddPost("FDyDx", new[] { 0, 1 }, new[] { 1f }, "Gradient");              // 2: dVolts/dTemp
+                AddPost("GnRunningAverage", new[] { 0 }, new[] { 2f }, "Average");         // 3
+                Assert.True(float.IsNaN(Data(2)[3]));                                     // Temp 21.5 then 21.5
+                Assert.Equal(new[] { 20.5f, 21.5f, 21.5f }, new[] { Data(3)[0], Data(3)[1], Data(3)[2] });
+
+                Assert.True((bool)Call(mf, "ReadSIDFile", Write("s.sid", Sid.Replace("%%datasize,3,2", "%%datasize,1,2")
+                    .Replace("1,21.0\n2,21.5\n", ""))));
+                AddPost("RunningAverage", new[] { 0 }, new[] { 4f }, "Average");           // 1
+                Assert.True(float.IsNaN(Data(1)[0]));
+            }
+        }
+
         // E17: Export as text, .SID and .CSV, read back as the same data
         [Fact]
         public void TextExportsReadBack()
