@@ -195,9 +195,9 @@ namespace VisionBluetooth
 		/// </summary>
 		public struct COMSTAT
 		{
+			public uint Flags;
 			public uint cbInQue;
 			public uint cbOutQue;
-			public uint Flags;
 
 			private uint d;
 
