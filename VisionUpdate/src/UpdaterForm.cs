@@ -536,6 +536,7 @@ namespace VisionUpdate
                     if (m_bOsUpdate && !m_bFail)
                     {
                         UpgradeOs();
+                        this.BeginInvoke(m_DoNextAction);
                     }
                     else 
                         this.BeginInvoke(m_DoNextAction);

@@ -117,6 +117,28 @@ namespace VisionUpdate.Tests
             }
         }
 
+        // An OS upgrade program that ends without a restart lets the update go on to the
+        // applications and its end.
+        [Fact]
+        public void AnOsUpgradeThatReturnsGoesOnToTheApplications()
+        {
+            Updater.InstallUpdates("OS", "App");
+            string exe = Path.Combine(Updater.Updates, "Recovery/lpupgradeA02.exe");
+            File.WriteAllLines(exe, File.ReadAllLines(exe).Where(l => !l.StartsWith("kill")));
+            if (Directory.Exists("/DataFlash/Stopwatch"))
+                Directory.Delete("/DataFlash/Stopwatch", true);
+            using (Updater updater = new Updater())
+            {
+                updater.SetOsIdent("mxs28x-1.19");
+                updater.Start();
+                updater.Press(updater.Window("Vision Update"), "space");
+                updater.Press(updater.Window("Update Complete"), "Return");
+                Assert.Equal(0, updater.WaitForExit());
+                Assert.Contains("lpupgradeA02 flash NK.bin 27", updater.LogLines);
+            }
+            Assert.True(File.Exists("/DataFlash/Stopwatch/Version.txt"));
+        }
+
         // An OS whose Ident names OsVersion already is not upgraded; the update goes on to the
         // applications.
         [Fact]
