@@ -105,16 +105,24 @@ namespace VisionWifi
                 //Remove "Vt100 style" Escape Characters
                 RxData = RemoveEscapeChars(RxDataRaw);
 
-                // Nine bytes is the minimum for a header plus at least one payload byte.
+                // Nine bytes is the minimum for a header plus at least one payload byte; fewer are
+                // kept for the caller to put before the next bytes received.
                 if (RxData.Length < 9)
+                {
+                    LeftOver = RxData;
                     return AL;
+                }
                 Location = 0;
                 while (Location < RxData.Length)
                 {
                     ValueStart = Location; ;
                     ValueEnd = ValueStart + 8;
                     if ((ValueStart + 8) > RxData.Length)
+                    {
+                        LeftOver = new Byte[RxData.Length - ValueStart];
+                        Array.Copy(RxData, ValueStart, LeftOver, 0, LeftOver.Length);
                         return AL;
+                    }
 
                     Byte[] Size_Byte = new Byte[8];
                     Array.Copy(RxData, ValueStart, Size_Byte, 0, 8);

@@ -249,8 +249,8 @@ namespace VisionWifi.Tests
             Assert.Contains("VisionStreamStop", File.ReadAllLines(Log));
         }
 
-        // MiroriaPacket framing: a viewer's command is not obeyed, and a frame that comes in two
-        // pieces is put together.
+        // MiroriaPacket framing: a viewer's command is not obeyed, and a frame or a header that
+        // comes in two pieces is put together.
         [Fact]
         public void OnlyTheControllersFramesAreObeyedEvenWhenSplit()
         {
@@ -271,6 +271,18 @@ namespace VisionWifi.Tests
                 Pump(() => DateTime.Now > wait);
                 controller.GetStream().Write(start, 10, start.Length - 10);
                 Assert.Equal(512, ReadFrame(controller).Length);
+
+                // a header cut short, alone and after a whole frame, waits for its rest
+                byte[] stop = Frame((byte)'A', (byte)'Q');
+                controller.GetStream().Write(stop, 0, 5);
+                wait = DateTime.Now.AddMilliseconds(300);
+                Pump(() => DateTime.Now > wait);
+                controller.GetStream().Write(stop, 5, stop.Length - 5);
+                Pump(() => !Find("ClientsLabel").Text.Contains("fast log"));
+                controller.GetStream().Write(start.Concat(stop.Take(3)).ToArray(), 0, start.Length + 3);
+                Pump(() => Find("ClientsLabel").Text.Contains("fast log"));
+                controller.GetStream().Write(stop, 3, stop.Length - 3);
+                Pump(() => !Find("ClientsLabel").Text.Contains("fast log"));
             }
         }
     }
