@@ -456,7 +456,22 @@ namespace VisionLaunch
 			DisplayBlankScreen();
 			_AppToSpawn.StartInfo.FileName = AppToLaunch;
 			
-			_AppToSpawn.Start();
+			try
+			{
+				_AppToSpawn.Start();
+			}
+			catch (System.ComponentModel.Win32Exception)
+			{
+				// The program is missing or cannot run: the launcher shows itself again.
+				_AppToSpawn = null;
+				_BlankOverride = false;
+				foreach(Control ctrl in this.Controls)
+					this.ResumeDrawing(ctrl);
+				this.ResumeDrawing(this);
+				CreateMenu();
+				_LaunchEventEnabled = true;
+				MessageBox.Show(MT.LU("DLG_ERR_S2"), MT.LU("DLG_ERR_S1"));
+			}
 		}
 
 		private void Process_Exited(object sender, System.EventArgs e)

@@ -165,6 +165,30 @@ namespace VisionLaunch.Tests
             Assert.Contains(@"SHLoadDIBitmap \DataFlash\Vision\splash.bmp", File.ReadAllLines(Log));
         }
 
+        // V2: an app whose program is gone since the grid was shown is not started; the launcher
+        // says so and stays usable.
+        [Fact]
+        public void LaunchOfAMissingProgramTellsSo()
+        {
+            string dir = App("Gone", "Gone.exe");
+            File.WriteAllText(AppsList, Block("Splash", dir, "Gone.exe"));
+            string said = null;
+            int menus = 0;
+            Assert.Equal(0, RunLauncher(form =>
+            {
+                File.Delete(Path.Combine(dir, "Gone.exe"));
+                Func<string> box = WhenMessageBox();
+                Select(form, "Splash");
+                typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(Grid(form), new object[] { EventArgs.Empty });
+                said = box();
+                menus = form.Menu.MenuItems.Count;
+                Close(form);
+            }));
+            Assert.Equal("The application could not be started.", said);
+            Assert.Equal(2, menus);
+        }
+
         // V3: Exit > Close ends the launcher with 0.
         [Fact]
         public void ExitCloses()
