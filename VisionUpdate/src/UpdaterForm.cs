@@ -536,10 +536,8 @@ namespace VisionUpdate
                     if (m_bOsUpdate && !m_bFail)
                     {
                         UpgradeOs();
-                        this.BeginInvoke(m_DoNextAction);
                     }
-                    else 
-                        this.BeginInvoke(m_DoNextAction);
+                    this.BeginInvoke(m_DoNextAction);   // UpgradeOs queues nothing itself
                     break;
                 case 2:
                     ++m_ActionIndex;
